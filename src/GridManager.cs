@@ -1,0 +1,8 @@
+/*
+ * Declares an empty MonoBehaviour component with no fields or behaviour.
+ */
+using UnityEngine;
+
+public class GridManager : MonoBehaviour
+{
+}

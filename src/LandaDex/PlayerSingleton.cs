@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace LandaDex
+{
+    public class PlayerSingleton : SingletonMonoBehaviour<PlayerSingleton>
+    {
+        
+    }
+}

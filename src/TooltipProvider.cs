@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UITooltipTrigger))]
+public class TooltipProvider : MonoBehaviour, ITooltipProvider
+{
+    [SerializeField]
+    private string tooltip;
+
+    public string TooltipText => tooltip;
+}

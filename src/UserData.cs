@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine.Serialization;
+
+[System.Serializable]
+public class UserIdData
+{
+    public string Name;
+    public string Surname;
+    public string Email;
+    public string PhoneNumber;
+    public UserSavedProjects savedProjects;
+}
+
+[System.Serializable]
+public class UserData
+{
+    public string Name;
+    public string Surname;
+    public string Email;
+    public string PhoneNumber;
+    public UserSavedProjects savedProjects;
+}
+
+[System.Serializable]
+public class UserSavedProjects
+{
+    public List<Project> projects = new List<Project>();
+
+    public void UpdateGivenProjectData(Project newProjectData)
+    {
+        foreach (Project x in projects)
+        {
+            if (x.projectID == newProjectData.projectID)
+            {
+                x.savedAreas = newProjectData.savedAreas;
+                x.models = newProjectData.models;
+                x.date = newProjectData.date;
+                x.projectName = newProjectData.projectName;
+                x.totalCost = newProjectData.totalCost;
+                x.savedGroups = newProjectData.savedGroups;
+                UnityEngine.Debug.LogError("UpdatedName: " + x.projectName);
+            }
+        }
+    }
+
+    public Project GetProjectWithProjectID(string projectID)
+    {
+        foreach (Project x in projects)
+        {
+            if (x.projectID == projectID)
+            {
+                return x;
+            }
+        }
+
+        return null;
+    }
+}
