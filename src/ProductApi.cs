@@ -64,7 +64,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
             _assetLoaderOptions = AssetLoader.CreateDefaultLoaderOptions();
         }
 
-        _assetLoaderOptions.AlphaMaterialMode = General.AlphaMaterialMode.CutoutAndTransparent;
+        _assetLoaderOptions.AlphaMaterialMode = TriLibCore.General.AlphaMaterialMode.CutoutAndTransparent;
         _assetLoaderOptions.ReadEnabled = false;
         _assetLoaderOptions.DestroyOnError = true;
         _assetLoaderOptions.ImportColors = true;

@@ -16,7 +16,7 @@ namespace UIOverhaul.AIRender
     /// </summary>
     public static class AIRenderFeedbackService
     {
-        private const string Endpoint = "https://alvobex.com/api/v2/feedback";
+        internal const string Endpoint = "https://alvobex.com/api/v2/feedback";
 
         public const int StatusUnauthenticated = 401;
         public const int StatusValidation = 422;

@@ -15,15 +15,15 @@ namespace UIOverhaul.Commands
         private readonly bool _isOpen;
         private GroundArea.GroundArea _area;
 
-        public CreateAreaCommand(List<Vector2> vertices, GroundMaterialType material, string name, bool isOpen = false,
-            string customMaterialId = null)
+        public CreateAreaCommand(List<Vector2> vertices, GroundMaterialType material, string name = null, bool isOpenPath = false,
+            string customTypeId = null)
         {
             _manager = GroundAreaManager.Instance;
             _vertices = new List<Vector2>(vertices);
             _material = material;
-            _customMaterialId = customMaterialId;
+            _customMaterialId = customTypeId;
             _name = name;
-            _isOpen = isOpen;
+            _isOpen = isOpenPath;
         }
 
         public GroundArea.GroundArea CreatedArea => _area;

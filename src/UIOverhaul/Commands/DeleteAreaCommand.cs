@@ -71,7 +71,7 @@ namespace UIOverhaul.Commands
 
         public void Undo()
         {
-            _area = _manager.CreateArea(_vertices, _material, _name, _isOpen, skipLayerTracking: true,
+            _area = _manager.CreateArea(_vertices, _material, _name, _isOpen, skipLayerAssign: true,
                 customMaterialId: _customMaterialId);
             if (_area != null)
                 _area.SupportsEdgeHandles = _supportsEdgeHandles;

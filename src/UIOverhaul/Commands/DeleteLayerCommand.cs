@@ -60,7 +60,7 @@ namespace UIOverhaul.Commands
             foreach (var snap in _snapshots)
             {
                 var area = _areaManager.CreateArea(snap.Vertices, snap.Material, snap.Name, snap.IsOpen,
-                    skipLayerTracking: true, customMaterialId: snap.CustomMaterialId);
+                    skipLayerAssign: true, customMaterialId: snap.CustomMaterialId);
                 if (area != null)
                     area.SupportsEdgeHandles = snap.SupportsEdgeHandles;
                 snap.Node.AreaRef = area;

@@ -130,7 +130,7 @@ namespace UIOverhaul.DwgImport
                 data.Shapes,
                 centerDwg,
                 toMeters,
-                width: 0.015f,
+                lineHalfWidth: 0.015f,
                 groundY: GroundY);
 
             var material = GetLineMaterial();

@@ -119,7 +119,7 @@ namespace UIOverhaul.DwgImport
                     bar.SetProgress(mapped, $"Processing shapes ({processed} / {total})...");
                 },
                 onComplete: result => data = result,
-                entitiesPerFrame: 200);
+                entitiesPerChunk: 200);
 
             if (data == null)
             {

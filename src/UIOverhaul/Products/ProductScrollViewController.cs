@@ -456,7 +456,7 @@ namespace UIOverhaul.Products
                 var go   = Instantiate(cardPrefab, content);
                 var card = go.GetComponent<ProductCardController>();
                 PositionCard(go.GetComponent<RectTransform>(), i);
-                card.Reinitialise(products[i], imageBaseUrl, i, immediate: true);
+                card.Reinitialise(products[i], imageBaseUrl, i, loadImageImmediately: true);
                 card.ApplyTheme(theme);
                 pool.Add(card);
             }
@@ -489,7 +489,7 @@ namespace UIOverhaul.Products
                 pool[c].gameObject.SetActive(true);
                 PositionCard(pool[c].GetComponent<RectTransform>(), dataIdx);
                 if (pool[c].DataIndex != dataIdx)
-                    pool[c].Reinitialise(products[dataIdx], imageBaseUrl, dataIdx, immediate: false);
+                    pool[c].Reinitialise(products[dataIdx], imageBaseUrl, dataIdx, loadImageImmediately: false);
             }
 
             // Debounce image loads — restart the timer on every scroll event so

@@ -236,7 +236,6 @@ namespace UIOverhaul.SaveLoad
                     (GroundMaterialType)areaData.materialType,
                     areaData.name,
                     areaData.isOpen,
-                    register: true,
                     customMaterialId: areaData.customMaterialId);
 
                 if (area != null)
@@ -562,7 +561,7 @@ namespace UIOverhaul.SaveLoad
             var camCtrl = UnityEngine.Object.FindFirstObjectByType<CADCameraController>();
             if (camCtrl != null)
             {
-                var targetMode = camData.is3D ? CADViewMode.View3D : CADViewMode.ViewTop;
+                var targetMode = camData.is3D ? CADViewMode.View3D : CADViewMode.View2D;
                 if (camCtrl.CurrentMode != targetMode)
                     camCtrl.SwitchModeImmediate(targetMode);
             }

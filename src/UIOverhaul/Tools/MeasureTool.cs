@@ -143,6 +143,15 @@ namespace UIOverhaul.Tools
             _phase = MeasurePhase.Idle;
         }
 
+        /// <summary>Where the mouse ray meets the ground plane; false when it misses.</summary>
+        private static bool TryRaycastGround(out Vector3 point)
+        {
+            Ray ray = MouseRay();
+            bool hit = GroundPlane.Raycast(ray, out float enter);
+            point = hit ? ray.GetPoint(enter) : Vector3.zero;
+            return hit;
+        }
+
         /// <summary>
         /// Lazily creates overlay visuals on first OnEnter.
         /// The overlay is a persistent root object (DontDestroyOnLoad) that is

@@ -66,7 +66,7 @@ namespace UIOverhaul.UI.Shell
 
             // Restore expansion state for layers that the user had already opened.
             foreach (var id in expanded)
-                _treeView.ExpandItem(id, animate: false, expandChildren: true);
+                _treeView.ExpandItem(id);
 
             // Reset pointer tracking — the tree was just destroyed and rebuilt,
             // so any cached pressed/dragged VE references from the old tree

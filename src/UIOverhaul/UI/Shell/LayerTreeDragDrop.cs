@@ -450,7 +450,7 @@ namespace UIOverhaul.UI.Shell
         private int IndexInSiblings(LayerTreeItem item)
         {
             var siblings = item.Parent != null
-                ? (IList<LayerTreeItem>)item.Parent.Children
+                ? (IReadOnlyList<LayerTreeItem>)item.Parent.Children
                 : LayerManager.Instance.RootItems;
             for (int i = 0; i < siblings.Count; i++)
                 if (siblings[i] == item) return i;

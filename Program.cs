@@ -1,0 +1,30 @@
+// The start: does the Unity player's part for the main scene (the camera, the origin marker and the
+// ground grid that the shell looks for), then hands over to the stand-in player loop, which calls every
+// [RuntimeInitializeOnLoadMethod] (ToolKeyboardShortcuts, and through it AppShell) and reads the input script.
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        CreateScene();
+        using (TextReader script = args.Length > 0 ? File.OpenText(args[0]) : System.Console.In)
+            Player.Run(script);
+        return 0;
+    }
+
+    /// <summary>The main scene's objects, as the Unity scene held them.</summary>
+    public static void CreateScene()
+    {
+        var cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        cameraObject.AddComponent<Camera>();
+        cameraObject.AddComponent<CADCameraController>();
+
+        GameObject.CreatePrimitive(PrimitiveType.Sphere).name = "Sphere";
+
+        new GameObject("Grid").AddComponent<InfiniteGridRenderer>();
+    }
+}
