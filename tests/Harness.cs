@@ -1,17 +1,38 @@
 // Drives the program in process as a user would: the start's scene, then input-script commands.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine.StandIn;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 public static class Harness
 {
+    static string s_server;
+
+    /// <summary>The stand-in server, in process on a free loopback port; started once.</summary>
+    public static string Server
+    {
+        get
+        {
+            if (s_server == null)
+            {
+                string state = Path.Combine(Path.GetTempPath(), "standin-tests", "server-" + Guid.NewGuid().ToString("N"));
+                var app = StandInServer.ServerApp.Create(
+                    new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, stateDir: state);
+                app.StartAsync().GetAwaiter().GetResult();
+                s_server = app.Urls.First();
+            }
+            return s_server;
+        }
+    }
+
     /// <summary>A fresh start: empty persistent data folder, the start's scene, the player's first frame.</summary>
-    public static string Start()
+    public static string Start(bool server = true, string data = null)
     {
         Player.Reset();
-        string data = Path.Combine(Path.GetTempPath(), "standin-tests", Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("STANDIN_SERVER", server ? Server : null);
+        data ??= Path.Combine(Path.GetTempPath(), "standin-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Environment.SetEnvironmentVariable("STANDIN_DATA", data);
         return Capture(() =>
