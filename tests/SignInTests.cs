@@ -36,6 +36,8 @@ public class SignInTests
         Assert.DoesNotContain("#login-email", ui);
         Assert.Contains("#top-bar", ui);
         Assert.Contains("#left-panel", ui);
+        // The catalogue was fetched with the session's token.
+        Assert.Contains("\"24 of 36 products\"", Harness.Run("click tool-catalog", "wait 2", "dump"));
 
         Harness.Start(data: data);
         ui = Harness.Run("dump");
