@@ -42,6 +42,13 @@ public static class Harness
         });
     }
 
+    /// <summary>A fresh start, signed in as the demo user through the login screen; returns the log.</summary>
+    public static string SignedIn(string data = null)
+    {
+        string log = Start(data: data);
+        return log + Run("type login-email demo@example.com", "type login-password demo1234", "click Sign In", "wait 2");
+    }
+
     /// <summary>Runs input-script lines; returns what the program printed meanwhile.</summary>
     public static string Run(params string[] lines) => Capture(() =>
     {
