@@ -31,14 +31,14 @@ public class ButtonTextColorOnSelect : MonoBehaviour, IPointerClickHandler
         if (isSelected)
         {
             isSelected = false;
-            buttonProjectNameText.color = selectedColor;
-            buttonDateText.color = selectedColor;
+            buttonProjectNameText.color = normalColor;
+            buttonDateText.color = normalColor;
         }
         else 
         {
             isSelected = true;
-            buttonProjectNameText.color = normalColor;
-            buttonDateText.color = normalColor;
+            buttonProjectNameText.color = selectedColor;
+            buttonDateText.color = selectedColor;
         }
     }
 }

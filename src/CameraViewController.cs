@@ -596,7 +596,7 @@ public class CameraViewController : Singleton<CameraViewController>
         threeDCam.transform.position = centerOfTheScene.position - threeDCam.transform.forward * newDistance;
 
         distanceFromCenter = newDistance;
-        moveSpeed -= moveSpeedIncreaseFactor * distanceFromCenter;
+        moveSpeed -= zoomDirection * moveSpeedIncreaseFactor * distanceFromCenter;
         moveSpeed = Mathf.Clamp(moveSpeed, minMoveSpeed, maxMoveSpeed);
     }
 

@@ -33,7 +33,7 @@ public class CatalogManager : SingletonMonoBehaviour<CatalogManager>
         {
             foreach (var reference in references)
             {
-                if(reference.referenceObject != selectedReference)
+                if(reference != selectedReference)
                 {
                     reference.referenceObject.SetActive(false);       
                 }

@@ -326,6 +326,7 @@ public class CatalogModelImport : SingletonMonoBehaviour<CatalogModelImport>
                 // Triggers each row's delete confirmation in list order.
                 button.ConfirmDeleteButtonPressed();
             }
+            productListButtons.Clear();
         }
     }
 

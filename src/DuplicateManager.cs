@@ -94,7 +94,7 @@ public class DuplicateManager : SingletonMonoBehaviour<DuplicateManager>
 
         yield return new WaitForEndOfFrame();
         
-        if(SelectedMainDuplicatables.Count > 0)
+        if(_selectedMainDuplicatables.Length > 0)
         {
             SingletonMonoBehaviour<ZoneManager>.instance.DeselectAllZones();
 

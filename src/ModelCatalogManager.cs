@@ -121,7 +121,7 @@ public class ModelCatalogManager : SingletonMonoBehaviour<ModelCatalogManager>
         {
             foreach (Reference _reference in references)
             {
-                if (_reference.referenceObject != selectedReference)
+                if (_reference != selectedReference)
                 {
                     _reference.referenceObject.SetActive(false);
                 }

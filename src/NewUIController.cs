@@ -474,7 +474,7 @@ public class NewUIController : SingletonMonoBehaviour<NewUIController>
     {
         if (CameraViewController.instance.currentType == CameraMovementType.Orthographic)
         {
-            if (CommandManager.Instance.UserCommands.Count > 0)
+            if (NewCommandManager.instance.UndoCount > 0)
             {
                 undoButton.interactable = true;
             }
@@ -564,7 +564,7 @@ public class NewUIController : SingletonMonoBehaviour<NewUIController>
         notificationText.text = newTextValue;
     }
     
-    public void ShowNotificationPanelAndPanelTextThenDisable(string panelTextValue, float closeDelay, bool cancelButtonActiveness)
+    public void ShowNotificationPanelAndPanelTextThenDisable(string panelTextValue, float closeDelay, bool cancelButtonActiveness = false)
     {
         UserProfileUIManager.instance.UIButtonsDictionary["cancelDownloadButton"].buttonIButton.gameObject.SetActive(cancelButtonActiveness);
         StartCoroutine(ShowPanelAndTextWithDelay(notificationPanel, notificationText, panelTextValue, closeDelay));

@@ -100,7 +100,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
         }
         else if (target.TryGetComponent<PaletteObject>(out PaletteObject paletteObject))
         {
-            SingletonMonoBehaviour<PrefabSpawnCommander>.Instance.prefabToSpawn = paletteObject.Targetprefab;
+            PrefabSpawnCommander.Instance.prefabToSpawn = paletteObject.Targetprefab;
             Debug.Log("Prefab to spawn changed to " + paletteObject.Targetprefab);
         }
     }
@@ -123,7 +123,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
         }
         else if (target.TryGetComponent<PaletteObject>(out PaletteObject paletteObject))
         {
-            SingletonMonoBehaviour<PrefabSpawnCommander>.Instance.prefabToSpawn = paletteObject.Targetprefab;
+            PrefabSpawnCommander.Instance.prefabToSpawn = paletteObject.Targetprefab;
         }
     }
 

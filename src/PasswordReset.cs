@@ -41,8 +41,6 @@ public class PasswordReset : MonoBehaviour,IValidatables
     private void Start()
     {
         defaultOutlineColor = SingletonMonoBehaviour<RegistrationValidation>.instance.defaultOutlineColor;
-
-        SingletonMonoBehaviour<RegistrationValidation>.instance.Validatables.Add(this);
     }
 
     public void UpdateHintOnLanguageChange(CurrentLanguage currentLanguage) {
@@ -100,6 +98,7 @@ public class PasswordReset : MonoBehaviour,IValidatables
             SingletonMonoBehaviour<RegistrationValidation>.instance.SetMiniHintText(miniHintEmailText, null, false);
             emailInputFieldOutline.effectColor = defaultOutlineColor;
             submitButton.interactable = true;
+            isValid = true;
         }
         else if (!IsValidEmail(emailInputField.text))
         {
@@ -113,6 +112,7 @@ public class PasswordReset : MonoBehaviour,IValidatables
 
             }
             submitButton.interactable = false;
+            isValid = false;
         }
     }
 

@@ -18,6 +18,7 @@ public class PhotoModeToggler : SingletonMonoBehaviour<PhotoModeToggler>
         {
             SingletonMonoBehaviour<NewUIController>.instance.SetActivnessOfFunctionalButtons();
             Singleton<CameraViewController>.instance.SetOldPanelActiveness(true);
+            SingletonMonoBehaviour<ZoneManager>.instance.canZoneBeSelected = true;
         }
         else
         {

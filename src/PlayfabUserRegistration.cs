@@ -47,12 +47,11 @@ public class PlayfabUserRegistration : SingletonMonoBehaviour<PlayfabUserRegistr
 
     void SetUserData()
     {
-        UserData currentUserData = new UserData()
+        UserDataId currentUserData = new UserDataId()
         {
-            Surname = surname,
-            Email = email,
-            PhoneNumber = phone,
-            Name = name
+            name_surname = name + " " + surname,
+            email = email,
+            phone = phone
         };
         string jsonData = JsonUtility.ToJson(currentUserData);
         var request = new UpdateUserDataRequest

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Doji.AI.Convexify;
+using Convexify;
 using Parabox.CSG;
 using TriLibCore;
 using TriLibCore.Interfaces;

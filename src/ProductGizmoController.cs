@@ -169,6 +169,7 @@ public class ProductGizmoController : SingletonMonoBehaviour<ProductGizmoControl
 
         initialRotationsForMultipleProducts.Clear();
         initialPositionsForMultipleProducts.Clear();
+        selectedProductTransforms.Clear();
 
         foreach (GameObject product in ObjectSelectionCommander.instance.selectedObjects)
         {

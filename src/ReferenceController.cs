@@ -287,7 +287,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     {
         Debug.Log(currentMapType.ToString());
         string url = string.Format("https://maps.googleapis.com/maps/api/staticmap?center={0}&zoom={1}&size={2}x{3}&scale={4}&maptype={5}&key={6}",
-        currentAddressInfo.formattedAddress, zoomLevel, imageWidth, imageHeight, scale, currentMapType.ToString(), apiKey);
+        Uri.EscapeDataString(currentAddressInfo.formattedAddress), zoomLevel, imageWidth, imageHeight, scale, currentMapType.ToString(), apiKey);
 
         using (UnityWebRequest www = UnityWebRequestTexture.GetTexture(url))
         {
@@ -324,7 +324,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     {
         Debug.Log(currentMapType.ToString());
         string url = string.Format("https://maps.googleapis.com/maps/api/staticmap?center={0}&zoom={1}&size={2}x{3}&scale={4}&maptype={5}&key={6}",
-        currentAddressInfo.formattedAddress, zoomLevel, imageWidth, imageHeight, scale, currentMapType.ToString(), apiKey);
+        Uri.EscapeDataString(currentAddressInfo.formattedAddress), zoomLevel, imageWidth, imageHeight, scale, currentMapType.ToString(), apiKey);
 
         using (UnityWebRequest www = UnityWebRequestTexture.GetTexture(url))
         {
@@ -745,7 +745,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     public void CheckButtonActivenessWithRealDistanceInputField(string inputString)
     {
         float inputFloat;
-        if (float.TryParse(inputString, out inputFloat))
+        if (float.TryParse(inputString, NumberStyles.Float, CultureInfo.InvariantCulture, out inputFloat))
         {
             if (inputFloat <= 0)
             {

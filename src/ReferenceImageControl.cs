@@ -93,7 +93,7 @@ public class ReferenceImageControl : MonoBehaviour, IDragHandler, IBeginDragHand
                           Mathf.Approximately(imageBottom, maskBottom);
 
         if (currentCoroutine != null)
-            StopCoroutine(currentCoroutine);
+            SingletonMonoBehaviour<ReferenceController>.instance.StopCoroutine(currentCoroutine);
         if (atBoundary)
         {
             currentCoroutine = SingletonMonoBehaviour<ReferenceController>.instance.UpdateMapWithDragging(dragDirection.x * 1.5f, dragDirection.y * 1.5f);

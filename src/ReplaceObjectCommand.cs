@@ -1,7 +1,7 @@
 using UnityEngine;
 using LandaDex;
 
-public class ReplaceObjectCommand : MonoBehaviour, NewICommand
+public class ReplaceObjectCommand : NewICommand
 {
     GameObject oldObject, newObject;
 

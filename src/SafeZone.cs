@@ -40,7 +40,7 @@ public class SafeZone : MonoBehaviour
     {
         if (parkEquipment.gotAllData && SingletonMonoBehaviour<CatalogModelImport>.instance.GetShowDetailsToggleValue())
         {
-            MouseRaycast.Instance.productDetailUIController.OpenPanel(parkEquipment);
+            MouseRaycast.Instance.productDetailUIController.ClosePanel();
         }
     }
 

@@ -371,10 +371,10 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
 
         ReferenceController.AddressInfo addressInfo = selectedProject.addressInfo;
         SingletonMonoBehaviour<ReferenceController>.instance.currentAddressInfo = addressInfo;
-        SingletonMonoBehaviour<ReferenceController>.instance.GetImageForOverviewWithLocation(addressInfo.longitude.ToString(), addressInfo.latitude.ToString(), true, selectedProject.referenceScale, selectedProject.mapImagePosition);
+        SingletonMonoBehaviour<ReferenceController>.instance.GetImageForOverviewWithLocation(addressInfo.longitude.ToString(System.Globalization.CultureInfo.InvariantCulture), addressInfo.latitude.ToString(System.Globalization.CultureInfo.InvariantCulture), true, selectedProject.referenceScale, selectedProject.mapImagePosition);
     }
 
-    public UserData GetCurrentUserData()
+    public UserDataId GetCurrentUserData()
     {
 
         if (File.Exists(Application.persistentDataPath + "/" + SingletonMonoBehaviour<UserManager>.instance.currentUser.email + ".json"))
@@ -383,7 +383,7 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
 
             SingletonMonoBehaviour<ObjectSelectionCommander>.instance.selectedObjects.Clear();
 
-            return JsonUtility.FromJson<UserData>(json);
+            return JsonUtility.FromJson<UserDataId>(json);
         }
 
         return null;
@@ -605,7 +605,7 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
         {
             yield return StartCoroutine(SingletonMonoBehaviour<AlvobexFilterApi>.instance.GetProductWithCode(savedModel.name));
 
-            catalogModel.modelUrl = "https://catalog.example" + SingletonMonoBehaviour<AlvobexFilterApi>.instance.GotProductWithCode.data[0].files[0].file;
+            catalogModel.modelUrl = "https://catalog.example/" + SingletonMonoBehaviour<AlvobexFilterApi>.instance.GotProductWithCode.data[0].files[0].file;
 
             catalogModel.name = savedModel.name;
 
@@ -626,7 +626,7 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
             SingletonMonoBehaviour<CatalogModelImport>.instance.ImportSelectedPrefab(savedModel.position, Quaternion.Euler(new Vector3(0, savedModel.rotationY, 0)), savedModel.name);
         }
 
-        StartCoroutine(DelayCoroutine(0.25f));
+        yield return StartCoroutine(DelayCoroutine(0.25f));
     }
 
     public void LoadAreas(Project savedModelAndAreas)

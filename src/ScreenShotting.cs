@@ -56,8 +56,11 @@ public class ScreenShotting : SingletonMonoBehaviour<ScreenShotting>
         }
         else
         {
-            Destroy(screenshotImageQueue.Dequeue());
+            GameObject oldestImage = screenshotImageQueue.Dequeue();
+            takenPictures.Remove(oldestImage.GetComponent<TakenPicture>());
+            Destroy(oldestImage);
             screenshotDatas.Dequeue();
+            ArrangePictureIndexOnDelete();
             GameObject screenshotImage = Instantiate(screenshotImagePrefab, ScreenshotsListPanel.transform);
             screenshotImage.GetComponent<RawImage>().texture = screenshot;
             screenshotImageQueue.Enqueue(screenshotImage);

@@ -72,6 +72,7 @@ public class SelectionUIController : SingletonMonoBehaviour<SelectionUIControlle
         zoneSnapToggle.onValueChanged.AddListener((x) =>
         {
             ZoneKnotManager.instance.isKnotSnapActive= x;
+            ZoneManager.instance.isZoneSnapActive = x;
         });
         
         angleToggle.onValueChanged.AddListener((x) =>
@@ -92,7 +93,7 @@ public class SelectionUIController : SingletonMonoBehaviour<SelectionUIControlle
 
         changeLengthButton.onClick.AddListener(() =>
         {
-            ZoneEdgeManager.instance.ChangeSelectedEdgeLength(float.Parse(lengthInputField.text, System.Globalization.NumberStyles.AllowDecimalPoint), knotMovementTypeDropdown.value);
+            ZoneEdgeManager.instance.ChangeSelectedEdgeLength(float.Parse(lengthInputField.text, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture), knotMovementTypeDropdown.value);
         });
     }
 

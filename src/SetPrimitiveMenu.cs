@@ -29,6 +29,7 @@ public class SetPrimitiveMenu : MonoBehaviour
     }
     public void SetMenuName(string input)
     { 
+        DeactivateAllPrimitiveIcons();
         switch(input)
         {
             case "Triangle":
@@ -68,6 +69,13 @@ public class SetPrimitiveMenu : MonoBehaviour
 
     public void DeactivateAllPrimitiveIcons()
     {
-
+        foreach (GameObject icon in primitiveIcons)
+        {
+            icon.SetActive(false);
+        }
+        foreach (GameObject panel in panelTypes)
+        {
+            panel.SetActive(false);
+        }
     }
 }

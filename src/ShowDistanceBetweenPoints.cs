@@ -2,8 +2,8 @@
  * Singleton that connects the angle display toggle to AngleAnnotationPrefab.
  * SetAngleDisplayToggler stores the toggle state for closed zones, and UpdateAngleDisplay either
  * annotates the single selected knot through ToggleAngleAnnotation and AnnotateAngle or hides the
- * annotation. CalculateAngleBetweenKnots keeps the two arm directions in fields that AnnotateAngle
- * then passes on. canDisplayAnnotationZoom is read by AngleLineRenderer to block hover animations.
+ * annotation. CalculateAngleBetweenKnots keeps the two arm directions in fields from which
+ * AnnotateAngle passes the arms' end points on. canDisplayAnnotationZoom is read by AngleLineRenderer to block hover animations.
  */
 using System.Diagnostics;
 using UnityEngine;
@@ -91,8 +91,9 @@ public class ShowDistanceBetweenPoints : SingletonMonoBehaviour<ShowDistanceBetw
             ZoneKnotManager.instance.selectedKnots[0].tangentInEdge.rightKnot.transform.position,
             ZoneKnotManager.instance.selectedKnots[0].transform.position,
             ZoneKnotManager.instance.selectedKnots[0].tangentOutEdge.rightKnot.transform.position);
-        angleAnnotationPrefab.InitializeAngleAnnotation(angleDirectionA,
-            angleDirectionB);
+        // The annotation takes the arms' end points, so the directions are added back to the vertex.
+        Vector3 center = ZoneKnotManager.instance.selectedKnots[0].transform.position;
+        angleAnnotationPrefab.InitializeAngleAnnotation(center + angleDirectionA, center + angleDirectionB);
     }
 
     /// <summary>

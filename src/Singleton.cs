@@ -17,7 +17,7 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
         }
         else
         {
-            Destroy(instance); // destroy sl incase it already exists. so no 2 instances are existing at the same time.
+            Destroy(this); // an instance already exists, so this newer one goes: no 2 instances exist at the same time.
         }
     }
 }

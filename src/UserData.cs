@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using UnityEngine.Serialization;
 
 [System.Serializable]
-public class UserIdData
+public class UserDataId
 {
-    public string Name;
-    public string Surname;
-    public string Email;
-    public string PhoneNumber;
-    public UserSavedProjects savedProjects;
+    public string email;
+    public string name_surname;
+    public string phone;
+    public UserSavedProjects userProjects = new UserSavedProjects();
 }
 
 [System.Serializable]
@@ -38,6 +37,9 @@ public class UserSavedProjects
                 x.projectName = newProjectData.projectName;
                 x.totalCost = newProjectData.totalCost;
                 x.savedGroups = newProjectData.savedGroups;
+                x.addressInfo = newProjectData.addressInfo;
+                x.referenceScale = newProjectData.referenceScale;
+                x.mapImagePosition = newProjectData.mapImagePosition;
                 UnityEngine.Debug.LogError("UpdatedName: " + x.projectName);
             }
         }

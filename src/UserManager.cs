@@ -10,7 +10,7 @@ using static UserProfileUIManager;
 public class UserManager : SingletonMonoBehaviour<UserManager>
 {
     public UserDataId currentUser;
-    public string loadedProjectID;
+    public string loadedProjectID = "";
     public UserType currentUserType;
     public Project selectedProject;
     public Project loadedProject;

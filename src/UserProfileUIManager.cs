@@ -375,8 +375,8 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         if (SingletonMonoBehaviour<UserManager>.instance.currentUserType == UserType.Registered)
             SingletonMonoBehaviour<UserManager>.instance.DeleteUserProject(selectedUserPrefab.projectData.projectID);
 
-        // works for guest as well since no ID is given for the guest's projects
-        SingletonMonoBehaviour<ProjectApi>.instance.projectFileNames.Remove(selectedUserPrefab.projectNameText.text + ".json");
+        // File names are "<name>-<date>.json", as ProjectApi stores and lists them.
+        SingletonMonoBehaviour<ProjectApi>.instance.projectFileNames.Remove(selectedUserPrefab.projectNameText.text + "-" + selectedUserPrefab.projectDateText.text + ".json");
 
         Destroy(selectedUserPrefab.gameObject);
 

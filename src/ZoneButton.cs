@@ -59,12 +59,11 @@ public class ZoneButton : MonoBehaviour, IZoneListButton, IDeletable, IDuplicata
     private void OnDisable()
     {
         zoneButton.onClick.RemoveListener(Select);
-        removeGroupButton.onClick.RemoveListener(() => { if (assignedZone.zoneButtonGroup != null) NewCommandManager.instance.AddCommand(new GroupZoneRemovingNewICommand(assignedZone, assignedZone.zoneButtonGroup)); });
+        removeGroupButton.onClick.RemoveAllListeners();
         deleteZoneButton.onClick.RemoveListener(Delete);
-        changeNameButton.onClick.RemoveListener(() => ChangeNameText(newZoneNameInput.text));
-        changeNameButton.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(false));
-        openChangeNamePanelButton.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(true));
-        closeChangeNamePanel.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(false));
+        changeNameButton.onClick.RemoveAllListeners();
+        openChangeNamePanelButton.onClick.RemoveAllListeners();
+        closeChangeNamePanel.onClick.RemoveAllListeners();
         newZoneNameInput.onValueChanged.RemoveListener(CheckInputIsEmpty);
     }
 

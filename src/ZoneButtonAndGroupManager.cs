@@ -1,4 +1,4 @@
-using Doji.Convexify;
+using Convexify;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

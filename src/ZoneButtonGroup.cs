@@ -84,10 +84,9 @@ public class ZoneButtonGroup : MonoBehaviour, IZoneListButton, IDuplicatable, ID
         showOrHideButton.onClick.RemoveListener(ShowOrHideGroupedZones);
         groupButton.onClick.RemoveListener(Select);
         deleteGroupButton.onClick.RemoveListener(Delete);
-        changeNameButton.onClick.RemoveListener(() => ChangeName(newZoneNameInput.text));
-        changeNameButton.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(false));
-        openChangeNamePanelButton.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(true));
-        closeChangeNamePanel.onClick.RemoveListener(() => zoneNameChangePanel.gameObject.SetActive(false));
+        changeNameButton.onClick.RemoveAllListeners();
+        openChangeNamePanelButton.onClick.RemoveAllListeners();
+        closeChangeNamePanel.onClick.RemoveAllListeners();
         newZoneNameInput.onValueChanged.RemoveListener(CheckInputIsEmpty);
     }
 

@@ -80,7 +80,7 @@ public class ZoneEdgeGizmoController : SingletonMonoBehaviour<ZoneEdgeGizmoContr
     {
         Vector3 move = startPosition - movementParent.position;
 
-        if (move != startPosition)
+        if (move != Vector3.zero)
         {
             ZoneEdgeManager.instance.MoveSelectedEdges(move);
         }

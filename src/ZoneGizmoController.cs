@@ -131,6 +131,9 @@ public class ZoneGizmoController : SingletonMonoBehaviour<ZoneGizmoController>, 
     {
         initialRotationForSingleZone = ZoneManager.instance.selectedZones[0].transform.rotation;
         initialPositionForSingleZone = ZoneManager.instance.selectedZones[0].transform.position;
+        initialRotationsForMultipleZones.Clear();
+        initialPositionsForMultipleZones.Clear();
+        selectedZoneTransforms.Clear();
 
         foreach (var zone in ZoneManager.instance.selectedZones)
         {

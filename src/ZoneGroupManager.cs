@@ -36,7 +36,7 @@ public class ZoneGroupManager : SingletonMonoBehaviour<ZoneGroupManager>
         ZoneButtonGroup zoneButtonGroup = newZoneButtonGroup.GetComponentInChildren<ZoneButtonGroup>();
         zoneButtonGroup.groupID = zoneButtonGroups.Count;
         newZoneButtonGroup.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 1f);
-        zoneButtonGroupDic.Add(zoneButtonGroup.groupID, zoneButtonGroup);
+        zoneButtonGroupDic[zoneButtonGroup.groupID] = zoneButtonGroup;
         zoneButtonGroups.Add(zoneButtonGroup);
 
         return zoneButtonGroup;
@@ -49,7 +49,7 @@ public class ZoneGroupManager : SingletonMonoBehaviour<ZoneGroupManager>
         ZoneButtonGroup zoneButtonGroup = newZoneButtonGroup.GetComponentInChildren<ZoneButtonGroup>();
         zoneButtonGroup.groupID = groupID;
         newZoneButtonGroup.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 1f);
-        zoneButtonGroupDic.Add(groupID, zoneButtonGroup);
+        zoneButtonGroupDic[groupID] = zoneButtonGroup;
         zoneButtonGroups.Add(zoneButtonGroup);
     }
 

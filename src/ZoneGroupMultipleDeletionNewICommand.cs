@@ -3,6 +3,7 @@
  * Undo restores each group in array order.
  */
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class ZoneGroupMultipleDeletionNewICommand : NewICommand
@@ -38,15 +39,16 @@ public class ZoneGroupMultipleDeletionNewICommand : NewICommand
     {
         if (deletedGroup.zones.Count > 0)
         {
-            // Unlike the single-group command, this iterates zones directly, deletes each with
-            // Delete, and leaves zoneButtonGroupDic untouched.
-            foreach (var item in deletedGroup.zones)
+            // As in the single-group command: a copy is walked and the zones stay listed in the
+            // group, so Restore brings them back with it.
+            foreach (var item in deletedGroup.zones.ToList())
             {
-                item.Delete();
+                item.DeleteWithoutCommand();
             }
         }
         deletedGroup.Deselect();
         SingletonMonoBehaviour<ZoneGroupManager>.instance.zoneButtonGroups.Remove(deletedGroup);
+        SingletonMonoBehaviour<ZoneGroupManager>.instance.zoneButtonGroupDic.Remove(deletedGroup.groupID);
         deletedGroup.UpdateGroupHeight();
         // Only deactivates the parent object, so the same group instance is still there for
         // Restore.

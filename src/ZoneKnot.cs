@@ -182,7 +182,7 @@ public class ZoneKnot : MonoBehaviour, ISelectable, IDeletable, IScaleableKnot
             ZoneKnotManager.instance.DeselectKnot(this);
 
         AddAndShift(assignedZone.zoneKnots, knotID, this);
-        assignedZone.zoneSplineContainer.Spline.Insert(knotID, transform.position, TangentMode.Continuous);
+        assignedZone.zoneSplineContainer.Spline.Insert(knotID, transform.localPosition, TangentMode.Continuous);
         assignedZone.UpdateZoneSpline();
 
         if (assignedZone.zoneSplineContainer.Spline.Closed) assignedZone.zoneMesh.UpdateMesh();

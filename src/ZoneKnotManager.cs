@@ -130,13 +130,13 @@ public class ZoneKnotManager : SingletonMonoBehaviour<ZoneKnotManager>
     }
 
     [CanBeNull]
-    public ZoneKnot AddKnotToZoneForPredefinedCreation(Vector3 position, Zone zone, bool createWithPlusButton)
+    public ZoneKnot AddKnotToZoneForPredefinedCreation(Vector3 position, Zone zone, bool createWithPlusButton = false)
     {
         //İstenen positionda bir knot yaratır ve belirtilen zone'a assign eder.
         Vector3 touchWorldPosition = Camera.main.ScreenToWorldPoint(position);
         GameObject created;
         
-        if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit, (int)zone.zoneMask))
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit, Mathf.Infinity, zone.zoneMask))
         {
             int knotID;
             
@@ -175,7 +175,7 @@ public class ZoneKnotManager : SingletonMonoBehaviour<ZoneKnotManager>
         Vector3 touchWorldPosition = Camera.main.ScreenToWorldPoint(position);
         GameObject created;
 
-        if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit,(int)zone.zoneMask))
+        if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit, Mathf.Infinity, zone.zoneMask))
         {
             int knotID;
 

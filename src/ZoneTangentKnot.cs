@@ -17,7 +17,7 @@ public class ZoneTangentKnot : MonoBehaviour, ISelectable
     public LineRenderer lineRenderer;
     public MeshRenderer meshRenderer;
 
-    public bool isSelected { get; }
+    public bool isSelected { get; private set; }
     public float minScale { get; set; }
     public float maxScale { get; set; }
     public UnityEngine.Events.UnityAction onSelect { get; set; }
@@ -55,6 +55,7 @@ public class ZoneTangentKnot : MonoBehaviour, ISelectable
         
         SingletonMonoBehaviour<ZoneKnotTangentGizmoController>.instance.selectedZoneTangentKnot = this;
         SingletonMonoBehaviour<GizmoControllerManager>.instance.DisableAllGizmos();
+        isSelected = true;
         SetKnotColor(pressedColor);
         
         SingletonMonoBehaviour<ZoneKnotTangentGizmoController>.instance.OnTangentSelected();
@@ -63,6 +64,7 @@ public class ZoneTangentKnot : MonoBehaviour, ISelectable
 
     public void DeSelect()
     {
+        isSelected = false;
         SingletonMonoBehaviour<ZoneKnotTangentGizmoController>.instance.selectedZoneTangentKnot = null;
 
         SingletonMonoBehaviour<ZoneKnotTangentGizmoController>.instance.OnTangentDeselected();

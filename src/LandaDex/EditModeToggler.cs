@@ -58,7 +58,7 @@ namespace LandaDex
             Debug.LogError("Interactable: " + NewUIController.instance.photoModeButton.interactable.ToString());
             DisableEditModeInputsChildObject();
             ObjectSelectionCommander.instance.DeselectAllObjects();
-            CommandManager.Instance.ResetCommands();
+            NewCommandManager.instance.ResetCommands();
             OnEditModeChanged.Invoke(isInEditMode);
         }
 

@@ -13,7 +13,7 @@ namespace LandaDex
 
         public void OnUndoPressed()
         {
-            CommandManager.Instance.UndoCommand();
+            NewCommandManager.instance.Undo();
         }
 
         public void OnSpawnButtonPressed()

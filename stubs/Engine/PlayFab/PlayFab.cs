@@ -92,6 +92,13 @@ namespace PlayFab
                 () => PlayFabStandInService.Login(request));
         }
 
+        public static void SendAccountRecoveryEmail(SendAccountRecoveryEmailRequest request, Action<SendAccountRecoveryEmailResult> resultCallback,
+            Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
+        {
+            PlayFabStandInService.Call("/Client/SendAccountRecoveryEmail", customData, resultCallback, errorCallback,
+                () => PlayFabStandInService.Recover(request));
+        }
+
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback,
             Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
@@ -287,6 +294,16 @@ namespace PlayFab
             return new LoginResult { PlayFabId = account.PlayFabId, SessionTicket = NewId(16), LastLoginTime = DateTime.UtcNow };
         }
 
+        // No mail leaves this machine: an account with that address is all the stand-in checks.
+        internal static SendAccountRecoveryEmailResult Recover(SendAccountRecoveryEmailRequest request)
+        {
+            if (!Load().Accounts.Any(a => Same(a.Email, request.Email)))
+            {
+                throw new PlayFabServiceException(PlayFabErrorCode.AccountNotFound, "User not found");
+            }
+            return new SendAccountRecoveryEmailResult();
+        }
+
         private static Account Owner(Store store, string playFabId = null)
         {
             if (Current == null)
@@ -385,6 +402,17 @@ namespace PlayFab.ClientModels
         public string SessionTicket;
         public bool NewlyCreated;
         public DateTime? LastLoginTime;
+    }
+
+    public class SendAccountRecoveryEmailRequest
+    {
+        public string Email;
+        public string EmailTemplateId;
+        public string TitleId;
+    }
+
+    public class SendAccountRecoveryEmailResult : PlayFabResultCommon
+    {
     }
 
     public class UpdateUserDataRequest

@@ -1,0 +1,7 @@
+// A registration form field that RegistrationValidation checks before registering and clears afterwards.
+public interface IValidatables
+{
+    bool isValid { get; set; }
+    bool IsValid();
+    void ResetValidatable();
+}

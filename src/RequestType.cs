@@ -1,0 +1,6 @@
+// The HTTP method an ApiRequestSender uses.
+public enum RequestType
+{
+    Get,
+    Post
+}

@@ -1,0 +1,4 @@
+// UserManager imports this class with `using static`; no member of it is used anywhere.
+public static class SaveUserProjectStats
+{
+}

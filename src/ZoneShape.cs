@@ -1,0 +1,8 @@
+// The shapes PredefinedZoneCreator builds from an area.
+public enum ZoneShape
+{
+    Triangle,
+    Square,
+    Polygon,
+    Circle
+}
