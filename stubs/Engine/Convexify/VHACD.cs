@@ -2,8 +2,7 @@
 // (vertices joined by position) and returns the convex hull of each part (incremental 3D hull; a flat part gets a
 // two-sided polygon), at most MaxConvexHulls of them (the smallest parts share the last hull); it does not carve
 // concave parts further or reduce hull vertices. GenerateColliders adds one convex MeshCollider per hull.
-// src spells the namespace three ways: ConvexifyTest uses Convexify.VHACD (the types are here); ProductApi imports
-// Doji.AI.Convexify and ZoneButtonAndGroupManager Doji.Convexify without using a type from them.
+// Namespace Convexify, the one spelling src uses (ConvexifyTest names Convexify.VHACD).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -285,21 +284,5 @@ namespace Convexify
             public static double Dot(Vec a, Vec b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
             public static Vec Cross(Vec a, Vec b) => new Vec(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         }
-    }
-}
-
-namespace Doji.AI.Convexify
-{
-    // src imports this namespace (ProductApi.cs) without using a type from it; a type makes the namespace exist.
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Doji.Convexify
-{
-    // src imports this namespace (ZoneButtonAndGroupManager.cs) without using a type from it.
-    internal static class NamespaceMarker
-    {
     }
 }
