@@ -20,7 +20,9 @@ public static class Program
     {
         var cameraObject = new GameObject("Main Camera");
         cameraObject.tag = "MainCamera";
-        cameraObject.AddComponent<Camera>();
+        // The scene's camera looks straight down on the origin (the pose CADCameraController's Home gives in 2D).
+        cameraObject.transform.SetPositionAndRotation(new Vector3(0f, 50f, 0f), Quaternion.Euler(90f, 0f, 0f));
+        cameraObject.AddComponent<Camera>().orthographicSize = 20f;
         cameraObject.AddComponent<CADCameraController>();
 
         GameObject.CreatePrimitive(PrimitiveType.Sphere).name = "Sphere";

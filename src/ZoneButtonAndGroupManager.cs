@@ -48,11 +48,6 @@ public class ZoneButtonAndGroupManager : SingletonMonoBehaviour<ZoneButtonAndGro
                     }
                 }
             }
-            else
-            {
-                Debug.LogError("There is no closest button in list!");
-                return null;
-            }
         }
         return closestGameObject;
     }

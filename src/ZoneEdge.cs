@@ -231,7 +231,8 @@ public class ZoneEdge : MonoBehaviour, ISelectable , IScaleableKnot
     
     public void CheckActiveness()
     {
-        if (leftKnot.tangentOut.isChanged || rightKnot.tangentIn.isChanged)
+        // The curve between the two knots is bent by the left knot's In handle and the right knot's Out handle.
+        if (leftKnot.tangentIn.isChanged || rightKnot.tangentOut.isChanged)
         {
             shouldHideEdge = true;
             gameObject.SetActive(false);

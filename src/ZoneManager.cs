@@ -80,9 +80,10 @@ public class ZoneManager : SingletonMonoBehaviour<ZoneManager>
     {
         GameObject zoneObject = new GameObject("Zone");
         SplineContainer container = zoneObject.AddComponent<SplineContainer>();
-        zoneObject.AddComponent<SplineExtrude>().Container = container;
+        // The outline tube's mesh and renderer (SplineExtrude requires them: added first, so it finds them).
         zoneObject.AddComponent<MeshFilter>();
         zoneObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
+        zoneObject.AddComponent<SplineExtrude>().Container = container;
 
         GameObject boundObject = new GameObject("ZoneBound");
         boundObject.tag = "ZoneBound";
@@ -95,6 +96,10 @@ public class ZoneManager : SingletonMonoBehaviour<ZoneManager>
         Zone zone = zoneObject.AddComponent<Zone>();
         zone.zoneMask = zoneMask;
         zone.zoneMeshBound = meshBound;
+        // The outline follows the zoom while the zone is selected.
+        ZoneSplineScaleableObject scaleable = zoneObject.AddComponent<ZoneSplineScaleableObject>();
+        scaleable.extruder = zone.GetComponent<SplineExtrude>();
+        scaleable.zone = zone;
         return zone;
     }
     #endregion

@@ -28,8 +28,14 @@ public static class Harness
     }
 
     /// <summary>A fresh start: empty persistent data folder, the start's scene, the player's first frame.</summary>
+    static bool s_started;
+
     public static string Start(bool server = true, string data = null)
     {
+        // Let the previous test's requests and model loads finish, so none lands in this one.
+        if (s_started)
+            Capture(() => Player.Execute("wait 0.5"));
+        s_started = true;
         Player.Reset();
         Environment.SetEnvironmentVariable("STANDIN_SERVER", server ? Server : null);
         data ??= Path.Combine(Path.GetTempPath(), "standin-tests", Guid.NewGuid().ToString("N"));

@@ -91,6 +91,8 @@ namespace UIOverhaul.AIRender
             SyncTheme(AppShell.Instance.CurrentTheme);
             AppShell.Instance.OnThemeChanged += SyncTheme;
             NetworkStatusManager.Instance.OnNetworkStatusChanged += OnNetworkStatusChanged;
+            // The event fires only on changes, so the buttons start from the current state.
+            OnNetworkStatusChanged(NetworkStatusManager.Instance.IsOnline);
 
             // The panel starts hidden; only Show makes it visible.
             _root.style.display = DisplayStyle.None;

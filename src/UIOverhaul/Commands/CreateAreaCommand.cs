@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UIOverhaul.GroundArea;
+using UIOverhaul.Layers;
 using UnityEngine;
 
 namespace UIOverhaul.Commands
@@ -33,7 +34,12 @@ namespace UIOverhaul.Commands
             if (_area == null)
                 _area = _manager.CreateArea(_vertices, _material, _name, _isOpen, customMaterialId: _customMaterialId);
             else
+            {
                 _area.gameObject.SetActive(true); // Redo.
+                // Undo's OnDisable took the area out of the layer tree; put it back.
+                if (LayerManager.Instance.FindAreaNode(_area) == null)
+                    LayerManager.Instance.AssignAreaToLayer(_area);
+            }
         }
 
         public void Undo()

@@ -7,10 +7,10 @@ using UnityEngine;
 namespace UIOverhaul.Commands
 {
     /// <summary>
-    /// Deletes a ground area, remembering its vertices and material so that
-    /// undo can recreate it. Edge-handle flags (open areas / ground-level
-    /// bezier points) and layer-tree placement are captured and restored
-    /// around the underlying recreate call.
+    /// Deletes a ground area, remembering its vertices, material, border, curves
+    /// and DWG link so that undo can recreate it. Edge-handle flags (open areas /
+    /// ground-level bezier points), visibility and layer-tree placement are
+    /// captured and restored around the underlying recreate call.
     /// </summary>
     public class DeleteAreaCommand : ICommand
     {
@@ -21,6 +21,10 @@ namespace UIOverhaul.Commands
         private readonly string _name;
         private readonly bool _isOpen;
         private readonly bool _supportsEdgeHandles;
+        private readonly bool _hasBorder;
+        private readonly string _dwgShapeId;
+        private readonly List<GroundArea.GroundArea.BezierAnchor> _anchors;
+        private readonly bool _visibleSelf = true;
         private readonly LayerTreeItem _originalParent;
         private readonly int _originalSiblingIndex;
 
@@ -36,10 +40,14 @@ namespace UIOverhaul.Commands
             _name = area.AreaName;
             _isOpen = area.IsOpen;
             _supportsEdgeHandles = area.SupportsEdgeHandles;
+            _hasBorder = area.HasBorder;
+            _dwgShapeId = area.DwgShapeId;
+            _anchors = area.IsBezier ? new List<GroundArea.GroundArea.BezierAnchor>(area.BezierAnchorsList) : null;
 
             var node = LayerManager.Instance.FindAreaNode(area);
             if (node != null)
             {
+                _visibleSelf = node.IsVisibleSelf;
                 _originalParent = node.Parent;
                 _originalSiblingIndex = _originalParent != null
                     ? _originalParent.Children.IndexOf(node)
@@ -74,10 +82,21 @@ namespace UIOverhaul.Commands
             _area = _manager.CreateArea(_vertices, _material, _name, _isOpen, skipLayerAssign: true,
                 customMaterialId: _customMaterialId);
             if (_area != null)
+            {
                 _area.SupportsEdgeHandles = _supportsEdgeHandles;
+                _area.HasBorder = _hasBorder;
+                _area.DwgShapeId = _dwgShapeId;
+                if (_anchors != null) _area.SetBezierAnchors(_anchors);
+            }
             var parent = _originalParent;
             if (parent != null && !LayerManager.Instance.IsInTree(parent)) parent = null;
-            LayerManager.Instance.AssignAreaToLayer(_area, parent, _originalSiblingIndex);
+            var restored = LayerManager.Instance.AssignAreaToLayer(_area, parent, _originalSiblingIndex);
+            // Hidden again if it or its layer was hidden (and its row's eye says so).
+            if (restored != null)
+            {
+                LayerManager.Instance.SetVisibility(restored, _visibleSelf);
+                LayerManager.Instance.NotifyTreeChanged();
+            }
         }
     }
 }

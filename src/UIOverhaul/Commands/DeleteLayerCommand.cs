@@ -7,8 +7,8 @@ using UnityEngine;
 namespace UIOverhaul.Commands
 {
     /// <summary>
-    /// Deletes a layer; snapshots the whole subtree's areas (vertices,
-    /// material, edge-handle flags) so deleting a layer with content is
+    /// Deletes a layer; snapshots the whole subtree's areas (vertices, material,
+    /// border, curves, DWG link, edge-handle flags) so deleting a layer with content is
     /// undoable. Restores the original layer node and tree placement on undo.
     /// </summary>
     public class DeleteLayerCommand : ICommand
@@ -36,6 +36,9 @@ namespace UIOverhaul.Commands
             public string Name;
             public bool IsOpen;
             public bool SupportsEdgeHandles;
+            public bool HasBorder;
+            public string DwgShapeId;
+            public List<GroundArea.GroundArea.BezierAnchor> Anchors;
         }
 
         public void Execute()
@@ -62,12 +65,19 @@ namespace UIOverhaul.Commands
                 var area = _areaManager.CreateArea(snap.Vertices, snap.Material, snap.Name, snap.IsOpen,
                     skipLayerAssign: true, customMaterialId: snap.CustomMaterialId);
                 if (area != null)
+                {
                     area.SupportsEdgeHandles = snap.SupportsEdgeHandles;
+                    area.HasBorder = snap.HasBorder;
+                    area.DwgShapeId = snap.DwgShapeId;
+                    if (snap.Anchors != null) area.SetBezierAnchors(snap.Anchors);
+                }
                 snap.Node.AreaRef = area;
                 snap.Node.SceneObject = area != null ? area.gameObject : null;
             }
 
             LayerManager.Instance.MoveItem(_layer, _previousParent, _previousIndex);
+            // The recreated areas take the subtree's hidden rows into account again.
+            LayerManager.Instance.SetVisibility(_layer, _layer.IsVisibleSelf);
         }
 
         private static void CollectAreaSnapshots(LayerTreeItem item, List<AreaSnapshot> output)
@@ -83,7 +93,10 @@ namespace UIOverhaul.Commands
                     CustomMaterialId = area.CustomMaterialId,
                     Name = area.AreaName,
                     IsOpen = area.IsOpen,
-                    SupportsEdgeHandles = area.SupportsEdgeHandles
+                    SupportsEdgeHandles = area.SupportsEdgeHandles,
+                    HasBorder = area.HasBorder,
+                    DwgShapeId = area.DwgShapeId,
+                    Anchors = area.IsBezier ? new List<GroundArea.GroundArea.BezierAnchor>(area.BezierAnchorsList) : null
                 });
             }
             foreach (var child in item.Children)

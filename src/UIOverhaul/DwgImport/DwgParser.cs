@@ -382,7 +382,8 @@ namespace UIOverhaul.DwgImport
         /// we tessellate each child shape using the same ExtractShape path and
         /// apply the INSERT's scale + rotation + translation.
         /// </summary>
-        private static void ResolveInsert(Insert insert, DwgData data, int depth = 0)
+        private static void ResolveInsert(Insert insert, DwgData data, int depth = 0,
+            Func<Vector2, Vector2> toParent = null)
         {
             if (depth > 10) return;
 
@@ -402,7 +403,8 @@ namespace UIOverhaul.DwgImport
             {
                 if (childEntity is Insert nested)
                 {
-                    ResolveInsert(nested, data, depth + 1);
+                    // A nested block's points also go through this insert's transform (and its parents').
+                    ResolveInsert(nested, data, depth + 1, Place);
                     continue;
                 }
 
@@ -411,15 +413,7 @@ namespace UIOverhaul.DwgImport
 
                 for (int i = 0; i < childShape.Points.Count; i++)
                 {
-                    Vector2 p = childShape.Points[i];
-
-                    float scaledX = p.x * sx;
-                    float scaledY = p.y * sy;
-
-                    float rotX = scaledX * cos - scaledY * sin;
-                    float rotY = scaledX * sin + scaledY * cos;
-
-                    childShape.Points[i] = new Vector2(rotX + tx, rotY + ty);
+                    childShape.Points[i] = Place(childShape.Points[i]);
                 }
 
                 childShape.LayerName = childEntity.Layer?.Name ?? layerName;
@@ -428,6 +422,18 @@ namespace UIOverhaul.DwgImport
 
                 data.Shapes.Add(childShape);
                 UpdateBounds(data, childShape.Points);
+            }
+
+            Vector2 Place(Vector2 p)
+            {
+                float scaledX = p.x * sx;
+                float scaledY = p.y * sy;
+
+                float rotX = scaledX * cos - scaledY * sin;
+                float rotY = scaledX * sin + scaledY * cos;
+
+                Vector2 placed = new Vector2(rotX + tx, rotY + ty);
+                return toParent != null ? toParent(placed) : placed;
             }
         }
 

@@ -350,6 +350,14 @@ namespace UIOverhaul.GroundArea
             {
                 _vertices[i] += delta;
             }
+            // Bezier handles travel with their anchors, as in SetVertex.
+            for (int i = 0; _bezierAnchors != null && i < _bezierAnchors.Count; i++)
+            {
+                var a = _bezierAnchors[i];
+                a.InHandle += delta;
+                a.OutHandle += delta;
+                _bezierAnchors[i] = a;
+            }
             _samplesDirty = true;
             RebuildVisuals();
             GroundAreaManager.Instance?.NotifyAreaModified();

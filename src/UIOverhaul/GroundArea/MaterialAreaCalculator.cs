@@ -83,7 +83,7 @@ namespace UIOverhaul.GroundArea
 
             // Walking the fixed material list instead of the dictionaries gives a stable order.
             // Materials with no areas are skipped, so Materials can be shorter than that list.
-            foreach (var kind in GroundMaterialDefs.All)
+            foreach (GroundMaterialType kind in System.Enum.GetValues(typeof(GroundMaterialType)))
             {
                 if (!counts.TryGetValue(kind, out int cnt))
                     continue;
@@ -114,7 +114,7 @@ namespace UIOverhaul.GroundArea
                 if (a == null) continue;
                 // Hidden areas, open (unclosed) areas and areas with fewer than three points have
                 // no measurable surface, so they are left out.
-                if (!a.gameObject.activeInHierarchy) continue;
+                if (!a.gameObject.activeInHierarchy || !a.IsVisible) continue;
                 if (a.IsOpen) continue;
                 if (a.SampledPoints.Count < 3) continue;
                 filtered.Add(a);

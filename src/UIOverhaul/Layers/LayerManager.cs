@@ -377,6 +377,8 @@ namespace UIOverhaul.Layers
             _rootItems.Clear();
             if (items != null)
                 _rootItems.AddRange(items);
+            foreach (var root in _rootItems)
+                ApplyVisibilityRecursive(root);
             NotifyTreeChanged();
         }
 

@@ -436,6 +436,7 @@ namespace UIOverhaul.SaveLoad
             go.transform.eulerAngles = rotation;
             go.transform.localScale  = scale;
 
+            _lastLoaded = go.GetComponent<SceneObject>();
             if (model.safezoneFlipped)
                 ApplyFlipToLastLoaded(model.productCode);
 
@@ -453,6 +454,7 @@ namespace UIOverhaul.SaveLoad
                     go.transform.localScale  = scale;
                     SafezoneFileCache.Instance.EnsureSafezone(product);
                 }
+                _lastLoaded = go != null ? go.GetComponent<SceneObject>() : null;
                 onComplete?.Invoke();
             });
         }
@@ -534,16 +536,16 @@ namespace UIOverhaul.SaveLoad
             onComplete?.Invoke(true);
         }
 
+        // The model loaded last (not the first unflipped one with its code, which can be another copy).
+        private static SceneObject _lastLoaded;
+
         private static void ApplyFlipToLastLoaded(string productCode)
         {
-            foreach (var so in UnityEngine.Object.FindObjectsByType<SceneObject>(FindObjectsSortMode.None))
+            var so = _lastLoaded;
+            if (so != null && so.ProductCode == productCode
+                && !SafezoneManager.Instance.IsFlipped(so))
             {
-                if (so != null && so.ProductCode == productCode
-                    && !SafezoneManager.Instance.IsFlipped(so))
-                {
-                    SafezoneManager.Instance.FlipSafezone(so);
-                    break;
-                }
+                SafezoneManager.Instance.FlipSafezone(so);
             }
         }
 

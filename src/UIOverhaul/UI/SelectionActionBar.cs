@@ -463,7 +463,8 @@ namespace UIOverhaul.UI
                     go.transform.localScale = srcTransform.localScale;
 
                     var sceneObj = go.GetComponent<SceneObject>();
-                    if (sceneObj != null && wasFlipped)
+                    // Registering already applied the product's remembered flip.
+                    if (sceneObj != null && wasFlipped && !SafezoneManager.Instance.IsFlipped(sceneObj))
                         SafezoneManager.Instance.FlipSafezone(sceneObj);
                 });
             }

@@ -73,7 +73,41 @@ namespace UnityEngine
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        // The network here is the stand-in server: reachable while STANDIN_SERVER accepts a connection (checked at most once a second).
+        public static NetworkReachability internetReachability
+        {
+            get
+            {
+                double now = Time.realtimeSinceStartupAsDouble;
+                if (now - s_reachabilityCheckedAt >= 1.0 || now < s_reachabilityCheckedAt)
+                {
+                    s_reachabilityCheckedAt = now;
+                    s_reachability = ServerAcceptsConnection() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+                }
+                return s_reachability;
+            }
+        }
+
+        static double s_reachabilityCheckedAt = double.NegativeInfinity;
+        static NetworkReachability s_reachability;
+
+        static bool ServerAcceptsConnection()
+        {
+            string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
+            if (string.IsNullOrWhiteSpace(server) || !Uri.TryCreate(server.Contains("://") ? server.Trim() : "http://" + server.Trim(), UriKind.Absolute, out Uri uri))
+            {
+                return false;
+            }
+            try
+            {
+                using var client = new System.Net.Sockets.TcpClient();
+                return client.ConnectAsync(uri.Host, uri.Port).Wait(500) && client.Connected;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
 
         public static string version => "1.0";
 

@@ -82,7 +82,22 @@ namespace UnityEngine
             Component c;
             try
             {
-                c = (Component)Activator.CreateInstance(type, true);
+                if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                {
+                    c = (Component)Activator.CreateInstance(type, true);
+                }
+                else
+                {
+                    // A script with only constructors that take arguments (ParkEquipment): made without running one of
+                    // them, its own fields at their defaults; the engine's base part is constructed.
+                    c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                    Type engine = type.BaseType;
+                    while (engine.Assembly != typeof(Component).Assembly)
+                    {
+                        engine = engine.BaseType;
+                    }
+                    engine.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c, null);
+                }
             }
             catch (TargetInvocationException e)
             {
@@ -500,6 +515,7 @@ namespace UnityEngine
                 {
                     Time.s_inFixed = false;
                 }
+                Safe(PhysicsMessages.Step);
             }
         }
 

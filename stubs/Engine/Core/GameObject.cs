@@ -262,9 +262,10 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
+        // As Unity: the object itself is searched whether active or not; its children only when active (or includeInactive).
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            foreach (T t in EnumerateInChildren<T>(m_transform, includeInactive))
+            foreach (T t in EnumerateInChildren<T>(m_transform, includeInactive, true))
             {
                 return t;
             }
@@ -275,7 +276,7 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            foreach (Component c in EnumerateInChildren<Component>(m_transform, includeInactive))
+            foreach (Component c in EnumerateInChildren<Component>(m_transform, includeInactive, true))
             {
                 if (type.IsInstanceOfType(c))
                 {
@@ -310,9 +311,9 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        static IEnumerable<T> EnumerateInChildren<T>(Transform root, bool includeInactive)
+        static IEnumerable<T> EnumerateInChildren<T>(Transform root, bool includeInactive, bool searchSelf = false)
         {
-            if (!includeInactive && !root.m_gameObject.activeInHierarchy)
+            if (!includeInactive && !searchSelf && !root.m_gameObject.activeInHierarchy)
             {
                 yield break;
             }

@@ -21,6 +21,7 @@ namespace UnityEngine.StandIn
     {
         public static TextWriter Out = Console.Out;
         public static readonly List<Func<string, bool>> ClickHandlers = new List<Func<string, bool>>();
+        public static readonly List<Func<string, bool>> HoverHandlers = new List<Func<string, bool>>();  // `mouse X`: the pointer onto element X
         public static readonly List<Func<string, string, bool>> TypeHandlers = new List<Func<string, string, bool>>();
         public static readonly List<Action<TextWriter>> DumpHandlers = new List<Action<TextWriter>>();
 
@@ -312,6 +313,7 @@ namespace UnityEngine.StandIn
             try
             {
                 CoreLoop.Reset();
+                DomainReload.Reset();
                 SceneData.Reset();
                 Input.Reset();
                 Time.Reset();
@@ -447,7 +449,14 @@ namespace UnityEngine.StandIn
                     if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
                         || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
                     {
-                        return Fail("mouse: expected X Y");
+                        // `mouse X`: onto the displayed UI element named (or showing the text) X, as `click` finds it.
+                        string target = Unquote(rest);
+                        if (target.Length == 0 || !Dispatch(() => HoverHandlers.Exists(h => h(target))))
+                        {
+                            return Fail("mouse: expected X Y or a UI element");
+                        }
+                        Frames(1);
+                        return true;
                     }
                     Input.SetMousePosition(new Vector3(x, y, 0f));
                     Dispatch(() => MouseMoved?.Invoke());
@@ -642,7 +651,7 @@ namespace UnityEngine.StandIn
             return token;
         }
 
-        // `scene`: every active GameObject: path [components] world position, rotation (euler), scale.
+        // `scene`: every active GameObject: path [components, a disabled one marked (off)] world position, rotation (euler), scale.
         static void PrintScene()
         {
             var sb = new StringBuilder();
@@ -672,7 +681,8 @@ namespace UnityEngine.StandIn
             {
                 if (c.GetType() != typeof(Transform))
                 {
-                    names.Add(c.GetType().Name);
+                    bool off = c is Behaviour b ? !b.enabled : c is Renderer r ? !r.enabled : c is Collider k && !k.enabled;
+                    names.Add(off ? c.GetType().Name + " (off)" : c.GetType().Name);
                 }
             }
             sb.Append(path).Append(" [").Append(string.Join(", ", names)).Append("] pos=").Append(Vec(t.position))

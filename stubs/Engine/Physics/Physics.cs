@@ -19,7 +19,8 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => m_Collider;
-        public Transform transform => m_Collider != null ? m_Collider.transform : null;
+        // As Unity: the Transform of the Rigidbody the hit collider belongs to, else of the collider.
+        public Transform transform => m_Collider == null ? null : m_Collider.attachedRigidbody != null ? m_Collider.attachedRigidbody.transform : m_Collider.transform;
         public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
     }
 

@@ -147,6 +147,7 @@ namespace NewRuntimeHandle
                 }
                 var child = new GameObject("XYZ"[axis].ToString());
                 child.layer = gameObject.layer;
+                child.tag = gameObject.tag;
                 child.transform.SetParent(transform, false);
                 var box = child.AddComponent<BoxCollider>();
                 var along = Vector3.zero;

@@ -1,5 +1,5 @@
 // Stand-in for Unity's uGUI controls (UnityEngine.UI Selectable, Navigation, Button, Toggle, Slider, Scrollbar, ScrollRect) and layout components
-// (VerticalLayoutGroup, ContentSizeFitter: settings only, no layout pass): real state and events, driven by pointer events.
+// (VerticalLayoutGroup stacks its children; ContentSizeFitter: settings only): real state and events, driven by pointer events.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -667,10 +667,36 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
+        public float spacing { get; set; }
     }
 
+    // Stacks the active child rects from the top down, centred, each at its own height (Unity lays out before drawing).
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
+        private void LateUpdate()
+        {
+            float y = 0f;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                if (!(transform.GetChild(i) is RectTransform child) || !child.gameObject.activeSelf)
+                {
+                    continue;
+                }
+                var top = new Vector2(0.5f, 1f);
+                if (child.anchorMin != top || child.anchorMax != top)
+                {
+                    child.anchorMin = top;
+                    child.anchorMax = top;
+                }
+                float height = child.rect.height;
+                var place = new Vector2(0f, -y - height * (1f - child.pivot.y));
+                if (child.anchoredPosition != place)
+                {
+                    child.anchoredPosition = place;
+                }
+                y += height + spacing;
+            }
+        }
     }
 
     public class ContentSizeFitter : UIBehaviour

@@ -217,6 +217,14 @@ namespace UnityEngine.UIElements
             elementPanel?.MarkLayoutDirty();
         }
 
+        // The depth a row shows by its indent (`dump` prints it).
+        internal static int RowDepth(VisualElement row)
+        {
+            foreach (var c in row.physicalChildren)
+                if (c.ClassListContains(itemIndentUssClassName)) return (int)Math.Round(c.style.width.value.value / 15f);
+            return 0;
+        }
+
         public void RefreshItems()
         {
             if (m_RowContents.Count != m_Visible.Count)

@@ -156,9 +156,13 @@ namespace UnityEngine.UIElements
         }
     }
 
-    // A USS asset: Resources.Load gives one per .uss file; its rules are not applied (only inline styles take effect here).
+    // A USS asset: Resources.Load gives one per .uss file (its text); only its display and visibility rules apply (UssRules).
     public class StyleSheet : ScriptableObject
     {
+        [SerializeField] private string text;
+        private List<UssRule> m_Rules;
+
+        internal List<UssRule> rules => m_Rules ??= UssRules.Parse(text);
     }
 
     public class PanelSettings : ScriptableObject

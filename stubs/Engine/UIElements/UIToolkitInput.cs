@@ -16,6 +16,8 @@ namespace UnityEngine.UIElements
         private static readonly Dictionary<int, VisualElement> s_Captures = new Dictionary<int, VisualElement>();
         private static readonly VisualElement[] s_DownTargets = new VisualElement[3];
         private static VisualElement s_Hovered;
+        private static VisualElement s_PointedAt;   // the element `mouse X` put the pointer on, at s_PointedAtScreen
+        private static Vector2 s_PointedAtScreen;
         private static int s_PressedButtons;
         private static VisualElement s_LastClickTarget;
         private static float s_LastClickTime = -10f;
@@ -27,6 +29,7 @@ namespace UnityEngine.UIElements
             if (s_Installed) return;
             s_Installed = true;
             Player.ClickHandlers.Add(Click);
+            Player.HoverHandlers.Add(Hover);
             Player.TypeHandlers.Add(Type);
             Player.DumpHandlers.Add(Dump);
             Player.KeyChanged += OnKey;
@@ -54,6 +57,12 @@ namespace UnityEngine.UIElements
                 {
                     Debug.LogException(e);
                 }
+            }
+            // A hovered element that is no longer displayed is no longer under the pointer (PointerLeave).
+            if (s_Hovered != null && (s_Hovered.elementPanel == null || !s_Hovered.elementPanel.isLive || !s_Hovered.IsDisplayed()))
+            {
+                var hit = PickAtScreen(MouseScreen, out _);
+                SetHovered(hit, PanelPosition(hit));
             }
         }
 
@@ -201,7 +210,9 @@ namespace UnityEngine.UIElements
         private static void OnMouseButton(int button, bool down)
         {
             if (button < 0 || button > 2) return;
-            var hit = PickAtScreen(MouseScreen, out _);
+            // After `mouse X` the pointer is on X until it moves, even where X has no size to pick (no layout engine).
+            bool onPointed = s_PointedAt != null && s_PointedAt.elementPanel != null && s_PointedAt.elementPanel.isLive && s_PointedAt.IsDisplayed() && MouseScreen == s_PointedAtScreen;
+            var hit = onPointed ? s_PointedAt : PickAtScreen(MouseScreen, out _);
             SetHovered(hit, PanelPosition(hit));
             if (down) PointerDown(hit, button, PanelPosition(hit));
             else PointerUp(hit, button, PanelPosition(GetCapturingElement(MouseId) ?? hit));
@@ -383,17 +394,36 @@ namespace UnityEngine.UIElements
 
         private static string LabelOf(VisualElement e) => (e as IStandInField)?.label;
 
-        private static VisualElement Find(string x)
+        // X is a name, text or label, or `.class`; a suffix `[N]` takes the N-th displayed match (from 1) instead of the first.
+        private static VisualElement Find(string x, Func<VisualElement, bool> accept = null)
         {
+            int nth = 1, open = x.LastIndexOf('[');
+            if (open > 0 && x.EndsWith("]") && int.TryParse(x.Substring(open + 1, x.Length - open - 2), out int n) && n > 0)
+            {
+                x = x.Substring(0, open);
+                nth = n;
+            }
+            string cls = x.Length > 1 && x[0] == '.' ? x.Substring(1) : null;
             foreach (var e in AllDisplayedElements())
-                if (e.name == x || TextOf(e) == x || LabelOf(e) == x) return e;
+                if ((e.name == x || TextOf(e) == x || LabelOf(e) == x || cls != null && e.ClassListContains(cls)) && (accept == null || accept(e)) && --nth == 0) return e;
             return null;
+        }
+
+        // A match the pointer can reach (it or an ancestor below the panel root picks), before one it cannot (a tooltip's text).
+        private static VisualElement FindPointable(string x) => Find(x, Pointable) ?? Find(x);
+
+        private static bool Pointable(VisualElement e)
+        {
+            var root = e.elementPanel?.visualTree;
+            for (var p = e; p != null && p != root; p = p.hierarchy.parent)
+                if (p.pickingMode == PickingMode.Position) return true;
+            return false;
         }
 
         // `click X`: pointer over the element, then down, up and click through its callbacks, as a mouse would.
         private static bool Click(string x)
         {
-            var found = Find(x);
+            var found = FindPointable(x);
             if (found == null) return false;
             if (!found.enabledInHierarchy)
             {
@@ -426,7 +456,23 @@ namespace UnityEngine.UIElements
             return true;
         }
 
-        // `type X TEXT`: focus field X (name or label) and enter TEXT with its key and change events.
+        // `mouse X`: the pointer moves onto element X (the centre of its bounds) and hovers it, as a mouse would.
+        private static bool Hover(string x)
+        {
+            var target = FindPointable(x);
+            if (target == null) return false;
+            while (target.hierarchy.parent != null && target.pickingMode == PickingMode.Ignore) target = target.hierarchy.parent;
+            var pos = target.worldBound.center;
+            float s = target.elementPanel.scale;
+            Input.SetMousePosition(new Vector3(pos.x * s, Screen.height - pos.y * s, 0f));
+            s_PointedAt = target;
+            s_PointedAtScreen = MouseScreen;
+            SetHovered(target, pos);
+            EventDispatch.Dispatch(Pointer<PointerMoveEvent>(pos, -1), GetCapturingElement(MouseId) ?? target);
+            return true;
+        }
+
+        // `type X TEXT`: focus field X (name or label, else as `click` finds it) and enter TEXT with its key and change events.
         private static bool Type(string x, string text)
         {
             VisualElement field = null;
@@ -440,6 +486,7 @@ namespace UnityEngine.UIElements
                 }
             }
             if (field == null) field = FieldAfterCaption(x);
+            if (field == null && Find(x) is IStandInField found) field = (VisualElement)found;   // `.class`, `X[N]`
             if (field == null) return false;
             if (!field.enabledInHierarchy)
             {
@@ -484,7 +531,7 @@ namespace UnityEngine.UIElements
                         if (top.DisplayOf() == DisplayStyle.None || top.VisibilityOf() != Visibility.Visible) continue;
                         var doc = top.document;
                         string docName = doc != null && doc.gameObject != null ? doc.gameObject.name : top.name;
-                        w.WriteLine($"UIDocument \"{docName}\" (sortingOrder {F(p.sortingOrder)}{(doc != null && doc.sortingOrder != 0 ? "/" + F(doc.sortingOrder) : "")})");
+                        w.WriteLine($"UIDocument \"{docName}\" (sortingOrder {F(p.sortingOrder)}{(doc != null && doc.sortingOrder != 0 ? "/" + F(doc.sortingOrder) : "")}{(p.settings.scale != 1f ? ", scale " + F(p.settings.scale) : "")}){Classes(top)}");
                         foreach (var c in top.physicalChildren.ToArray()) DumpElement(w, c, 1);
                     }
                     else
@@ -499,6 +546,15 @@ namespace UnityEngine.UIElements
 
         private static string F(float f) => f.ToString(CultureInfo.InvariantCulture);
 
+        // The root's own classes (e.g. the theme), as ` .a .b`.
+        private static string Classes(VisualElement e)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (var c in e.classList)
+                if (!c.StartsWith("unity-", StringComparison.Ordinal)) sb.Append(" .").Append(c);
+            return sb.ToString();
+        }
+
         private static void DumpElement(TextWriter w, VisualElement e, int depth)
         {
             if (e.DisplayOf() == DisplayStyle.None || e.VisibilityOf() != Visibility.Visible) return;
@@ -512,6 +568,15 @@ namespace UnityEngine.UIElements
         }
 
         private static string Quote(string s) => "\"" + (s ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
+
+        // What the element shows as a picture: an Image's image or sprite, else its inline background image.
+        private static Texture ShownImage(VisualElement e)
+        {
+            if (e is Image img && img.image != null) return img.image;
+            if (e is Image spr && spr.sprite != null) return spr.sprite.texture;
+            var bg = e.inlineStyleIfAny?.backgroundImage.value ?? default;
+            return bg.texture != null ? bg.texture : bg.sprite != null ? bg.sprite.texture : null;
+        }
 
         private static string Describe(VisualElement e)
         {
@@ -539,8 +604,11 @@ namespace UnityEngine.UIElements
                     sb.Append(" = ").Append(quoted ? Quote(field.displayValue) : field.displayValue);
                     break;
             }
+            Texture shown = ShownImage(e);
+            if (shown != null) sb.Append(" [image ").Append(shown.width).Append('x').Append(shown.height).Append(']');
             if (!e.enabledSelf) sb.Append(" (disabled)");
             if (e.elementPanel != null && ReferenceEquals(e.elementPanel.focusController.focusedElement, e)) sb.Append(" (focused)");
+            if (e.ClassListContains(TreeView.itemUssClassName) && TreeView.RowDepth(e) > 0) sb.Append(" (depth ").Append(TreeView.RowDepth(e)).Append(')');
             if (e.ClassListContains(TreeView.itemSelectedVariantUssClassName)) sb.Append(" [selected]");
             if (e.ClassListContains("unity-base-dropdown__item--checked")) sb.Append(" [checked]");
             return sb.ToString();

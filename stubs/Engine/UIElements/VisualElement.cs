@@ -159,9 +159,14 @@ namespace UnityEngine.UIElements
         {
             if (string.IsNullOrEmpty(className) || m_Classes.Contains(className)) return;
             m_Classes.Add(className);
+            m_Panel?.MarkLayoutDirty();
         }
 
-        public void RemoveFromClassList(string className) => m_Classes.Remove(className);
+        // A class change may change what USS rules display (GeometryChangedEvent on the next layout pass).
+        public void RemoveFromClassList(string className)
+        {
+            if (m_Classes.Remove(className)) m_Panel?.MarkLayoutDirty();
+        }
 
         public void ToggleInClassList(string className)
         {
@@ -184,6 +189,8 @@ namespace UnityEngine.UIElements
         public IStyle style => m_Style ??= new InlineStyle(this);
         public IResolvedStyle resolvedStyle => m_Resolved ??= new ResolvedStyle(this);
         public VisualElementStyleSheetSet styleSheets => m_StyleSheets ??= new VisualElementStyleSheetSet();
+        internal VisualElementStyleSheetSet styleSheetsIfAny => m_StyleSheets;
+        internal IStyle inlineStyleIfAny => m_Style;
 
         public bool visible
         {
@@ -191,23 +198,32 @@ namespace UnityEngine.UIElements
             set => style.visibility = value ? Visibility.Visible : Visibility.Hidden;
         }
 
+        // Inline display, else the USS rules that apply (UssRules), else Flex.
         internal DisplayStyle DisplayOf()
         {
-            if (m_Style == null) return DisplayStyle.Flex;
-            var d = m_Style.display;
-            if (d.keyword == StyleKeyword.None) return DisplayStyle.None;
-            return d.keyword == StyleKeyword.Undefined ? d.value : DisplayStyle.Flex;
+            if (m_Style != null)
+            {
+                var d = m_Style.display;
+                if (d.keyword == StyleKeyword.None) return DisplayStyle.None;
+                if (d.keyword == StyleKeyword.Undefined) return d.value;
+                if (d.keyword != StyleKeyword.Null) return DisplayStyle.Flex;
+            }
+            return UssRules.Resolve(this, r => r.display) ?? DisplayStyle.Flex;
         }
 
-        // visibility is inherited: the nearest element that sets it decides.
+        // visibility is inherited: the nearest element that sets it (inline, else by USS) decides.
         internal Visibility VisibilityOf()
         {
             for (var e = this; e != null; e = e.m_Parent)
             {
-                if (e.m_Style == null) continue;
-                var v = e.m_Style.visibility;
-                if (v.keyword == StyleKeyword.Undefined) return v.value;
-                if (v.keyword == StyleKeyword.None) return Visibility.Hidden;
+                if (e.m_Style != null)
+                {
+                    var v = e.m_Style.visibility;
+                    if (v.keyword == StyleKeyword.Undefined) return v.value;
+                    if (v.keyword == StyleKeyword.None) return Visibility.Hidden;
+                }
+                var uss = UssRules.Resolve(e, r => r.visibility);
+                if (uss != null) return uss.Value;
             }
             return Visibility.Visible;
         }

@@ -118,9 +118,9 @@ namespace UIOverhaul.UI.Shell
 
             // Update dropdown without firing change callback
             int matIdx = System.Array.IndexOf(GroundMaterialDefs.All, area.MaterialType);
-            if (matIdx >= 0)
-                _materialDropdown.SetValueWithoutNotify(
-                    GroundMaterialDefs.DisplayName(GroundMaterialDefs.All[matIdx]));
+            // A custom texture is not one of the choices: show its type ("Custom"), not the last area's.
+            _materialDropdown.SetValueWithoutNotify(GroundMaterialDefs.DisplayName(
+                matIdx >= 0 ? GroundMaterialDefs.All[matIdx] : area.MaterialType));
             UpdateBorderToggleVisual();
         }
 

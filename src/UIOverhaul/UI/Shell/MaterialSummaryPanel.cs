@@ -48,6 +48,7 @@ namespace UIOverhaul.UI.Shell
             GroundAreaManager.Instance.OnSelectionChanged += ScheduleRefresh;
             GroundAreaManager.Instance.OnAreaModified += ScheduleRefresh;
             LayerManager.Instance.OnTreeChanged += ScheduleRefresh;
+            LayerManager.Instance.OnLayerVisibilityChanged += _ => ScheduleRefresh();
             UnitsManager.Instance.OnUnitsChanged += _ => ScheduleRefresh();
             Refresh();
         }

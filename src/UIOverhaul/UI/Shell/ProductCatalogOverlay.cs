@@ -715,8 +715,8 @@ namespace UIOverhaul.UI.Shell
                     _capacityValueLabel,
                     (min, max) =>
                     {
-                        _state.MinCapacity = min;
-                        _state.MaxCapacity = max;
+                        _state.MinCapacity = (int)min;
+                        _state.MaxCapacity = (int)max;
                         UpdateActiveCount();
                     },
                     v => $"{(int)v}");
@@ -728,8 +728,8 @@ namespace UIOverhaul.UI.Shell
                     _areaValueLabel,
                     (min, max) =>
                     {
-                        _state.MinArea = min;
-                        _state.MaxArea = max;
+                        _state.MinArea = (int)min;
+                        _state.MaxArea = (int)max;
                         UpdateActiveCount();
                     },
                     v => UnitsManager.FormatRawArea(v));
@@ -906,7 +906,7 @@ namespace UIOverhaul.UI.Shell
             string label,
             FilterRange range,
             Label valueLabel,
-            Action<int, int> onChange,
+            Action<float, float> onChange,
             Func<float, string> valueFormatter)
         {
             if (range == null) return null;
@@ -936,10 +936,9 @@ namespace UIOverhaul.UI.Shell
             slider.style.width = 220f;
             slider.RegisterValueChangedCallback(e =>
             {
-                int min = (int)e.newValue.x;
-                int max = (int)e.newValue.y;
                 valueLabel.text = $"{valueFormatter(e.newValue.x)} – {valueFormatter(e.newValue.y)}";
-                onChange(min, max);
+                // Drop height is in metres (float filter); capacity and area take whole numbers.
+                onChange(e.newValue.x, e.newValue.y);
                 RequestRefetchDebounced();
             });
             group.Add(slider);
@@ -1321,7 +1320,8 @@ namespace UIOverhaul.UI.Shell
                         model.transform.localScale = scale;
 
                         var newObj = model.GetComponent<SceneObject>();
-                        if (flipped && newObj != null)
+                        // Registering already applied the product's remembered flip.
+                        if (flipped && newObj != null && !SafezoneManager.Instance.IsFlipped(newObj))
                         {
                             SafezoneManager.Instance.FlipSafezone(newObj);
                         }
@@ -1397,6 +1397,9 @@ namespace UIOverhaul.UI.Shell
                 model =>
                 {
                     GlobalLoadingBar.Instance.Hide();
+                    // Recorded for undo, as the catalogue's product cards do.
+                    if (model != null)
+                        Commands.CommandManager.Instance.Execute(new Commands.AddModelCommand(model));
                 });
         }
 

@@ -174,7 +174,11 @@ namespace UIOverhaul.UI.Shell
             }
 
             _viewToggle.OnValueChanged += isOn =>
+            {
                 cam.SwitchMode(isOn ? CADViewMode.View3D : CADViewMode.View2D);
+                // SwitchMode ignores a click made mid-transition; the toggle shows the camera's mode.
+                _viewToggle.SetValueWithoutNotify(cam.CurrentMode == CADViewMode.View3D);
+            };
 
             cam.OnModeChanged += mode =>
                 _viewToggle.SetValueWithoutNotify(mode == CADViewMode.View3D);
