@@ -10,8 +10,8 @@ public class PasswordConfirmInputField : MonoBehaviour, IValidatables
 {
 
     private Color defaultOutlineColor;
-    public InputField passwordInputField;
-    public InputField passwordConfirmField;
+    public TMPro.TMP_InputField passwordInputField;
+    public TMPro.TMP_InputField passwordConfirmField;
     private Outline passwordConfirmFieldOutline;
     
     public TMPro.TMP_Text miniHintCompareText;

@@ -26,7 +26,6 @@ public class Reference : MonoBehaviour, IPointerDownHandler
         if (isSelected)
         {
             DeselectReference();
-            SingletonMonoBehaviour<ModelCatalogManager>.instance.DeselectSelectedReference();
             return;
         }
 
@@ -40,10 +39,12 @@ public class Reference : MonoBehaviour, IPointerDownHandler
         catalog.SelectReference(this);
     }
 
+    // As a catalogue tile's deselection does, the catalogue's selection is cleared too.
     public void DeselectReference()
     {
         isSelected = false;
         SetOutline(false);
+        SingletonMonoBehaviour<ModelCatalogManager>.instance.DeselectSelectedReference();
     }
 
     private void SetOutline(bool visible)

@@ -127,9 +127,11 @@ public class SelectionUIController : SingletonMonoBehaviour<SelectionUIControlle
         }
         else if (ZoneManager.instance.selectedZones.Count == 1)
         {
+            // The panel shows the zone still selected, not the one just deselected.
+            Zone remainingZone = ZoneManager.instance.selectedZones[0];
             multipleSelectedBackground.gameObject.SetActive(false);
-            selectedZoneNameText.text = selectedZone.zoneName;
-            selectedZoneAreaText.text = selectedZone.zoneMesh.area.ToString("F1") + " m2";
+            selectedZoneNameText.text = remainingZone.zoneName;
+            selectedZoneAreaText.text = remainingZone.zoneMesh.area.ToString("F1") + " m2";
         }
         else
         {

@@ -1,6 +1,7 @@
 // Stand-in for the web services the program calls: sign-in portal (/api/login, /api/v2/me), catalogue API
 // (/api/v2/products, /api/v2/filters), file storage (/storage/...: thumbnails, models, safety-area drawings),
-// feedback (/api/v2/feedback) and AI render (/api/v2/ai-render); the older app's services are in OldServices.cs. One app for every host: the program's
+// feedback (/api/v2/feedback) and AI render (/api/v2/ai-render); the older app's services are in OldServices.cs and
+// ProjectServices.cs (projects, PDF, mail, maps and geocoding). One app for every host: the program's
 // UnityWebRequest stand-in sends each request here with its path and query and the host it named in X-Original-Host.
 using System.Text.Json;
 using Microsoft.AspNetCore.Http.Features;
@@ -77,6 +78,7 @@ namespace StandInServer
             }));
             app.MapMethods("/storage/{**path}", new[] { "GET", "HEAD" }, (HttpContext ctx) => files.Serve(ctx));
             OldServices.Map(app, data);
+            ProjectServices.Map(app, data, state);
             app.MapFallback((HttpContext ctx) => Results.Json(
                 new { message = $"Not found: {ctx.Request.Method} {OriginalHost(ctx)}{ctx.Request.Path}" }, statusCode: 404));
             return app;

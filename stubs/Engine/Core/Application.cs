@@ -79,9 +79,11 @@ namespace UnityEngine
             get
             {
                 double now = Time.realtimeSinceStartupAsDouble;
-                if (now - s_reachabilityCheckedAt >= 1.0 || now < s_reachabilityCheckedAt)
+                string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
+                if (now - s_reachabilityCheckedAt >= 1.0 || now < s_reachabilityCheckedAt || server != s_reachabilityServer)
                 {
                     s_reachabilityCheckedAt = now;
+                    s_reachabilityServer = server;
                     s_reachability = ServerAcceptsConnection() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
                 }
                 return s_reachability;
@@ -90,6 +92,7 @@ namespace UnityEngine
 
         static double s_reachabilityCheckedAt = double.NegativeInfinity;
         static NetworkReachability s_reachability;
+        static string s_reachabilityServer;
 
         static bool ServerAcceptsConnection()
         {

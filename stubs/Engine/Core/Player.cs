@@ -313,7 +313,6 @@ namespace UnityEngine.StandIn
             try
             {
                 CoreLoop.Reset();
-                DomainReload.Reset();
                 SceneData.Reset();
                 Input.Reset();
                 Time.Reset();

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP on HttpClient in the background, completion
-// seen on the main thread at the start of a frame. With STANDIN_SERVER set, every request goes to that server (path and
-// query kept, the named host in X-Original-Host); without it only loopback hosts are reached.
+// seen on the main thread at the start of a frame. With STANDIN_SERVER set, every request to a host other than a loopback
+// one goes to that server (path and query kept, the named host in X-Original-Host); without it only loopback hosts are reached.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -236,7 +236,8 @@ namespace UnityEngine.Networking
             Uri target = named;
             string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
             bool redirected = false;
-            if (!string.IsNullOrWhiteSpace(server))
+            // A loopback host is this machine already (a local service such as the exporter): it is reached as named.
+            if (!string.IsNullOrWhiteSpace(server) && !named.IsLoopback)
             {
                 server = server.Trim();
                 if (!server.Contains("://")) server = "http://" + server;

@@ -1,6 +1,6 @@
 // Stand-in for NewRuntimeHandle's RuntimeTransformHandle (a runtime move/rotate/scale gizmo). It follows its target
-// and carries one box collider per axis (children "X", "Y", "Z"; for rotation a thin disc-sized box across the ring),
-// so raycasts find it. A left-button press on a part (the pointer ray against the arrow boxes, or passing within 10%
+// and carries one collider per axis (children "X", "Y", "Z": a box along each arrow; for rotation a flat ring of
+// radius 1, so the ring is hit and what lies inside it is not), so raycasts find it. A left-button press on a part (the pointer ray against the arrow boxes, or passing within 10%
 // of a rotation ring of radius 1; in LateUpdate after the scene's Update) starts a drag: the target moves along the axis, turns about it or scales along it with the pointer,
 // snapped by positionSnap / rotationSnap / scaleSnap, and startedDraggingHandle, isDraggingHandle (each frame) and
 // endedDraggingHandle fire. Nothing is drawn.
@@ -46,7 +46,7 @@ namespace NewRuntimeHandle
         public UnityEvent isDraggingHandle = new UnityEvent();
         public UnityEvent endedDraggingHandle = new UnityEvent();
 
-        private readonly List<(BoxCollider collider, int axis)> parts = new List<(BoxCollider, int)>();
+        private readonly List<(Collider collider, int axis)> parts = new List<(Collider, int)>();
         private HandleType builtType;
         private HandleAxes builtAxes;
         private bool built;
@@ -149,23 +149,49 @@ namespace NewRuntimeHandle
                 child.layer = gameObject.layer;
                 child.tag = gameObject.tag;
                 child.transform.SetParent(transform, false);
-                var box = child.AddComponent<BoxCollider>();
                 var along = Vector3.zero;
                 along[axis] = 1f;
                 if (type == HandleType.ROTATION)
                 {
-                    box.size = Vector3.one * 2.2f - along * 2.15f;
+                    parts.Add((Ring(child, axis), axis));
+                    continue;
                 }
-                else
-                {
-                    box.center = along * 0.55f;
-                    box.size = Vector3.one * 0.2f + along * 0.9f;
-                }
+                var box = child.AddComponent<BoxCollider>();
+                box.center = along * 0.55f;
+                box.size = Vector3.one * 0.2f + along * 0.9f;
                 parts.Add((box, axis));
             }
             builtType = type;
             builtAxes = axes;
             built = true;
+        }
+
+        // The rotation part's collider: a ring from radius 0.9 to 1.1 about the axis, 0.1 thick (its two faces).
+        private static MeshCollider Ring(GameObject part, int axis)
+        {
+            const int segments = 32;
+            var vertices = new Vector3[segments * 4];
+            var triangles = new int[segments * 12];
+            var along = Vector3.zero;
+            along[axis] = 0.05f;
+            for (var i = 0; i < segments * 2; i++)
+            {
+                var angle = (i % segments) * 2f * Mathf.PI / segments;
+                var direction = Vector3.zero;
+                direction[(axis + 1) % 3] = Mathf.Cos(angle);
+                direction[(axis + 2) % 3] = Mathf.Sin(angle);
+                var face = i < segments ? along : -along;
+                vertices[i * 2] = direction * 0.9f + face;
+                vertices[i * 2 + 1] = direction * 1.1f + face;
+                int first = i < segments ? 0 : segments * 2;
+                int a = i * 2, b = a + 1, c = first + (a + 2 - first) % (segments * 2), d = c + 1;
+                new[] { a, b, c, c, b, d }.CopyTo(triangles, i * 6);
+            }
+            var mesh = new Mesh { name = "RotationRing", vertices = vertices, triangles = triangles };
+            mesh.RecalculateBounds();
+            var collider = part.AddComponent<MeshCollider>();
+            collider.sharedMesh = mesh;
+            return collider;
         }
 
         private void TryBeginDrag(Ray ray)
