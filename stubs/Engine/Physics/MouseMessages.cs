@@ -1,6 +1,6 @@
 // Stand-in for Unity's mouse messages to colliders (OnMouseEnter / OnMouseOver / OnMouseExit): before each frame's
 // Update, the main camera's ray through the pointer picks the nearest collider its culling mask sees (not the Ignore
-// Raycast layer); the scripts on that collider's GameObject get the messages as the pointer enters, stays and leaves.
+// Raycast layer; triggers too, as with Unity's default Physics.queriesHitTriggers); the scripts on that collider's GameObject get the messages as the pointer enters, stays and leaves.
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -27,7 +27,7 @@ namespace UnityEngine
             GameObject over = null;
             if (camera != null && camera.isActiveAndEnabled
                 && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, camera.farClipPlane,
-                    camera.cullingMask & Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+                    camera.cullingMask & Physics.DefaultRaycastLayers, QueryTriggerInteraction.Collide))
             {
                 over = hit.collider.gameObject;
             }
