@@ -1272,13 +1272,13 @@ namespace UIOverhaul.UI.Shell
             Vector3 rot = target.transform.eulerAngles;
             Vector3 scale = target.transform.localScale;
 
-            SafezoneFileCache.Instance.EnsureSafezone(product, null);
+            Action<string> load = AfterSafezone(product, LoadAndReplace);
 
             ModelFileCache fileCache = ModelFileCache.Instance;
             string localPath = fileCache.GetLocalPath(product.code);
             if (!string.IsNullOrEmpty(localPath))
             {
-                LoadAndReplace(localPath);
+                load(localPath);
                 return;
             }
 
@@ -1295,7 +1295,7 @@ namespace UIOverhaul.UI.Shell
                         return;
                     }
 
-                    LoadAndReplace(path);
+                    load(path);
                 });
 
             void LoadAndReplace(string modelPath)
@@ -1354,13 +1354,13 @@ namespace UIOverhaul.UI.Shell
 
         private void PlaceProduct(Product product)
         {
-            SafezoneFileCache.Instance.EnsureSafezone(product, null);
+            Action<string> load = AfterSafezone(product, path => LoadAndInstantiate(product, path));
 
             ModelFileCache fileCache = ModelFileCache.Instance;
             string localPath = fileCache.GetLocalPath(product.code);
             if (!string.IsNullOrEmpty(localPath))
             {
-                LoadAndInstantiate(product, localPath);
+                load(localPath);
                 return;
             }
 
@@ -1377,8 +1377,18 @@ namespace UIOverhaul.UI.Shell
                         return;
                     }
 
-                    LoadAndInstantiate(product, path);
+                    load(path);
                 });
+        }
+
+        // The model registers with the safezone on disk: load(model path) runs once both the download and the
+        // safezone pipeline have ended, as the cards wait for both.
+        private static Action<string> AfterSafezone(Product product, Action<string> load)
+        {
+            string modelPath = null;
+            bool safezoneDone = false;
+            SafezoneFileCache.Instance.EnsureSafezone(product, _ => { safezoneDone = true; if (modelPath != null) load(modelPath); });
+            return path => { modelPath = path; if (safezoneDone) load(path); };
         }
 
         private void LoadAndInstantiate(Product product, string localPath)
