@@ -69,7 +69,11 @@ public class NewInputManager : SingletonMonoBehaviour<NewInputManager>
 
             if (hit.collider.TryGetComponent<ISelectable>(out var selectable))
             {
-                if (selectable.isSelected)
+                if (selectable is ZoneEdge edge && SingletonMonoBehaviour<NewUIController>.instance.insertKnotToggle.isOn)
+                {
+                    SingletonMonoBehaviour<ZoneKnotManager>.instance.InsertKnotOnGivenZone(hit.point, edge.assignedZone);
+                }
+                else if (selectable.isSelected)
                 {
                     selectable.DeSelect();
                 }

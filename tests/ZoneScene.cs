@@ -248,8 +248,8 @@ public sealed class ZoneScene
             c.runtimePositionHandle = Handle("TangentHandle", t, HandleType.POSITION);
         });
 
-        // The old app's main UI controller: only its undo button serves the zone jobs. Its Start wires the account
-        // and product buttons (UserProfileUIManager's), which this scene does not place, so it stays disabled.
+        // The old app's main UI controller: only its undo button and insert-knot toggle serve the zone jobs. Its Start
+        // wires the account and product buttons (UserProfileUIManager's), which this scene does not place, so it stays disabled.
         GameObject commanders = Root("Commanders");
         var undo = Add<LandaDex.UserInput>(Node("UserInput", commanders.transform));
         s.UI = Add<NewUIController>(m, ui => ui.enabled = false);
@@ -257,6 +257,7 @@ public sealed class ZoneScene
         s.UI.undoButton.interactable = false;
         UnityEventTools.AddVoidPersistentListener(s.UI.undoButton.onClick, undo.OnUndoPressed);
         s.UI.closeAndAddKnotPanel = Node("CloseAndAddKnotPanel", right);
+        s.UI.insertKnotToggle = NewToggle("InsertKnot", right, "Insert Knot");
 
         foreach (GameObject root in s_roots)
             if (root != s.Prefabs.gameObject)

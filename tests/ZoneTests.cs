@@ -145,10 +145,11 @@ public class ZoneTests
         Harness.Run("key Ctrl+Z");
         Assert.Equal(4, zone.zoneKnots.Count);
 
-        // Nothing in the code calls InsertKnotOnGivenZone (the insert-knot toggle is read nowhere): called as a trigger would.
-        ZoneKnotManager.instance.InsertKnotOnGivenZone(new Vector3(7, 0, -6), zone);
-        Near(new Vector3(7, 0.08f, -6), Knots(zone)[1]);
-        Assert.Equal(115f, zone.zoneMesh.area, 2);
+        // With the insert-knot toggle on, a click on an edge inserts a knot at the clicked point.
+        Harness.Run("click InsertKnot");
+        scene.Click(new Vector3(7, 0, -5.2f));
+        Near(new Vector3(7, 0.08f, -5.2f), Knots(zone)[1]);
+        Assert.Equal(111f, zone.zoneMesh.area, 2);
         Harness.Run("key Ctrl+Z");
         Assert.Equal(110f, zone.zoneMesh.area, 2);
         Harness.Run("key Ctrl+Y");
