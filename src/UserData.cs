@@ -33,7 +33,6 @@ public class UserSavedProjects
             {
                 x.savedAreas = newProjectData.savedAreas;
                 x.models = newProjectData.models;
-                x.date = newProjectData.date;
                 x.projectName = newProjectData.projectName;
                 x.totalCost = newProjectData.totalCost;
                 x.savedGroups = newProjectData.savedGroups;

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using SharpGLTF.Schema2;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -108,17 +109,21 @@ public class AccountProjectTests
         Assert.Contains("Please send an offer.", mail);
         Assert.Contains("filename=\"Moda Park-", mail);
         Assert.Contains("SW-101", File.ReadAllText(local + ".json"));
-        // Signed in again, the list comes from the service and the project loads with its product.
+        // Saved again (the clock past the second its file is named with) and another project begun, it opens from the
+        // list in the same session with its product; deleted there, it leaves the list and the service.
         string placed = Products();
-        Harness.Run("click profileButton", "click logoutButton", "wait 1", "type emailInputField ada@example.com", "type passwordInputField " + Pw,
-            "click loginButton", "wait 2", "click Moda Park", "wait 1", "click loadProjectButton", "wait 3");
+        SpinWait.SpinUntil(() => !file.Contains(DateTime.Now.ToString("HH:mm:ss")));
+        Harness.Run("click saveDataButton", "click saveChangesButton", "wait 2", "click profileButton", "click openProjectCreationButton",
+            "type createdProjectNameInputField Other", "click createButton", "wait 2", "click profileButton", "click Moda Park", "wait 1", "click loadProjectButton", "wait 3");
         Assert.Equal(placed, Products());
-        // Deleted, it leaves the list and the service; its file still opens.
         string deleted = Harness.Run("click profileButton", "click Moda Park", "wait 1", "click openDeletePanelButton", "click deleteConfirmButton", "wait 1", "dump");
-        Assert.Equal("[]", Blobs("/blobs/list"));
-        Assert.Equal("", Line(deleted, "UserProjectPrefab(Clone)"));
-        Harness.Run("click openProjectCreationButton", "type createdProjectNameInputField Other", "click createButton", "wait 1",
-            "file " + local + ".json", "click loadLocallyButton", "wait 3");
+        Assert.DoesNotContain("Moda Park", Blobs("/blobs/list"));
+        Assert.DoesNotContain("#UserProjectPrefab(Clone) \"Moda Park\"", deleted);
+        // Signed in again, the list comes from the service and the other project loads; the deleted one's file still opens.
+        Harness.Run("click logoutButton", "wait 1", "type emailInputField ada@example.com", "type passwordInputField " + Pw,
+            "click loginButton", "wait 2", "click Other", "wait 1", "click loadProjectButton", "wait 3");
+        Assert.Equal("Other", OldAppScene.Get<UserManager>().loadedProject.projectName);
+        Harness.Run("file " + local + ".json", "click loadLocallyButton", "wait 3");
         Assert.Equal("Moda Park", OldAppScene.Get<UserManager>().loadedProject.projectName);
         Assert.Equal(placed, Products());
     }
