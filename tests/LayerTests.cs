@@ -70,6 +70,11 @@ public class LayerTests
         Harness.Run(Pointer.Drag(0, 3, 0.9f));   // Area 2 below Area 1
         Harness.Run(Pointer.Drag(3, 0, 0.1f));   // and back above Play zone
         Assert.Equal("Area 2|Play zone|>Layer 2|>Area 1", Rows());
+        // Each drop is one undo step.
+        Harness.Run("key Ctrl+Z");
+        Assert.Equal("Play zone|>Layer 2|>Area 1|>Area 2", Rows());
+        Harness.Run("key Ctrl+Z");
+        Assert.Equal("Area 2|Play zone|>Layer 2|>Area 1", Rows());
 
         // The eye hides the layer's areas and shows them again.
         Assert.Contains("GroundArea_Area 1/__Fill__ [MeshFilter, MeshRenderer (off), MeshCollider (off)]", Harness.Run("click visibility-btn[2]", "scene"));
@@ -102,7 +107,12 @@ public class LayerTests
         Assert.Contains("GroundArea_Area 1 [", Harness.Run("key Ctrl+Y", "scene"));
         Assert.Equal("Area 1", Rows());
 
-        Harness.Run("click .layers-header-btn", "click rename-btn", "frames 1", "type name-field Zone", "key Return");
+        // Adding a layer is one undo step; redo brings the same layer back.
+        Harness.Run("click .layers-header-btn", "key Ctrl+Z");
+        Assert.Equal("Area 1", Rows());
+        Harness.Run("key Ctrl+Y");
+        Assert.Equal("Area 1|Layer 1", Rows());
+        Harness.Run("click rename-btn", "frames 1", "type name-field Zone", "key Return");
         Harness.Run("key Ctrl+Z");
         Assert.Equal("Area 1|Layer 1", Rows());
         Harness.Run("key Ctrl+Y");
@@ -120,6 +130,9 @@ public class LayerTests
 
         // Delete the layer holding the area (bordered, the layer hidden); undo brings both back as they were.
         Harness.Run(Pointer.Drag(0, 1, 0.5f));
+        Harness.Run("key Ctrl+Z");
+        Assert.Equal("Area 1|Zone", Rows());
+        Harness.Run("key Ctrl+Y");
         Harness.Run("click Add Border", "click visibility-btn", "click Zone", "click .layers-header-btn[2]", "frames 1");
         Assert.DoesNotContain("GroundArea_Area 1", Harness.Run("scene"));
         Assert.Contains("GroundArea_Area 1/__Fill__ [MeshFilter, MeshRenderer (off), MeshCollider (off)]", Harness.Run("key Ctrl+Z", "scene"));

@@ -21,7 +21,8 @@ namespace UIOverhaul.Commands
 
         public void Execute()
         {
-            _created = LayerManager.Instance.CreateLayer(_name, _parent);
+            if (_created != null) LayerManager.Instance.MoveItem(_created, _parent, int.MaxValue);
+            else _created = LayerManager.Instance.CreateLayer(_name, _parent);
         }
 
         public void Undo()

@@ -391,7 +391,7 @@ namespace UIOverhaul.UI.Shell
         {
             // Find parent: selected layer or null (root level)
             var selected = GetSelectedLayer();
-            LayerManager.Instance.CreateLayer(null, selected);
+            CommandManager.Instance.Execute(new CreateLayerCommand(null, selected));
         }
 
         /// <summary>

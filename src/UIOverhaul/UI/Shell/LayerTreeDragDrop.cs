@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UIOverhaul.Commands;
 using UIOverhaul.GroundArea;
 using UIOverhaul.Layers;
 using UnityEngine;
@@ -358,7 +359,7 @@ namespace UIOverhaul.UI.Shell
                         if (draggedIndex >= 0 && draggedIndex < targetIndex)
                             targetIndex--;
                     }
-                    LayerManager.Instance.MoveItem(dragged, targetParent, targetIndex);
+                    CommandManager.Instance.Execute(new MoveLayerItemCommand(dragged, targetParent, targetIndex));
                     break;
                 }
                 case DropZone.Below:
@@ -371,11 +372,11 @@ namespace UIOverhaul.UI.Shell
                         if (draggedIndex >= 0 && draggedIndex < targetIndex)
                             targetIndex--;
                     }
-                    LayerManager.Instance.MoveItem(dragged, targetParent, targetIndex);
+                    CommandManager.Instance.Execute(new MoveLayerItemCommand(dragged, targetParent, targetIndex));
                     break;
                 }
                 case DropZone.Inside:
-                    LayerManager.Instance.MoveItem(dragged, target, target.Children.Count);
+                    CommandManager.Instance.Execute(new MoveLayerItemCommand(dragged, target, target.Children.Count));
                     break;
             }
         }
