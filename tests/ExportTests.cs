@@ -93,7 +93,7 @@ public class ExportTests
         SignedInWith();
         string bg = BackgroundImage();
         string ui = Harness.Run("click tool-airender", "type Concept Winter", $"file {bg}", "click Upload",
-            "type \"Additional instructions (optional)\" Snow on the slide", "click Generate", "wait 3",
+            "type \"Additional instructions (optional)\" Snow on the slide", "key E", "key Backspace", "click Generate", "wait 3",
             $"file {Out("render")}", "click \"Save As...\"", "dump");
 
         Assert.Contains("Label .air-bg-filename \"background.png\"", ui);

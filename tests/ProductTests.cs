@@ -163,6 +163,11 @@ public class ProductTests
         ui = Harness.Run("type product-list-search \"\"", "click Spring Horse", "dump");
         Assert.Contains(".product-list-row--selected", ui);
         Assert.Contains("Button #action-info", ui);
+        // Keys typed into the search edit it and run no tool shortcut: the Select tool stays and the product is kept.
+        ui = Harness.Run("type product-list-search s", "key W", "key Backspace", "dump");
+        Assert.Contains("TextField #product-list-search = \"s\"", ui);
+        Assert.Contains("#tool-select .tool-btn .tool-btn--active", ui);
+        Assert.Contains("SR-501 [", Harness.Run("type product-list-search \"\"", "scene"));
 
         // Locking the selected product deselects it, and its row no longer selects it.
         ui = Harness.Run("click product-list-row-lock[3]", "click Spring Horse", "dump");

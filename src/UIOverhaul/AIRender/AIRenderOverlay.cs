@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.IO;
 using TriLibCore.SFB;
 using UIOverhaul.Screenshot;
+using UIOverhaul.Tools;
 using UIOverhaul.UI;
 using UIOverhaul.UI.Shell;
 using UnityEngine;
@@ -284,6 +285,8 @@ namespace UIOverhaul.AIRender
             _promptField.AddToClassList("air-prompt-field");
             _promptField.style.minHeight = 70;
             _promptField.style.whiteSpace = WhiteSpace.Normal;
+            _promptField.RegisterCallback<FocusInEvent>(_ => ToolManager.Instance.UITextFieldHasFocus = true);
+            _promptField.RegisterCallback<FocusOutEvent>(_ => ToolManager.Instance.UITextFieldHasFocus = false);
             column.Add(_promptField);
 
             // Spacer

@@ -5,6 +5,7 @@ using UIOverhaul.Selection;
 using UIOverhaul.Products;
 using UIOverhaul.Decoratives;
 using UIOverhaul.Commands;
+using UIOverhaul.Tools;
 
 namespace UIOverhaul.UI.Shell
 {
@@ -40,6 +41,8 @@ namespace UIOverhaul.UI.Shell
                 _searchTerm = (e.newValue ?? string.Empty).Trim();
                 Render();
             });
+            _searchField.RegisterCallback<FocusInEvent>(_ => ToolManager.Instance.UITextFieldHasFocus = true);
+            _searchField.RegisterCallback<FocusOutEvent>(_ => ToolManager.Instance.UITextFieldHasFocus = false);
             _root.Add(_searchField);
 
             var scroll = new ScrollView(ScrollViewMode.Vertical) { name = "product-list-scroll" };
