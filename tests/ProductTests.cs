@@ -212,7 +212,9 @@ public class ProductTests
         // Switch: the catalogue opens with its banner; the chosen product takes the selected one's place and turn.
         string ui = Harness.Run("click action-switch", "wait 2", "dump");
         Assert.Contains("\"Select a replacement product — Esc to cancel.\"", ui);
-        scene = Harness.Run("click Spring Horse", "wait 2", "scene");
+        // Escape cancels: the banner and the catalogue close.
+        Assert.DoesNotContain("[ProductCatalogOverlay]", Harness.Run("key Escape", "dump"));
+        scene = Harness.Run("click action-switch", "wait 2", "click Spring Horse", "wait 2", "scene");
         Assert.Single(Regex.Matches(scene, "\nPT-404 \\["));
         Assert.Contains("pos=(0.00, 0.00, 0.00) rot=(0.00, 91.00, 0.00)", Line(scene, "SR-501"));
 

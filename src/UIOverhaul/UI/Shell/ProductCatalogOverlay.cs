@@ -136,6 +136,14 @@ namespace UIOverhaul.UI.Shell
             }
         }
 
+        private void Update()
+        {
+            if (_isVisible && ProductCardController.IsInSwitchMode && Input.GetKeyDown(KeyCode.Escape))
+            {
+                Dismiss();
+            }
+        }
+
         private void OnUnitsChanged(UnitSystem _)
         {
             if (_areaSlider != null && _areaValueLabel != null)
