@@ -163,6 +163,11 @@ public class ProductTests
         ui = Harness.Run("type product-list-search \"\"", "click Spring Horse", "dump");
         Assert.Contains(".product-list-row--selected", ui);
         Assert.Contains("Button #action-info", ui);
+        // Keys typed into the search edit it and run no tool shortcut: the Select tool stays and the product is kept.
+        ui = Harness.Run("type product-list-search s", "key W", "key Backspace", "dump");
+        Assert.Contains("TextField #product-list-search = \"s\"", ui);
+        Assert.Contains("#tool-select .tool-btn .tool-btn--active", ui);
+        Assert.Contains("SR-501 [", Harness.Run("type product-list-search \"\"", "scene"));
 
         // Locking the selected product deselects it, and its row no longer selects it.
         ui = Harness.Run("click product-list-row-lock[3]", "click Spring Horse", "dump");
@@ -207,7 +212,9 @@ public class ProductTests
         // Switch: the catalogue opens with its banner; the chosen product takes the selected one's place and turn.
         string ui = Harness.Run("click action-switch", "wait 2", "dump");
         Assert.Contains("\"Select a replacement product — Esc to cancel.\"", ui);
-        scene = Harness.Run("click Spring Horse", "wait 2", "scene");
+        // Escape cancels: the banner and the catalogue close.
+        Assert.DoesNotContain("[ProductCatalogOverlay]", Harness.Run("key Escape", "dump"));
+        scene = Harness.Run("click action-switch", "wait 2", "click Spring Horse", "wait 2", "scene");
         Assert.Single(Regex.Matches(scene, "\nPT-404 \\["));
         Assert.Contains("pos=(0.00, 0.00, 0.00) rot=(0.00, 91.00, 0.00)", Line(scene, "SR-501"));
 
