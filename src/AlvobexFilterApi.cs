@@ -39,6 +39,8 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
     public RootData GotProductWithCode;
     public RootData allProducts;
     private Coroutine getProductsCoroutine;
+    private Coroutine filteredProductsCoroutine;
+    private UnityWebRequest filteredProductsRequest;
 
     public Dictionary<string,Texture2D> loadedTextures = new Dictionary<string, Texture2D>();
     string getFilterUrl = "catalog.example/api/getfilter";
@@ -58,7 +60,7 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
 
     private void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (Input.GetKeyDown(KeyCode.Space) && !searchInput.isFocused)
         {
             GetAllProducts();
         }
@@ -114,18 +116,28 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
 
     public void GetFilteredProductsForDropdowns(int value)
     {
-        StopAllCoroutines();
+        RestartFilteredProductsRequest();
+    }
+
+    private void RestartFilteredProductsRequest()
+    {
+        if (filteredProductsCoroutine != null)
+        {
+            StopCoroutine(filteredProductsCoroutine);
+        }
+        if (filteredProductsRequest != null)
+        {
+            filteredProductsRequest.Dispose();
+            filteredProductsRequest = null;
+        }
 
         ClearProducts();
-        StartCoroutine(GetFilteredProductsRequest());
+        filteredProductsCoroutine = StartCoroutine(GetFilteredProductsRequest());
     }
 
     public void GetFilteredProductsForSearchBar(string value)
     {
-        StopAllCoroutines();
-
-        ClearProducts();
-        StartCoroutine(GetFilteredProductsRequest());
+        RestartFilteredProductsRequest();
 
         searchInput.Select();
     }
@@ -183,12 +195,13 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
         string type = modelTypesDropdown.value == 0 ? "" : modelTypes[modelTypesDropdown.value - 1].id.ToString(); ;
         string activity = activitiesDropdown.value == 0 ? "" : activites[activitiesDropdown.value - 1].id.ToString();
         string certificate = certificatesDropdown.value == 0 ? "" : certificates[certificatesDropdown.value - 1].id.ToString();
-        string searchKeyWord = searchInput.text;
+        string searchKeyWord = UnityWebRequest.EscapeURL(searchInput.text);
 
         string url = "catalog.example/api/filtered-product" + "?code=" + searchKeyWord + "&brand" + "&filter=" + type + "&age=" + age +
             "&certificate=" + certificate + "&activities=" + activity + "&drop" + "&witdh" + "&height";
 
         UnityWebRequest request = UnityWebRequest.Get(url);
+        filteredProductsRequest = request;
         request.SetRequestHeader("X-Auth-Key", "YOUR_X_AUTH_KEY");
         if (LocalizationManager.instance.currentLanguage == CurrentLanguage.English)
         {
@@ -246,6 +259,7 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
         }
 
         request.Dispose();
+        filteredProductsRequest = null;
 
         if(searchInput.text != string.Empty)
         {
