@@ -20,6 +20,7 @@ public class AngleLineRenderer : MonoBehaviour
     public float transitionDuration = 0.5f;
     private float moveDistance = 0.2f;
     private Vector3 originalCanvasPosition;
+    private bool labelAwayFromRest;
 
     public TextMeshProUGUI angleText;
     public GameObject angleTextCanvas;
@@ -34,7 +35,11 @@ public class AngleLineRenderer : MonoBehaviour
         }
         if (ShowDistanceBetweenPoints.instance.canDisplayAnnotationZoom == false)
         {
-            originalCanvasPosition = angleTextCanvas.transform.position;
+            if (!labelAwayFromRest)
+            {
+                originalCanvasPosition = angleTextCanvas.transform.position;
+                labelAwayFromRest = true;
+            }
             // Enlarging goes from width 1 to maxWidth, label scale 0.5 to 1.2, and moves the label
             // 0.2 units along its forward direction.
             widthChangeCoroutine = StartCoroutine(
@@ -54,7 +59,7 @@ public class AngleLineRenderer : MonoBehaviour
             // from wherever it stopped.
             widthChangeCoroutine = StartCoroutine(ChangeLineWidthAndTextScale(
                 angleArcLineRenderer.startWidth, 1,
-                1.2f, 0.5f, true, 0.4f));
+                angleText.transform.localScale.x, 0.5f, true, 0.4f));
         }
     }
 
@@ -106,6 +111,7 @@ public class AngleLineRenderer : MonoBehaviour
         if (isShrinking)
         {
             angleTextCanvas.transform.position = originalCanvasPosition;
+            labelAwayFromRest = false;
         }
         else if(!isShrinking)
         {
