@@ -219,10 +219,8 @@ public class CADCameraController : MonoBehaviour
                 return;
             }
         }
-        else
-        {
-            FrameAll();
-        }
+
+        FrameAll();
     }
 
     /// <summary>Frame the camera to show all scene content.</summary>
