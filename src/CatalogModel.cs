@@ -36,6 +36,7 @@ public class CatalogModel : MonoBehaviour, IPointerDownHandler
     /// </summary>
     public bool shouldLoadNewImage = true;
     private RenderTexture renderTexture;
+    private UnityEngine.Networking.UnityWebRequest pendingRequest;
 
     private void Start()
     {
@@ -43,6 +44,20 @@ public class CatalogModel : MonoBehaviour, IPointerDownHandler
         // has run.
         renderTexture = new RenderTexture(128, 128, 0, RenderTextureFormat.ARGB32);
         renderTexture.useMipMap = false;
+    }
+
+    private void OnDestroy()
+    {
+        if (pendingRequest != null)
+        {
+            pendingRequest.Dispose();
+            pendingRequest = null;
+        }
+        if (renderTexture != null)
+        {
+            renderTexture.Release();
+            Destroy(renderTexture);
+        }
     }
 
     public void SetDownloadImageColor(Color newColor)
@@ -109,6 +124,7 @@ public class CatalogModel : MonoBehaviour, IPointerDownHandler
 
         // imageUrl is a path appended to a fixed base address.
         UnityEngine.Networking.UnityWebRequest request = UnityEngine.Networking.UnityWebRequestTexture.GetTexture("https://catalog-host.example/" + imageUrl);
+        pendingRequest = request;
         var buttonRawImageRect = gameObject.GetComponent<RectTransform>();
         var scrollViewRect = SingletonMonoBehaviour<ScrollViewVisibilityChecker>.instance;
         yield return request.SendWebRequest();
@@ -159,6 +175,10 @@ public class CatalogModel : MonoBehaviour, IPointerDownHandler
             Debug.LogError("Error downloading map: " + request.error);
         }
         // The request is disposed on both the success and failure paths.
+        if (pendingRequest == request)
+        {
+            pendingRequest = null;
+        }
         request.Dispose();
     }
     public void CheckHaveSafezoneOrNot()
