@@ -37,6 +37,7 @@ public class CatalogModelImport : SingletonMonoBehaviour<CatalogModelImport>
     public UserInput userInput;
     AsyncOperationHandle<GameObject> loadingHandle;
     System.Action<GameObject> onLoaded;
+    GameObject lastLoadedModel;
 
     /// <summary>
     /// Read through GetShowDetailsToggleValue.
@@ -98,6 +99,7 @@ public class CatalogModelImport : SingletonMonoBehaviour<CatalogModelImport>
         if (_model != null)
         {
             LoadModel(_model);
+            changedGameObject = lastLoadedModel;
             NewUIController.instance.DisableCatalogs();
         }
         else
@@ -237,6 +239,7 @@ public class CatalogModelImport : SingletonMonoBehaviour<CatalogModelImport>
         spawnPosition.y = 0.2f;
 
         GameObject _model = Instantiate(modelFbx, spawnPosition, Quaternion.identity);
+        lastLoadedModel = _model;
         _model.name = modelFbx.name;
 
         // Find the "Layer:0" object in the model's hierarchy
@@ -309,7 +312,7 @@ public class CatalogModelImport : SingletonMonoBehaviour<CatalogModelImport>
         ProductListButton button = productButton.GetComponent<ProductListButton>();
         // The row label comes from equipment.modelData.code; the next line links the selectable
         // back to its row, so each side can reach the other.
-        button.InitilizeProductListButton(safezoneSelectable, equipment.modelData.code);
+        button.InitilizeProductListButton(safezoneSelectable, equipment != null ? equipment.modelData.code : safezoneSelectable.transform.root.name);
         safezoneSelectable.productListButton = button;
         productListButtons.Add(button);
 
