@@ -90,6 +90,11 @@ public class CatalogPageButton : MonoBehaviour
     }
     public void DecreasePageIndex(int decreaseValue)
     {
+        if (!gameObject.activeSelf)
+        {
+            gameObject.SetActive(true);
+            pageIndex += 2;
+        }
         pageIndex -= decreaseValue;
         pageText.text = pageIndex.ToString();
     }
