@@ -110,6 +110,7 @@ public static class ClipperSplineUtils
         }
 
         Vector3[] newPoints = new Vector3[path.Count];
+        bool[] removed = new bool[path.Count];
 
         for (int i = 0; i < path.Count; i++)
         {
@@ -119,7 +120,7 @@ public static class ClipperSplineUtils
 
         for (int i = 0; i < newPoints.Length; i++)
         {
-            if (newPoints[i] == Vector3.zero)
+            if (removed[i])
             {
                 continue; 
             }
@@ -127,17 +128,17 @@ public static class ClipperSplineUtils
             int current = i;
             int next = (i+1) % newPoints.Length; 
 
-            if(newPoints[next] == Vector3.zero) continue;
+            if(removed[next]) continue;
 
             if (Vector3.Distance(newPoints[current], newPoints[next]) < minKnotDistance)
             {
-                newPoints[current] = Vector3.zero;
+                removed[current] = true;
             }
         }
         
         for (int i = 0; i < newPoints.Length; i++)
         {
-            if (newPoints[i] != Vector3.zero)
+            if (!removed[i])
             {
                 spline.Add(new BezierKnot(newPoints[i]));
             }
