@@ -120,7 +120,7 @@ public class ConfiguratorManager : SingletonMonoBehaviour<ConfiguratorManager>
 
         foreach (EquipmentNameAndAmountUI singleUI in this.amountPanels.Values)
         {
-            singleUI.gameObject.SetActive(false);
+            Destroy(singleUI.gameObject);
         }
 
         this.amountPanels.Clear();
