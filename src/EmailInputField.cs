@@ -92,9 +92,10 @@ public class EmailInputField : MonoBehaviour,IValidatables
             emailInputFieldOutline.effectColor = defaultOutlineColor;
             isValid = true;
         }
-        else if (!IsValidEmail(emailInputField.text))
+        else
         {
-            UpdateMiniHint(	emailFormatIsIncorrectErrorMessage.GetMessageWithcurrentLanguage(language));
+            if (!string.IsNullOrWhiteSpace(emailInputField.text))
+                UpdateMiniHint(	emailFormatIsIncorrectErrorMessage.GetMessageWithcurrentLanguage(language));
 
             isValid = false;
         }
