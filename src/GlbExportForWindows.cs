@@ -235,6 +235,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
     {
         if (socket == null || !socket.Connected)
         {
+            socket?.Dispose();
             InitializeSocketConnection();
             StartCoroutine(WaitForConnectionAndExport());
         }
