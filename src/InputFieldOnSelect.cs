@@ -39,11 +39,16 @@ public class InputFieldOnSelect : MonoBehaviour
 
     private void OnEnable()
     {
-        field.onDeselect.AddListener((a) => ResetSelection());
+        field.onDeselect.AddListener(OnFieldDeselect);
     }
 
     private void OnDisable()
     {
-        field.onDeselect.RemoveListener((a) => ResetSelection());
+        field.onDeselect.RemoveListener(OnFieldDeselect);
+    }
+
+    private void OnFieldDeselect(string value)
+    {
+        ResetSelection();
     }
 }
