@@ -1,5 +1,5 @@
 /*
- * Each frame, a left mouse press, or exactly one touch that is not over a UI element, is forwarded
+ * Each frame, a left mouse press, or exactly one touch that has just begun and is not over a UI element, is forwarded
  * to the assigned UserInput as a select-or-deselect press.
  */
 using UnityEngine;
@@ -19,7 +19,7 @@ namespace LandaDex
          
             // The touch branch asks the EventSystem about that finger's id, so taps on UI controls
             // do not select scene objects.
-            if (Input.GetMouseButtonDown(0) || (Input.touchCount == 1 && !UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(UnityEngine.Input.GetTouch(0).fingerId)))
+            if (Input.GetMouseButtonDown(0) || (Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Began && !UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(UnityEngine.Input.GetTouch(0).fingerId)))
             {
                 _Input.OnSelectOrDeselectObjectPressed();
 
