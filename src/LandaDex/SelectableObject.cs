@@ -57,10 +57,13 @@ namespace LandaDex
             }
             if(renderer.materials.Length > 2)
             {
-                for (int i = renderer.materials.Length -1; i > 1; i--)
+                Material[] _materials = renderer.materials;
+                for (int i = _materials.Length -1; i > 1; i--)
                 {
-                    Destroy(renderer.materials[i]);
+                    Destroy(_materials[i]);
                 }
+                Array.Resize(ref _materials, 2);
+                renderer.materials = _materials;
             }
 
             onDeselect.Invoke();
