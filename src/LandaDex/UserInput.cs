@@ -8,6 +8,7 @@ namespace LandaDex
 
         void Awake()
         {
+            base.Awake();
             Commanders = transform.parent.gameObject;
         }
 
