@@ -39,11 +39,11 @@ public class MeshTextureManager : SingletonMonoBehaviour<MeshTextureManager>
 
         foreach (var item in ZoneManager.instance.selectedZones)
         {
-            if (firstZonesMeshTexture == null)
+            if (firstZonesMeshTexture == null && item.zoneMesh != null)
             {
                 firstZonesMeshTexture = item.zoneMesh.currentTexture;
             }
-            else if (firstZonesMeshTexture.textureName == item.zoneMesh.currentTexture.textureName && item.zoneMesh != null)
+            else if (item.zoneMesh != null && firstZonesMeshTexture.textureName == item.zoneMesh.currentTexture.textureName)
             {
                 firstZonesMeshTexture = item.zoneMesh.currentTexture;
             }
