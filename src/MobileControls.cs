@@ -63,11 +63,11 @@ public class MobileControls : SingletonMonoBehaviour<MobileControls>
     {
         if(PlatformDetector.instance.isCurrentPlatformMobile && !isEventsRegistered)
         {
-            controls.Touch.SecondaryTouchContact.started +=  _ => ZoomStart();
-            controls.Touch.SecondaryTouchContact.canceled +=  _ => ZoomEnd();
-            controls.Touch.Hold.performed +=  _ => HoldPerformed();
-            controls.Touch.Hold.started +=  _ => HoldStarted();
-            controls.Touch.Hold.canceled +=  _ => HoldEnd();
+            controls.Touch.SecondaryTouchContact.started += OnZoomStartAction;
+            controls.Touch.SecondaryTouchContact.canceled += OnZoomEndAction;
+            controls.Touch.Hold.performed += OnHoldPerformedAction;
+            controls.Touch.Hold.started += OnHoldStartedAction;
+            controls.Touch.Hold.canceled += OnHoldEndAction;
             isEventsRegistered = true;
             
             threeDCamera = Singleton<CameraViewController>.instance.threeDCam;
@@ -79,14 +79,20 @@ public class MobileControls : SingletonMonoBehaviour<MobileControls>
         }
         else if(isEventsRegistered)
         {
-            controls.Touch.SecondaryTouchContact.started -= _ => ZoomStart();
-            controls.Touch.SecondaryTouchContact.canceled -= _ => ZoomEnd();
-            controls.Touch.Hold.performed -=  _ => HoldPerformed();
-            controls.Touch.Hold.started -=  _ => HoldStarted();
-            controls.Touch.Hold.canceled -=  _ => HoldEnd();
+            controls.Touch.SecondaryTouchContact.started -= OnZoomStartAction;
+            controls.Touch.SecondaryTouchContact.canceled -= OnZoomEndAction;
+            controls.Touch.Hold.performed -= OnHoldPerformedAction;
+            controls.Touch.Hold.started -= OnHoldStartedAction;
+            controls.Touch.Hold.canceled -= OnHoldEndAction;
             isEventsRegistered = false;
         }
     }
+
+    private void OnZoomStartAction(InputAction.CallbackContext _) => ZoomStart();
+    private void OnZoomEndAction(InputAction.CallbackContext _) => ZoomEnd();
+    private void OnHoldPerformedAction(InputAction.CallbackContext _) => HoldPerformed();
+    private void OnHoldStartedAction(InputAction.CallbackContext _) => HoldStarted();
+    private void OnHoldEndAction(InputAction.CallbackContext _) => HoldEnd();
 
     /// <summary>
     /// This method is triggered when user press hold button
@@ -209,7 +215,7 @@ public class MobileControls : SingletonMonoBehaviour<MobileControls>
         }
         else
         {
-            if (!hit.collider.CompareTag("GizmoTransformer"))
+            if (hit.collider == null || !hit.collider.CompareTag("GizmoTransformer"))
             {
                 yield return mobileHoldingSelectCoroutine;
                 ObjectSelectionCommander.instance.DeselectAllObjects();
@@ -348,7 +354,8 @@ public class MobileControls : SingletonMonoBehaviour<MobileControls>
             }
 
             threeDCamera.transform.position = newPosition;
-            threedPanCamera.transform.position = newPosition;
+            if (threedPanCamera != null)
+                threedPanCamera.transform.position = newPosition;
             
             //Update last valid distance 
             distanceToCenterOfTheScene = distance;
