@@ -36,6 +36,7 @@ public class ModelCard : MonoBehaviour
             // Handle the error
             Debug.LogError("Failed to download image: " + request.error);
             isDownloadInProgress = false;
+            request.Dispose();
             yield break;
         }
 
