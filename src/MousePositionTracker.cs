@@ -67,8 +67,8 @@ public class MousePositionTracker : MonoBehaviour
         
         if (!showRelativeToCenter)
         {
-            displayPos.x += targetRectTransform.rect.width / 2f;
-            displayPos.y += targetRectTransform.rect.height / 2f;
+            displayPos.x -= targetRectTransform.rect.xMin;
+            displayPos.y -= targetRectTransform.rect.yMin;
         }
         
         string format = "F" + decimalPlaces.ToString();
