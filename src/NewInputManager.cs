@@ -20,7 +20,7 @@ public class NewInputManager : SingletonMonoBehaviour<NewInputManager>
 
     private void Update()
     {
-        if(zoneCreationInput.UserInput.Press.WasPerformedThisFrame())
+        if(zoneCreationInput.UserInput.Press.WasPerformedThisFrame() && !IsPointerOverUIElement())
         {
             SelectSelectablesWithRay();
         }

@@ -23,7 +23,7 @@ namespace LandaDex
 
         void Update()
         {
-            if(!PlatformDetector.instance.isCurrentPlatformMobile && Input.GetMouseButtonDown(0))
+            if(!PlatformDetector.instance.isCurrentPlatformMobile && Input.GetMouseButtonDown(0) && !NewInputManager.instance.IsPointerOverUIElement())
             {
                 Ray ray = camera.ScreenPointToRay(NewInputManager.instance.GetPressPosition());
                 if (Physics.Raycast(ray, out RaycastHit raycastHit))
