@@ -175,10 +175,10 @@ public class PredefinedZoneCreator : SingletonMonoBehaviour<PredefinedZoneCreato
         foreach (var knot in circle.ToArray())
         {
             var knotOrganic = knot;
-            SingletonMonoBehaviour<ZoneKnotManager>.instance.AddKnotToZoneForPredefinedCreation(new Vector2(knotOrganic.Position.x, knotOrganic.Position.z), zone);
+            SingletonMonoBehaviour<ZoneKnotManager>.instance.AddKnotToZoneForPredefinedCreation(new Vector2(knotOrganic.Position.x + zoneCreatePosition.x, knotOrganic.Position.z + zoneCreatePosition.z), zone);
             var hi = new BezierKnot(
-                new Unity.Mathematics.float3(knotOrganic.Position.x, createdZoneSplineHeight,
-                    knotOrganic.Position.z), knotOrganic.TangentIn, knotOrganic.TangentOut,
+                new Unity.Mathematics.float3(knotOrganic.Position.x + zoneCreatePosition.x, createdZoneSplineHeight,
+                    knotOrganic.Position.z + zoneCreatePosition.z), knotOrganic.TangentIn, knotOrganic.TangentOut,
                 knotOrganic.Rotation);
             zone.zoneSplineContainer.Spline[i] = hi;
             zone.BezierKnots.Add(hi);
