@@ -1,3 +1,4 @@
+using System.Globalization;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
@@ -44,15 +45,23 @@ public class PredefinedZoneCreatorUIController : SingletonMonoBehaviour<Predefin
     {
         if(PredefinedZoneCreator.instance.GetSelectedShape() == ZoneShape.Polygon)
         {
-            PredefinedZoneCreator.instance.SetArea(float.Parse(polygonAreaInputField.text));
+            if (!TryParseArea(polygonAreaInputField.text, out float polygonArea)) return;
+            PredefinedZoneCreator.instance.SetArea(polygonArea);
         }
         else
         {
-            PredefinedZoneCreator.instance.SetArea(float.Parse(areaInputField.text));
+            if (!TryParseArea(areaInputField.text, out float area)) return;
+            PredefinedZoneCreator.instance.SetArea(area);
         }
         PredefinedZoneCreator.instance.SetNGonCount(polygonTypeDropdown.value + 5);
         PredefinedZoneCreator.instance.CreatePredefinedZoneWithButton();
         DisableAllPanelsAndImages();
+    }
+
+    private static bool TryParseArea(string text, out float area)
+    {
+        return float.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out area)
+            || float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out area);
     }
 
 
