@@ -38,6 +38,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
     List<ReplaceObjectCommand> replaceObjectCommands = new List<ReplaceObjectCommand>();
     private UnityWebRequest webRequest;
     private Coroutine downloadCoroutine;
+    private readonly List<Coroutine> downloadRoutines = new List<Coroutine>();
 
     [DllImport("__Internal", EntryPoint = "CheckMemoryUsage")]
     private static extern int CheckMemoryUsage();
@@ -45,7 +46,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
     private void Start()
     {
         UserProfileUIManager.instance.UIButtonsDictionary["downloadProductButton"].buttonIButton.onClick
-            .AddListener(() => { StartCoroutine(GetWantedFBXWithUrl()); });
+            .AddListener(() => { StartDownloadRoutine(GetWantedFBXWithUrl()); });
 
         UserProfileUIManager.instance.UIButtonsDictionary["cancelDownloadButton"].buttonIButton.onClick
             .AddListener(() =>
@@ -83,7 +84,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
     public Coroutine DownloadAndInsertProduct(Vector3 position, Quaternion rotation, DownloadProductInfo productInfo)
     {
-        return StartCoroutine(GetWantedFBXWithUrl(position, rotation, productInfo));
+        return StartDownloadRoutine(GetWantedFBXWithUrl(position, rotation, productInfo));
     }
 
     public IEnumerator GetWantedFBXWithUrl(Vector3 position, Quaternion rotation, DownloadProductInfo productInfo)
@@ -306,7 +307,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
         NewUIController.instance.ShowNotificationPanelAndPanelTextThenDisable(downloadSuccesString +
             catalogModel.modelName + "!", 1.25f);
 
-        ModelCatalogManager.instance.selectedModel.modelFBX =
+        catalogModel.modelFBX =
             ModelCatalogManager.instance.downloadedModels[catalogModel.modelName];
 
         context.RootGameObject.transform.SetParent(downloadedModelsParent.transform);
@@ -354,7 +355,22 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
             Destroy(assetDownloader.gameObject);
         }
 
-        StopAllCoroutines();
+        foreach (var routine in downloadRoutines)
+        {
+            if (routine != null)
+            {
+                StopCoroutine(routine);
+            }
+        }
+
+        downloadRoutines.Clear();
+    }
+
+    private Coroutine StartDownloadRoutine(IEnumerator routine)
+    {
+        var coroutine = StartCoroutine(routine);
+        downloadRoutines.Add(coroutine);
+        return coroutine;
     }
 
     #endregion
@@ -370,7 +386,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
     public void ReplaceModels(List<GameObject> selectedModels)
     {
-        StartCoroutine(ReplaceSelectedModels(selectedModels));
+        StartDownloadRoutine(ReplaceSelectedModels(selectedModels));
     }
 
     private IEnumerator ReplaceSelectedModels(List<GameObject> selectedModels)
@@ -380,7 +396,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
         if (!modelCatalogManager.downloadedModels.ContainsKey(modelCatalogManager.selectedModel.modelName))
         {
-            yield return StartCoroutine(GetWantedFBXWithUrlWithoutSpawn());
+            yield return StartDownloadRoutine(GetWantedFBXWithUrlWithoutSpawn());
             foreach (GameObject model in selectedModels.ToArray())
             {
                 var selectableObject = model.GetComponent<SelectableObject>();
@@ -466,7 +482,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
     private IEnumerator GETWantedSafeZoneRequest(string user_id, string modelName, Transform parent)
     {
-        UnityWebRequest request =
+        using UnityWebRequest request =
             UnityWebRequest.Get(baseUrl + "/safezones/download/" + modelName + ".json");
 
         request.SetRequestHeader("user_id", user_id);
@@ -528,20 +544,31 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
     private IEnumerator CheckHaveSafezoneOrNotRequest(string user_id)
     {
-        UnityWebRequest request =
+        using UnityWebRequest request =
             UnityWebRequest.Get(baseUrl + "/blobs/safezones/list");
 
         request.SetRequestHeader("user_id", user_id);
 
         yield return request.SendWebRequest();
 
-        SafezoneApiData safezoneNames = JsonUtility.FromJson<SafezoneApiData>(request.downloadHandler.text);
+        SafezoneApiData safezoneNames = null;
+        if (request.result == UnityWebRequest.Result.Success)
+        {
+            safezoneNames = JsonUtility.FromJson<SafezoneApiData>(request.downloadHandler.text);
+        }
+        else
+        {
+            Debug.LogError(request.error);
+        }
 
         int indexOfDictionary = 0;
-        foreach (var safezoneName in safezoneNames.files)
+        if (safezoneNames != null && safezoneNames.files != null)
         {
-            availableSafezones.TryAdd(indexOfDictionary, safezoneName.Split(".json")[0]);
-            indexOfDictionary++;
+            foreach (var safezoneName in safezoneNames.files)
+            {
+                availableSafezones.TryAdd(indexOfDictionary, safezoneName.Split(".json")[0]);
+                indexOfDictionary++;
+            }
         }
 
         request.Dispose();
