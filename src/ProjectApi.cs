@@ -120,6 +120,11 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
             yield return PostCurrentProjectImage(userId,currentProject);
             
             // Update the loaded project's current image on the Projects Tab
+            if (UserProfileUIManager.instance.downloadedProjectImages.TryGetValue(currentProject.projectID, out Sprite oldProjectImage) && oldProjectImage != null)
+            {
+                Destroy(oldProjectImage.texture);
+                Destroy(oldProjectImage);
+            }
             var texture = new Texture2D(1920, 1080);
             texture.LoadImage(TopDownScreenshotManager.instance.screenshotBytes);
                     
@@ -130,11 +135,12 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
             
             alertText = LocalizationManager.instance.GetStringWithCurrentLanguage("Project successfully saved! ", "Proje başarıyle kayıt edildi! ");
             NewUIController.instance.ShowNotificationPanelAndPanelTextThenDisable(alertText, 1f);
-        }
-        //Add the new project name if there is a new one and not replaced one of the projects ... 
-        if (projectFileNames.Contains(jsonData.filename) == false)
-        {
-            projectFileNames.Add(jsonData.filename);
+
+            //Add the new project name if there is a new one and not replaced one of the projects ... 
+            if (projectFileNames.Contains(jsonData.filename) == false)
+            {
+                projectFileNames.Add(jsonData.filename);
+            }
         }
         
         request.Dispose();
@@ -264,9 +270,9 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
             string endingText = LocalizationManager.instance.GetStringWithCurrentLanguage
                 ("PDF downloaded successfully! ", "PDF başarıyla indirildi!");
             pdfData = request.downloadHandler.data;
-            DownloadPdfWithFileBrowser(pdfData);
-            
             NewUIController.instance.ShowNotificationPanelAndPanelTextThenDisable(endingText, 0.75f);
+            
+            DownloadPdfWithFileBrowser(pdfData);
         } 
         
         request.Dispose();

@@ -209,6 +209,11 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
             // Create a Sprite from the Texture2D
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
+            if (SingletonMonoBehaviour<UserProfileUIManager>.instance.downloadedProjectImages.TryGetValue(modelAndAreasAndImage.projectID, out Sprite oldSprite) && oldSprite != null)
+            {
+                Destroy(oldSprite.texture);
+                Destroy(oldSprite);
+            }
             SingletonMonoBehaviour<UserProfileUIManager>.instance.downloadedProjectImages[modelAndAreasAndImage.projectID] = sprite;
         }
     }
