@@ -420,9 +420,9 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
         float distanceInCm = ConvertPixelsToCm(GetPixeDistanceBetweenTwoPoints(image));
         float pixelRatioWidth = textureWidth / 410f;
         float pixelRatioHeight = textureHeight / 410f;
-        // Parsed with the invariant culture, so a dot is the decimal separator: "2.5" reads as
-        // 2.5.
-        float realDistance = float.Parse(realDistanceInput.text, CultureInfo.InvariantCulture);
+        // A decimal comma is read as a dot, then parsed with the invariant culture: "2,5" and
+        // "2.5" both read as 2.5.
+        float realDistance = float.Parse(ConvertCommaToDot(realDistanceInput.text), CultureInfo.InvariantCulture);
         float referenceScaleX = 0.4f * realDistance / distanceInCm * pixelRatioWidth;
         float referenceScaleZ = 0.4f * realDistance / distanceInCm * pixelRatioHeight;
 
@@ -681,6 +681,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     private void OnReferenceImageLoaded(Stream stream)
     {
         var buffer = stream.ReadBytes();
+        stream.Dispose();
         var texture = new Texture2D(2, 2);
         // LoadImage resizes the 2×2 placeholder to the file's real size, so SetNativeSize
         // afterwards matches the image.
@@ -772,9 +773,15 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     {
         string apiURL = "https://maps.googleapis.com/maps/api/geocode/json?address=" + Uri.EscapeDataString(addressInput.text ?? string.Empty) + "&key=" + apiKey;
 
-        UnityWebRequest request = UnityWebRequest.Get(apiURL);
+        using UnityWebRequest request = UnityWebRequest.Get(apiURL);
 
         yield return request.SendWebRequest();
+
+        if (request.result != UnityWebRequest.Result.Success)
+        {
+            Debug.LogError("Error geocoding address: " + request.error);
+            yield break;
+        }
 
         // Only the first entry of results is used; ?.First yields null for a missing key or an
         // empty array, which leads to the warning branch.
@@ -822,6 +829,12 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
         using (UnityWebRequest request = UnityWebRequest.Get(apiURL))
         {
             yield return request.SendWebRequest();
+
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogError("Error geocoding location: " + request.error);
+                yield break;
+            }
 
             JToken result = JObject.Parse(request.downloadHandler.text)["results"]?.First;
 
