@@ -46,7 +46,8 @@ public class ReferenceImageControl : MonoBehaviour, IDragHandler, IBeginDragHand
 
         RectTransformUtility.ScreenPointToLocalPointInRectangle(maskRect, eventData.position, eventData.pressEventCamera, out currentMousePosition);
 
-        Vector2 referencePoint = initialPosition - (Vector2)maskRect.position;
+        Vector2 referencePoint;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(maskRect, initialPosition, eventData.pressEventCamera, out referencePoint);
 
         Vector2 mouseDelta = currentMousePosition - referencePoint;
 
