@@ -11,6 +11,9 @@ public class SafeZoneController : SingletonMonoBehaviour<SafeZoneController>
 
     public void UpdateAllSafeZonesActiveness()
     {
+        if (ProductManager.instance.loadedModels.Count <= 0)
+            return;
+
         showSafeZones = !showSafeZones;
         ChangeActivenessOfAllSafeZones(showSafeZones);
     }
