@@ -132,7 +132,14 @@ public class SceneObject : MonoBehaviour
     private void CreateCollider(Bounds worldBounds)
     {
         _boxCollider = gameObject.AddComponent<BoxCollider>();
-        _boxCollider.center = transform.InverseTransformPoint(worldBounds.center);
-        _boxCollider.size = worldBounds.size;
+        Bounds localBounds = new Bounds(transform.InverseTransformPoint(worldBounds.center), Vector3.zero);
+        for (int i = 0; i < 8; i++)
+        {
+            Vector3 corner = worldBounds.center + Vector3.Scale(worldBounds.extents,
+                new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
+            localBounds.Encapsulate(transform.InverseTransformPoint(corner));
+        }
+        _boxCollider.center = localBounds.center;
+        _boxCollider.size = localBounds.size;
     }
 }
