@@ -86,7 +86,7 @@ public class ShowDistanceBetweenPoints : SingletonMonoBehaviour<ShowDistanceBetw
             return;
         }
 
-        angleAnnotationPrefab.centralPointPosition = currentKnot.Position;
+        angleAnnotationPrefab.centralPointPosition = ZoneKnotManager.instance.selectedKnots[0].transform.position;
         angleAnnotationPrefab.angle = CalculateAngleBetweenKnots(
             ZoneKnotManager.instance.selectedKnots[0].tangentInEdge.rightKnot.transform.position,
             ZoneKnotManager.instance.selectedKnots[0].transform.position,
