@@ -560,11 +560,14 @@ public class SimpleGLBDownloader : SingletonMonoBehaviour<SimpleGLBDownloader>
     {
         if (NewUIController.instance != null)
         {
-            NewUIController.instance.ShowNotificationPanelAndPanelTextThenDisable(message, time, false);
+            NewUIController.instance.ShowNotificationPanelAndPanelTextThenDisable(message, time, cancelbuttonActiveness);
         }
         
         // Also log for debugging
-        Debug.Log($"📢 User Notification: {message}");
+        if (isError)
+            Debug.LogError($"📢 User Notification: {message}");
+        else
+            Debug.Log($"📢 User Notification: {message}");
     }
 
     private void OnGUI()
