@@ -32,7 +32,7 @@ public abstract class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBe
         {
             instance = this as T;
         }
-        else
+        else if (instance != this)
         {
             Debug.LogWarning("Multiple Instances Found! , Destroying This!", this);
             Destroy(gameObject);
