@@ -56,6 +56,7 @@ public class SplineBooleanOperations : MonoBehaviour
         ClipType clipType = GetClipType(operation);
 
         ClipperD clipper = new ClipperD(2);
+        clipper.PreserveCollinear = false;
         clipper.AddSubject(pathsA);
         clipper.AddClip(pathsB);
         if (!clipper.Execute(clipType, FillRule.EvenOdd, result))
@@ -80,10 +81,15 @@ public class SplineBooleanOperations : MonoBehaviour
         {
             PathD path = new PathD();
             
-            foreach (var knot in spline.Knots)
+            for (int k = 0; k < spline.Count; k++)
             {
-                Vector3 worldPos = container.transform.TransformPoint(knot.Position);
-                path.Add(new PointD(worldPos.x * scale, worldPos.z * scale));
+                int steps = spline.Closed || k < spline.Count - 1 ? splineResolution : 1;
+                for (int i = 0; i < steps; i++)
+                {
+                    float3 samplePos = CurveUtility.EvaluatePosition(spline.GetCurve(k), i / (float)splineResolution);
+                    Vector3 worldPos = container.transform.TransformPoint(samplePos);
+                    path.Add(new PointD(worldPos.x * scale, worldPos.z * scale));
+                }
             }
             
             if (spline.Closed && path.Count > 0)
@@ -123,6 +129,10 @@ public class SplineBooleanOperations : MonoBehaviour
         // Calculate the center position
         Vector3 centerPosition = CalculateCombinedCenter();
         
+        // Position and rotate container at the combined center
+        resultSpline.transform.position = centerPosition;
+        resultSpline.transform.rotation = CalculateCombinedRotation();
+        
         foreach (var path in paths)
         {
             if (path.Count >= 3)
@@ -152,6 +162,7 @@ public class SplineBooleanOperations : MonoBehaviour
                         if (simplifiedPath.Count > 2)
                         {
                             Vector3 tangent = CalculateSmoothTangent(simplifiedPath, i, scale);
+                            tangent = resultSpline.transform.InverseTransformDirection(tangent);
                             
                             // Adaptive tangent strength based on local geometry
                             float tangentStrength = CalculateAdaptiveTangentStrength(simplifiedPath, i, scale);
@@ -169,9 +180,6 @@ public class SplineBooleanOperations : MonoBehaviour
             }
         }
         
-        // Position and rotate container at the combined center
-        resultSpline.transform.position = centerPosition;
-        resultSpline.transform.rotation = CalculateCombinedRotation();
     }
 
     /// <summary>
@@ -449,6 +457,10 @@ public class SplineBooleanOperations : MonoBehaviour
     {
         Vector3 centerPosition = GetSplineBounds(sourceContainer).center;
         
+        // Position container at the same location as source spline
+        targetContainer.transform.position = sourceContainer.transform.position;
+        targetContainer.transform.rotation = sourceContainer.transform.rotation;
+        
         foreach (var path in paths)
         {
             if (path.Count >= 3)
@@ -478,6 +490,7 @@ public class SplineBooleanOperations : MonoBehaviour
                         if (simplifiedPath.Count > 2)
                         {
                             Vector3 tangent = CalculateSmoothTangent(simplifiedPath, i, scale);
+                            tangent = targetContainer.transform.InverseTransformDirection(tangent);
                             
                             // Adaptive tangent strength based on local geometry
                             float tangentStrength = CalculateAdaptiveTangentStrength(simplifiedPath, i, scale);
@@ -495,9 +508,6 @@ public class SplineBooleanOperations : MonoBehaviour
             }
         }
         
-        // Position container at the same location as source spline
-        targetContainer.transform.position = sourceContainer.transform.position;
-        targetContainer.transform.rotation = sourceContainer.transform.rotation;
     }
 
     // Context menu methods for easy testing
