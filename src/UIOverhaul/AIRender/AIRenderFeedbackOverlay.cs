@@ -262,6 +262,8 @@ namespace UIOverhaul.AIRender
 
         private void Close()
         {
+            // Stay open while a submission is in flight; the result callback closes or reports.
+            if (_isSubmitting) return;
             SetTextFieldFocus(false);
             _isVisible = false;
             _root.style.display = DisplayStyle.None;
