@@ -92,7 +92,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
 
         socket.OnConnected += (sender, e) =>
         {
-            UnityMainThreadDispatcher.Instance.Enqueue(() =>
+            dispatcher.Enqueue(() =>
             {
                 isConnectedToSocket = true;
             });
@@ -100,7 +100,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
 
         socket.OnDisconnected += (sender, e) =>
         {
-            UnityMainThreadDispatcher.Instance.Enqueue(() =>
+            dispatcher.Enqueue(() =>
             {
                 isConnectedToSocket = false;
                 ResetQueueState();
@@ -110,7 +110,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
         // Request queued successfully
         socket.On("requestQueued", (socketResponse) =>
         {
-            UnityMainThreadDispatcher.Instance.Enqueue(async () =>
+            dispatcher.Enqueue(async () =>
             {
                 await socket.EmitAsync("getQueueStatus");
             });
@@ -196,7 +196,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
         // Request dequeued
         socket.On("requestDequeued", (socketResponse) =>
         {
-            UnityMainThreadDispatcher.Instance.Enqueue(() =>
+            dispatcher.Enqueue(() =>
             {
                 ResetQueueState(); 
             });
@@ -205,7 +205,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
         // Queue cleared
         socket.On("queueCleared", (socketResponse) =>
         {
-            UnityMainThreadDispatcher.Instance.Enqueue(() =>
+            dispatcher.Enqueue(() =>
             {
                 ShowNotification("Queue cleared", true);
             });
@@ -221,7 +221,7 @@ public class GlbExportForWindows : SingletonMonoBehaviour<GlbExportForWindows>
             JArray jsonArray = JArray.Parse(jsonString);
             JObject data = jsonArray[0] as JObject;
 
-            UnityMainThreadDispatcher.Instance.Enqueue(() =>
+            dispatcher.Enqueue(() =>
             {
                 handler(data);
             });

@@ -56,6 +56,7 @@ namespace UIOverhaul.AIRender
         private byte[] _lastResultBytes;
         private Texture2D _lastResultTexture;
         private bool _isGenerating;
+        private bool _isOffline;
 
         private static readonly ExtensionFilter[] SaveFilter = new[]
         {
@@ -364,6 +365,7 @@ namespace UIOverhaul.AIRender
 
         private void OnNetworkStatusChanged(bool online)
         {
+            _isOffline = !online;
             if (_generateBtn != null)
             {
                 _generateBtn.SetEnabled(online);
@@ -416,9 +418,9 @@ namespace UIOverhaul.AIRender
 
         private void OnGenerateComplete(bool success, byte[] imageBytes, string error)
         {
-            // Generate is re-enabled on both success and failure.
+            // Generate is re-enabled on both success and failure, unless the network is offline.
             _isGenerating = false;
-            _generateBtn.SetEnabled(true);
+            _generateBtn.SetEnabled(!_isOffline);
 
             // Hide loading overlay
             _loadingSpinner.style.display = DisplayStyle.None;
@@ -444,7 +446,7 @@ namespace UIOverhaul.AIRender
                 _previewImage.style.backgroundImage = new StyleBackground(_lastResultTexture);
 
                 _saveBtn.SetEnabled(true);
-                _retryBtn.SetEnabled(true);
+                _retryBtn.SetEnabled(!_isOffline);
                 _feedbackBtn.SetEnabled(true);
             }
             else
@@ -452,7 +454,7 @@ namespace UIOverhaul.AIRender
                 Debug.LogError($"[AIRender] Generation failed: {error}");
                 // After a failure only Retry comes back; Save and Rate stay disabled from the
                 // start of the run, even when an older result exists.
-                _retryBtn.SetEnabled(true);
+                _retryBtn.SetEnabled(!_isOffline);
             }
         }
 
@@ -529,11 +531,20 @@ namespace UIOverhaul.AIRender
         /// queued before the component exists are kept.
         /// </summary>
         private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> _queue = new();
+        private static int _mainThreadId = -1;
+
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        private static void InitOnMainThread()
+        {
+            _mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            Enqueue(null);
+        }
 
         public static void Enqueue(Action action)
         {
-            // The first Enqueue creates the persistent host object whose Update does the draining.
-            if (_instance == null)
+            // An Enqueue on the main thread creates the persistent host object whose Update does
+            // the draining when none exists.
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == _mainThreadId && _instance == null)
             {
                 GameObject go = new GameObject("[MainThreadDispatcher]");
                 DontDestroyOnLoad(go);
