@@ -50,6 +50,12 @@ namespace UIOverhaul.Auth
             if (NetworkStatusManager.Exists)
                 NetworkStatusManager.Instance.OnNetworkStatusChanged -= OnNetworkStatusChanged;
 
+            if (SessionManager.Exists)
+            {
+                SessionManager.Instance.OnLoginSuccess -= OnLoginSuccess;
+                SessionManager.Instance.OnLoginFailed -= OnLoginFailed;
+            }
+
             if (_panelSettings != null)
                 Destroy(_panelSettings);
 
@@ -202,7 +208,7 @@ namespace UIOverhaul.Auth
 
         private void SetLoading(bool loading)
         {
-            _loginBtn.SetEnabled(!loading);
+            _loginBtn.SetEnabled(!loading && NetworkStatusManager.Instance.IsOnline);
             _spinnerLabel.style.display = loading ? DisplayStyle.Flex : DisplayStyle.None;
             if (loading) _errorLabel.style.display = DisplayStyle.None;
         }
