@@ -79,12 +79,21 @@ namespace UIOverhaul.DwgImport
                 AppShell.Instance.OnThemeChanged -= ApplyThemeColors;
         }
 
+        private void OnDestroy()
+        {
+            foreach (var entry in _layerMeshes)
+                if (entry?.Mesh != null) Destroy(entry.Mesh);
+        }
+
         public void Clear()
         {
             // Destroy takes effect at the end of the frame; the loop counts down over the current
             // children.
             for (int i = transform.childCount - 1; i >= 0; i--)
                 Destroy(transform.GetChild(i).gameObject);
+
+            foreach (var entry in _layerMeshes)
+                if (entry?.Mesh != null) Destroy(entry.Mesh);
 
             // Forgets the old layer entries so later theme changes no longer touch meshes from a
             // previous drawing.
