@@ -165,6 +165,7 @@ namespace UIOverhaul.Export
             if (item == null || string.IsNullOrEmpty(item.Name))
             {
                 // User cancelled
+                _originalParents.Reverse();
                 foreach (var (obj, parent, siblingIndex) in _originalParents)
                 {
                     if (obj != null)
@@ -222,6 +223,7 @@ namespace UIOverhaul.Export
             {
                 // Runs after success, failure or a thrown exception alike, putting every surviving
                 // object back where it was recorded.
+                _originalParents.Reverse();
                 foreach (var (obj, parent, siblingIndex) in _originalParents)
                 {
                     if (obj != null)
