@@ -182,7 +182,11 @@ namespace UIOverhaul.GroundArea
                 Debug.LogWarning($"[CustomMaterialLibrary] Delete file failed: {e.Message}");
             }
             if (entry.RuntimeMaterial != null)
+            {
+                if (entry.RuntimeMaterial.mainTexture != null)
+                    UnityEngine.Object.Destroy(entry.RuntimeMaterial.mainTexture);
                 UnityEngine.Object.Destroy(entry.RuntimeMaterial);
+            }
 
             _index.entries.RemoveAt(idx);
             Save();
