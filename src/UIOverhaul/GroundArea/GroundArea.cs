@@ -604,6 +604,10 @@ namespace UIOverhaul.GroundArea
         private void OnDestroy()
         {
             if (_fillMaterial != null) Destroy(_fillMaterial);
+            if (_borderStripMaterial != null) Destroy(_borderStripMaterial);
+            if (_borderRenderer != null && _borderRenderer.sharedMaterial != null) Destroy(_borderRenderer.sharedMaterial);
+            if (_fillMeshFilter != null && _fillMeshFilter.sharedMesh != null) Destroy(_fillMeshFilter.sharedMesh);
+            if (_borderStripMeshFilter != null && _borderStripMeshFilter.sharedMesh != null) Destroy(_borderStripMeshFilter.sharedMesh);
         }
 
         // ══════════════════════════════════════════════════════════════
