@@ -119,6 +119,9 @@ namespace UIOverhaul.GroundArea
             {
                 _instance = null;
             }
+
+            if (AppShell.Instance != null)
+                AppShell.Instance.OnThemeChanged -= HandleThemeChanged;
         }
 
         /// <summary>
@@ -305,11 +308,7 @@ namespace UIOverhaul.GroundArea
             {
                 _overlayRoot.EnableInClassList("theme-light", AppShell.Instance.CurrentTheme == ShellTheme.Light);
                 _overlayRoot.EnableInClassList("theme-dark", AppShell.Instance.CurrentTheme == ShellTheme.Dark);
-                AppShell.Instance.OnThemeChanged += (theme) =>
-                {
-                    _overlayRoot.EnableInClassList("theme-light", theme == ShellTheme.Light);
-                    _overlayRoot.EnableInClassList("theme-dark", theme == ShellTheme.Dark);
-                };
+                AppShell.Instance.OnThemeChanged += HandleThemeChanged;
             }
 
             // The badge starts hidden and is shown only by ShowCursorBadge.
@@ -332,6 +331,12 @@ namespace UIOverhaul.GroundArea
             _contextBar.style.flexDirection = FlexDirection.Row;
             AddContextButton("Delete area", "Delete", OnContextDelete);
             _overlayRoot.Add(_contextBar);
+        }
+
+        private void HandleThemeChanged(ShellTheme theme)
+        {
+            _overlayRoot.EnableInClassList("theme-light", theme == ShellTheme.Light);
+            _overlayRoot.EnableInClassList("theme-dark", theme == ShellTheme.Dark);
         }
 
         private void AddContextButton(string tooltip, string label, Action onClick)

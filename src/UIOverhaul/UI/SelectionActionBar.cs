@@ -116,7 +116,11 @@ namespace UIOverhaul.UI
         {
             if (_ownsPanelSettings && panelSettings != null)
                 Destroy(panelSettings);
+            if (AppShell.Instance != null)
+                AppShell.Instance.OnThemeChanged -= HandleThemeChanged;
         }
+
+        private void HandleThemeChanged(ShellTheme theme) => ApplyThemeClass(_uiDocument.rootVisualElement, theme);
 
         private void OnSelectionChanged()
         {
@@ -211,7 +215,7 @@ namespace UIOverhaul.UI
             root.style.bottom = 0;
 
             ApplyThemeClass(root, AppShell.Instance.CurrentTheme);
-            AppShell.Instance.OnThemeChanged += theme => ApplyThemeClass(root, theme);
+            AppShell.Instance.OnThemeChanged += HandleThemeChanged;
 
             _container = new VisualElement();
             _container.name = "action-bar";
