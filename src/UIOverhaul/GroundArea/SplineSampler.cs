@@ -85,6 +85,8 @@ namespace UIOverhaul.GroundArea
                 // 4.5 exceeds 4 and sampling stops.
                 while (nextTarget <= accumulated + segment_len + 0.001f)
                 {
+                    if (closed && nextTarget >= total - 0.001f)
+                        break;
                     float segT = nextTarget - accumulated;
                     // Guards against float rounding that would put a target just before the
                     // segment start.
