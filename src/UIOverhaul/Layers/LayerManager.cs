@@ -124,6 +124,9 @@ namespace UIOverhaul.Layers
                 _rootItems.Remove(layer);
             }
 
+            foreach (var area in areas)
+                if (area != null) Destroy(area.gameObject);
+
             NotifyTreeChanged();
         }
 
