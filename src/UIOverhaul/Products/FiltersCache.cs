@@ -20,6 +20,8 @@ namespace UIOverhaul.Products
         public static bool IsLoaded => Current != null;
         public static bool IsLoading { get; private set; }
 
+        private static MonoBehaviour _loadingHost;
+
         /// <summary>
         /// Kicks off an async fetch if no filters are cached. Safe to call
         /// repeatedly; concurrent calls are no-ops while a fetch is in flight.
@@ -28,10 +30,11 @@ namespace UIOverhaul.Products
         public static void EnsureLoaded(MonoBehaviour host, string lang = "en")
         {
             if (IsLoaded) return;
-            if (IsLoading) return;
+            if (IsLoading && _loadingHost != null && _loadingHost.gameObject.activeInHierarchy) return;
             if (host == null) return;
 
             IsLoading = true;
+            _loadingHost = host;
             host.StartCoroutine(Fetch(lang));
         }
 
