@@ -177,7 +177,7 @@ namespace UIOverhaul.Products
             req.timeout         = 300;
 
             var token = SessionManager.Exists ? SessionManager.Instance.Token : null;
-            if (!string.IsNullOrEmpty(token))
+            if (!string.IsNullOrEmpty(token) && IsTrustedHost(url))
                 req.SetRequestHeader("Authorization", "Bearer " + token);
 
             var op = req.SendWebRequest();
@@ -279,6 +279,16 @@ namespace UIOverhaul.Products
                 return url;
             const string ImageHost = "https://alvobex.com/";
             return ImageHost + url.TrimStart('/');
+        }
+
+        /// <summary>True when the URL uses https on the same host that serves uploaded files.</summary>
+        private static bool IsTrustedHost(string url)
+        {
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) ||
+                !Uri.TryCreate(EnsureAbsoluteUrl(string.Empty), UriKind.Absolute, out var home))
+                return false;
+            return uri.Scheme == Uri.UriSchemeHttps &&
+                   string.Equals(uri.Host, home.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Replace characters that are invalid in file names with underscores.</summary>
