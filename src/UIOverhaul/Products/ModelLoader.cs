@@ -98,7 +98,15 @@ namespace UIOverhaul.Products
 
                 loaded.SetActive(false);
                 loaded.transform.SetParent(_cacheParent, worldPositionStays: true);
-                _templateCache[product.code] = loaded;
+                if (_templateCache.TryGetValue(product.code, out var existing) && existing != null && existing != loaded)
+                {
+                    Destroy(loaded);
+                    loaded = existing;
+                }
+                else
+                {
+                    _templateCache[product.code] = loaded;
+                }
 
                 var clone = Instantiate(loaded, targetPos, Quaternion.identity);
                 clone.name = product.code;
