@@ -373,7 +373,6 @@ namespace UIOverhaul.Products
                 },
                 model =>
                 {
-                    if (loadGeneration != myGeneration) return;
                     if (!isCached)
                     {
                         GlobalLoadingBar.Instance.Hide();
