@@ -167,6 +167,7 @@ namespace UIOverhaul.Products
         {
             // Start with the product catalog panel hidden until login succeeds.
             var panel = GameObject.Find("section-left-PCatalog");
+            _catalogPanel = panel;
             if (panel != null)
                 panel.SetActive(false);
 
@@ -175,6 +176,7 @@ namespace UIOverhaul.Products
 
         CanvasGroup _canvasGroup;
         CanvasGroup _panelCanvasGroup;
+        GameObject _catalogPanel;
         bool _loginGateSubscribed;
 
         // Theme-cache references (resolved in Start).
@@ -198,7 +200,7 @@ namespace UIOverhaul.Products
 
             // Resolve panel background, top header bar, catalog toggle icons, and
             // the search-field root image.
-            var panelGo = GameObject.Find("section-left-PCatalog");
+            var panelGo = _catalogPanel != null ? _catalogPanel : GameObject.Find("section-left-PCatalog");
             if (panelGo != null)
             {
                 _panelBgImage = panelGo.GetComponent<Image>();
@@ -249,7 +251,7 @@ namespace UIOverhaul.Products
 
         void ApplyLoginGate()
         {
-            var panelGo = GameObject.Find("section-left-PCatalog");
+            var panelGo = _catalogPanel != null ? _catalogPanel : GameObject.Find("section-left-PCatalog");
             if (panelGo != null)
             {
                 _panelCanvasGroup = panelGo.GetComponent<CanvasGroup>();
@@ -270,6 +272,7 @@ namespace UIOverhaul.Products
         void SetPanelVisible(bool visible)
         {
             if (_panelCanvasGroup == null) return;
+            if (visible) _panelCanvasGroup.gameObject.SetActive(true);
             _panelCanvasGroup.alpha          = visible ? 1f : 0f;
             _panelCanvasGroup.interactable   = visible;
             _panelCanvasGroup.blocksRaycasts = visible;
