@@ -277,7 +277,7 @@ namespace UIOverhaul.Safezone
                 req.timeout = 120;
 
                 string token = SessionManager.Exists ? SessionManager.Instance.Token : null;
-                if (!string.IsNullOrEmpty(token))
+                if (!string.IsNullOrEmpty(token) && IsTrustedHost(url))
                     req.SetRequestHeader("Authorization", $"Bearer {token}");
 
                 yield return req.SendWebRequest();
@@ -352,8 +352,8 @@ namespace UIOverhaul.Safezone
                     float cx = 0, cy = 0;
 
                     // Prefer the bbox center from header bounds
-                    var boundsMin = JsonConvert.DeserializeObject<float[]>(header["modelBoundsMinMm"]?.ToString() ?? "null");
-                    var boundsMax = JsonConvert.DeserializeObject<float[]>(header["modelBoundsMaxMm"]?.ToString() ?? "null");
+                    var boundsMin = header.TryGetValue("modelBoundsMinMm", out var minObj) ? JsonConvert.DeserializeObject<float[]>(minObj?.ToString() ?? "null") : null;
+                    var boundsMax = header.TryGetValue("modelBoundsMaxMm", out var maxObj) ? JsonConvert.DeserializeObject<float[]>(maxObj?.ToString() ?? "null") : null;
                     if (boundsMin != null && boundsMin.Length >= 2 && boundsMax != null && boundsMax.Length >= 2)
                     {
                         cx = (boundsMin[0] + boundsMax[0]) * 0.5f;
@@ -444,6 +444,16 @@ namespace UIOverhaul.Safezone
                 url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 return url;
             return "https://alvobex.example/" + url.TrimStart('/');
+        }
+
+        // True when the URL uses https on the host that serves the product files.
+        private static bool IsTrustedHost(string url)
+        {
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) ||
+                !Uri.TryCreate(EnsureAbsoluteUrl(string.Empty), UriKind.Absolute, out var home))
+                return false;
+            return uri.Scheme == Uri.UriSchemeHttps &&
+                   string.Equals(uri.Host, home.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         private static string Sanitize(string productCode)
