@@ -378,13 +378,23 @@ namespace UIOverhaul.Safezone
             float minZ = bounds.min.z - pos.z;
             float maxZ = bounds.max.z - pos.z;
 
+            // Bounds are world-aligned; undo the Y rotation that TransformToWorld re-applies
+            float angleRad = obj.transform.eulerAngles.y * Mathf.Deg2Rad;
+            float cos = Mathf.Cos(angleRad);
+            float sin = Mathf.Sin(angleRad);
+
             return new List<Vector2>
             {
-                new Vector2(minX, minZ),
-                new Vector2(maxX, minZ),
-                new Vector2(maxX, maxZ),
-                new Vector2(minX, maxZ)
+                UnrotateY(minX, minZ, cos, sin),
+                UnrotateY(maxX, minZ, cos, sin),
+                UnrotateY(maxX, maxZ, cos, sin),
+                UnrotateY(minX, maxZ, cos, sin)
             };
+        }
+
+        private static Vector2 UnrotateY(float dx, float dz, float cos, float sin)
+        {
+            return new Vector2(dx * cos - dz * sin, dx * sin + dz * cos);
         }
         private const double UncoveredAreaTolerance = 1e-3;
 
