@@ -40,6 +40,8 @@ namespace UIOverhaul.Screenshot
             string stamp = DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
             string fileName = $"{PrefixFor(source)}_{stamp}.png";
             string fullPath = Path.Combine(dir, fileName);
+            for (int n = 1; File.Exists(fullPath); n++)
+                fullPath = Path.Combine(dir, $"{PrefixFor(source)}_{stamp}_{n}.png");
             string thumbPath = ThumbPathFor(fullPath);
 
             try
