@@ -117,7 +117,7 @@ namespace UIOverhaul.Settings
             value = Mathf.Clamp(value, MinUiScale, MaxUiScale);
             // Approximate compare, so tiny float differences, such as from the slider, don't
             // re-save or re-broadcast.
-            if (Mathf.Approximately(_uiScale, value)) return;
+            if (Mathf.Approximately(_uiScale, value)) { ApplyUiScale(); return; }
             _uiScale = value;
             PlayerPrefs.SetFloat(KeyUiScale, value);
             ApplyUiScale();
