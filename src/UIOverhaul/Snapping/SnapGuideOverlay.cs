@@ -100,6 +100,9 @@ namespace UIOverhaul.Snapping
         private void OnDestroy()
         {
             if (_instance == this) _instance = null;
+            if (_tetherMaterial != null) Destroy(_tetherMaterial);
+            if (_markerMaterial != null) Destroy(_markerMaterial);
+            if (_dashTexture != null) Destroy(_dashTexture);
         }
 
         // Position update + visibility flip. Safe to call every frame.
@@ -220,7 +223,7 @@ namespace UIOverhaul.Snapping
         }
 
         // Converts a screen-pixel length to world units for the main
-        // camera. Perspective cameras use the distance to the world origin.
+        // camera. Perspective cameras use the distance to the snap target.
         private static float PixelToWorld(float pixels)
         {
             Camera cam = Camera.main;
@@ -230,9 +233,10 @@ namespace UIOverhaul.Snapping
             if (cam.orthographic)
                 return pixels * (cam.orthographicSize * 2f) / Screen.height;
 
-            // The distance is measured to the world origin, not to the target, and floored at 0.1
+            // The distance is measured to the target and floored at 0.1
             // so the size never falls to zero.
-            float distance = Mathf.Max(0.1f, Vector3.Distance(cam.transform.position, Vector3.zero));
+            Vector3 target = _instance != null ? _instance._targetWorld : Vector3.zero;
+            float distance = Mathf.Max(0.1f, Vector3.Distance(cam.transform.position, target));
             float viewHeight = 2f * distance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
             return pixels * viewHeight / Screen.height;
         }
