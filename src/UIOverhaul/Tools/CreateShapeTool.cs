@@ -105,7 +105,9 @@ namespace UIOverhaul.Tools
         private UnityEngine.LineRenderer _penHandlesLine;
         private static UnityEngine.Mesh _penAnchorMesh;
         private static UnityEngine.Material _penAnchorMaterial;
+        private static UnityEngine.Material _lineMaterial;
         private static readonly int PenAnchorColorProp = UnityEngine.Shader.PropertyToID("_Color");
+        private static readonly int PenAnchorBaseColorProp = UnityEngine.Shader.PropertyToID("_BaseColor");
         private UnityEngine.MaterialPropertyBlock _penAnchorMpb;
 
         /// <summary>Last-frame ortho-snap outcome, drained by the HUD badge.</summary>
@@ -366,7 +368,10 @@ namespace UIOverhaul.Tools
             {
                 // Clear the in-flight tangent drag state; nothing has been
                 // committed through a command yet.
-                Mgr.SelectedArea?.SetDraggingTangent(-1, false);
+                var tangentArea = Mgr.SelectedArea;
+                if (tangentArea != null && tangentArea.IsBezier && _dragTangentAnchor >= 0)
+                    tangentArea.SetBezierHandle(_dragTangentAnchor, _dragTangentIsOut, _dragTangentStart);
+                tangentArea?.SetDraggingTangent(-1, false);
                 _dragTangentAnchor = -1;
                 _state = SubState.Idle;
                 return;
@@ -389,6 +394,30 @@ namespace UIOverhaul.Tools
                     area.SetDraggingEdge(-1);
                 }
                 _dragEdgeIndex = -1;
+                _state = SubState.Idle;
+                return;
+            }
+
+            if (_state == SubState.DraggingVertex)
+            {
+                var area = Mgr.SelectedArea;
+                if (area != null)
+                {
+                    area.SetVertex(_dragVertexIndex, _dragVertexStart);
+                    area.SetDraggingVertex(-1);
+                }
+                _state = SubState.Idle;
+                return;
+            }
+
+            if (_state == SubState.DraggingArea)
+            {
+                var area = Mgr.SelectedArea;
+                if (area != null && _dragAreaOriginalVerts != null)
+                {
+                    for (int i = 0; i < _dragAreaOriginalVerts.Count; i++)
+                        area.SetVertex(i, _dragAreaOriginalVerts[i]);
+                }
                 _state = SubState.Idle;
                 return;
             }
@@ -1153,7 +1182,7 @@ namespace UIOverhaul.Tools
                 _penHandlesObj = new UnityEngine.GameObject("__PenHandlesViz__");
                 _penHandlesObj.hideFlags = UnityEngine.HideFlags.DontSave | UnityEngine.HideFlags.NotEditable;
                 _penHandlesLine = _penHandlesObj.AddComponent<UnityEngine.LineRenderer>();
-                _penHandlesLine.material = new UnityEngine.Material(UnityEngine.Shader.Find("Sprites/Default"));
+                _penHandlesLine.sharedMaterial = LineMaterial();
                 _penHandlesLine.startWidth = 0.02f;
                 _penHandlesLine.endWidth = 0.02f;
                 _penHandlesLine.useWorldSpace = true;
@@ -1213,6 +1242,7 @@ namespace UIOverhaul.Tools
                 var pos = new UnityEngine.Vector3(_penAnchors[i].Position.x, 0.025f, _penAnchors[i].Position.y);
                 var matrix = UnityEngine.Matrix4x4.TRS(pos, UnityEngine.Quaternion.identity, UnityEngine.Vector3.one * worldScale);
                 _penAnchorMpb.SetColor(PenAnchorColorProp, col);
+                _penAnchorMpb.SetColor(PenAnchorBaseColorProp, col);
                 UnityEngine.Graphics.DrawMesh(_penAnchorMesh, matrix, _penAnchorMaterial, 0, cam, 0, _penAnchorMpb);
             }
 
@@ -1225,6 +1255,7 @@ namespace UIOverhaul.Tools
                 if (!a.ManualHandles) continue;
                 var amber = new UnityEngine.Color(1f, 0.85f, 0.2f, 0.95f);
                 _penAnchorMpb.SetColor(PenAnchorColorProp, amber);
+                _penAnchorMpb.SetColor(PenAnchorBaseColorProp, amber);
                 float hWorldScale = worldScale * 0.6f;
                 foreach (var h in new[] { a.InHandle, a.OutHandle })
                 {
@@ -1240,6 +1271,7 @@ namespace UIOverhaul.Tools
             {
                 var dim = new UnityEngine.Color(1f, 1f, 1f, 0.4f);
                 _penAnchorMpb.SetColor(PenAnchorColorProp, dim);
+                _penAnchorMpb.SetColor(PenAnchorBaseColorProp, dim);
                 var pos = new UnityEngine.Vector3(cursor.x, 0.025f, cursor.y);
                 var matrix = UnityEngine.Matrix4x4.TRS(pos, UnityEngine.Quaternion.identity, UnityEngine.Vector3.one * worldScale);
                 UnityEngine.Graphics.DrawMesh(_penAnchorMesh, matrix, _penAnchorMaterial, 0, cam, 0, _penAnchorMpb);
@@ -1268,8 +1300,8 @@ namespace UIOverhaul.Tools
             for (int i = 0; i < SegmentsCount; i++)
             {
                 tris[i * 3] = 0;
-                tris[i * 3 + 1] = i + 1;
-                tris[i * 3 + 2] = ((i + 1) % SegmentsCount) + 1;
+                tris[i * 3 + 1] = ((i + 1) % SegmentsCount) + 1;
+                tris[i * 3 + 2] = i + 1;
             }
             _penAnchorMesh = new UnityEngine.Mesh { name = "PenAnchorDisc", vertices = verts, triangles = tris };
             _penAnchorMesh.RecalculateNormals();
@@ -1526,9 +1558,16 @@ namespace UIOverhaul.Tools
             _freePreviewLine.endColor = white;
         }
 
+        private static UnityEngine.Material LineMaterial()
+        {
+            if (_lineMaterial == null)
+                _lineMaterial = new UnityEngine.Material(UnityEngine.Shader.Find("Sprites/Default"));
+            return _lineMaterial;
+        }
+
         private void ConfigurePreviewLine(UnityEngine.LineRenderer lr)
         {
-            lr.material = new UnityEngine.Material(UnityEngine.Shader.Find("Sprites/Default"));
+            lr.sharedMaterial = LineMaterial();
             lr.startWidth = 0.04f;
             lr.endWidth = 0.04f;
             lr.useWorldSpace = true;
@@ -1733,7 +1772,7 @@ namespace UIOverhaul.Tools
             obj = new UnityEngine.GameObject(name);
             obj.hideFlags = UnityEngine.HideFlags.DontSave | UnityEngine.HideFlags.NotEditable;
             lr = obj.AddComponent<UnityEngine.LineRenderer>();
-            lr.material = new UnityEngine.Material(UnityEngine.Shader.Find("Sprites/Default"));
+            lr.sharedMaterial = LineMaterial();
             lr.startWidth = 0.025f;
             lr.endWidth = 0.025f;
             lr.useWorldSpace = true;
