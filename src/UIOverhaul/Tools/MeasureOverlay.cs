@@ -117,7 +117,7 @@ namespace UIOverhaul.Tools
             if (!_labelMatFixed && _label != null && _label.fontMaterial != null)
             {
                 _label.fontMaterial.renderQueue = 4000;
-                _label.fontMaterial.SetFloat("_ZTestMode", 8f); // Always
+                _label.fontMaterial.SetFloat("unity_GUIZTestMode", 8f); // Always
                 _labelMatFixed = true;
             }
         }
