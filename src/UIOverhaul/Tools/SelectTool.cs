@@ -94,14 +94,24 @@ namespace UIOverhaul.Tools
         public override void OnExit()
         {
             _isMouseDown = false;
-            _areaDrag = AreaDragState.None;
 
             GroundArea.GroundArea area = GroundAreaManager.Exists ? GroundAreaManager.Instance.SelectedArea : null;
+
+            if (_areaDrag == AreaDragState.Active && area != null && _areaDragOriginalVerts != null)
+            {
+                for (int i = 0; i < _areaDragOriginalVerts.Count; i++)
+                {
+                    area.SetVertex(i, _areaDragOriginalVerts[i]);
+                }
+            }
+            _areaDrag = AreaDragState.None;
+            _areaDragOriginalVerts = null;
 
             if (_vertexDragIndex >= 0)
             {
                 if (area != null)
                 {
+                    area.SetVertex(_vertexDragIndex, _vertexDragStart);
                     area.SetDraggingVertex(-1);
                 }
                 _vertexDragIndex = -1;
@@ -111,6 +121,10 @@ namespace UIOverhaul.Tools
             {
                 if (area != null)
                 {
+                    if (area.IsBezier)
+                    {
+                        area.SetBezierHandle(_tangentDragAnchor, _tangentDragIsOut, _tangentDragStart);
+                    }
                     area.SetDraggingTangent(-1, false);
                 }
                 _tangentDragAnchor = -1;
@@ -120,6 +134,12 @@ namespace UIOverhaul.Tools
             {
                 if (area != null)
                 {
+                    (int ea, int eb) = area.GetEdgeVertexIndices(_edgeDragIndex);
+                    if (ea >= 0 && eb >= 0)
+                    {
+                        area.SetVertex(ea, _edgeDragStartA);
+                        area.SetVertex(eb, _edgeDragStartB);
+                    }
                     area.SetDraggingEdge(-1);
                 }
                 _edgeDragIndex = -1;
@@ -505,9 +525,12 @@ namespace UIOverhaul.Tools
                     }
                 }
 
+                if (_areaDrag == AreaDragState.Active)
+                {
+                    _isMouseDown = false;
+                }
                 _areaDrag = AreaDragState.None;
                 _areaDragOriginalVerts = null;
-                _isMouseDown = false;
             }
         }
 
