@@ -97,10 +97,10 @@ namespace UIOverhaul.UI
         }
 
         /// <summary>
-        /// Reads resolvedStyle, which the panel computes in its layout pass, rather than the inline
-        /// style that Show and Hide set.
+        /// Reads the inline style that Show and Hide set, so the result holds in the same frame
+        /// before the panel's layout pass.
         /// </summary>
-        public bool IsVisible => _overlay != null && _overlay.resolvedStyle.display == DisplayStyle.Flex;
+        public bool IsVisible => _overlay != null && _overlay.style.display.value == DisplayStyle.Flex;
 
         private void Awake()
         {
