@@ -53,6 +53,7 @@ namespace UIOverhaul.UI
         /// </summary>
         private SceneObject _currentObject;
         private bool _isVisible;
+        private string _requestedImageUrl;
 
         public static ProductInfoPanel Instance
         {
@@ -95,6 +96,8 @@ namespace UIOverhaul.UI
                 ProductCache.Instance.OnLoaded -= OnCacheLoaded;
             if (UnitsManager.Instance != null)
                 UnitsManager.Instance.OnUnitsChanged -= OnUnitsChanged;
+            if (AppShell.Instance != null)
+                AppShell.Instance.OnThemeChanged -= OnShellThemeChanged;
             if (_instance == this) _instance = null;
         }
 
@@ -156,6 +159,7 @@ namespace UIOverhaul.UI
             string code = obj.ProductCode ?? "—";
             _nameLabel.text = code;
             _codeLabel.text = $"Product Code: {code}";
+            _requestedImageUrl = null;
 
             ResetFieldsToDash();
 
@@ -267,8 +271,10 @@ namespace UIOverhaul.UI
             // one loads.
             _image.style.backgroundImage = null;
 
+            _requestedImageUrl = url;
             ImageCache.Instance.RequestSprite(url, sprite =>
             {
+                if (url != _requestedImageUrl) return;
                 // The callback can arrive after the panel has closed, so it touches the UI only
                 // while the panel is visible. A null sprite leaves "Failed to load" over an empty
                 // image.
@@ -315,7 +321,7 @@ namespace UIOverhaul.UI
             root.style.bottom = 0;
 
             ApplyThemeClass(root, AppShell.Instance.CurrentTheme);
-            AppShell.Instance.OnThemeChanged += (theme) => ApplyThemeClass(root, theme);
+            AppShell.Instance.OnThemeChanged += OnShellThemeChanged;
 
             // Dim overlay — clicking it closes.
             _overlay = new VisualElement { name = "pip-overlay" };
@@ -445,6 +451,8 @@ namespace UIOverhaul.UI
         // ============================================================
         // THEME
         // ============================================================
+
+        private void OnShellThemeChanged(ShellTheme theme) => ApplyThemeClass(_uiDocument.rootVisualElement, theme);
 
         private static void ApplyThemeClass(VisualElement root, ShellTheme theme)
         {
