@@ -80,6 +80,8 @@ namespace UIOverhaul.UI
         private void OnDestroy()
         {
             if (_instance == this) _instance = null;
+            if (AppShell.Instance != null)
+                AppShell.Instance.OnThemeChanged -= HandleThemeChanged;
         }
 
         private void LateUpdate()
@@ -147,7 +149,7 @@ namespace UIOverhaul.UI
             OverlayManager.Instance.Unregister(this);
         }
 
-        void IDismissable.Dismiss() => Hide();
+        void IDismissable.Dismiss() => OnCancel();
 
         // ============================================================
         // SLIDER / BUTTON HANDLERS
@@ -288,7 +290,7 @@ namespace UIOverhaul.UI
             root.style.bottom = 0;
 
             ApplyThemeClass(root, AppShell.Instance.CurrentTheme);
-            AppShell.Instance.OnThemeChanged += (theme) => ApplyThemeClass(root, theme);
+            AppShell.Instance.OnThemeChanged += HandleThemeChanged;
 
             _container = new VisualElement { name = "rp-container" };
             // The container receives pointer events while the root ignores them, so only the
@@ -328,6 +330,8 @@ namespace UIOverhaul.UI
             plus.AddToClassList("rp-step-btn");
             controls.Add(plus);
         }
+
+        private void HandleThemeChanged(ShellTheme theme) => ApplyThemeClass(_uiDocument.rootVisualElement, theme);
 
         private static void ApplyThemeClass(VisualElement root, ShellTheme theme)
         {
