@@ -164,7 +164,11 @@ namespace UIOverhaul.UI.Shell
                 Destroy(panelSettings);
 
             if (_instance == this)
+            {
+                if (SessionManager.Exists)
+                    SessionManager.Instance.OnLoginSuccess -= OnAuthenticated;
                 _instance = null;
+            }
         }
 
         // ── Build the shell layout ──
