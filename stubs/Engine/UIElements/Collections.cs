@@ -118,6 +118,12 @@ namespace UnityEngine.UIElements
             return m_Visible[index].data is T t ? t : default;
         }
 
+        // The visible rows' items, one per row index.
+        public System.Collections.IList itemsSource => m_Visible;
+
+        public VisualElement GetRootElementForIndex(int index) =>
+            index >= 0 && index < contentContainer.childCount ? contentContainer[index] : null;
+
         public int GetIdForIndex(int index) => index >= 0 && index < m_Visible.Count ? m_Visible[index].id : -1;
 
         private int IndexOfId(int id) => m_Visible.FindIndex(n => n.id == id);

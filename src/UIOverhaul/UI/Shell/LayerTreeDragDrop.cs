@@ -422,11 +422,11 @@ namespace UIOverhaul.UI.Shell
         {
             var sv = _treeView.Q<ScrollView>();
             if (sv == null) return -1;
-            int i = 0;
-            foreach (var child in sv.contentContainer.Children())
+            int count = _treeView.itemsSource != null ? _treeView.itemsSource.Count : 0;
+            for (int i = 0; i < count; i++)
             {
-                if (child == row || child.Contains(row)) return i;
-                i++;
+                var child = _treeView.GetRootElementForIndex(i);
+                if (child != null && (child == row || child.Contains(row))) return i;
             }
             return -1;
         }
@@ -438,12 +438,13 @@ namespace UIOverhaul.UI.Shell
         {
             var sv = _treeView.Q<ScrollView>();
             if (sv == null) return null;
-            int i = 0;
-            foreach (var child in sv.contentContainer.Children())
+            int count = _treeView.itemsSource != null ? _treeView.itemsSource.Count : 0;
+            for (int i = 0; i < count; i++)
             {
                 var data = _treeView.GetItemDataForIndex<LayerTreeItem>(i);
-                if (data == item) return child.Q(null, "layer-row") ?? child;
-                i++;
+                if (data != item) continue;
+                var child = _treeView.GetRootElementForIndex(i);
+                return child == null ? null : (child.Q(null, "layer-row") ?? child);
             }
             return null;
         }
