@@ -67,6 +67,7 @@ namespace UIOverhaul.UI.Shell
         private readonly List<Product> _products = new List<Product>();
         private int _nextPage = 1;
         private Coroutine _fetchCo;
+        private UnityWebRequest _fetchReq;
         private bool _hasMorePages;
         private string _lang = "en";
         private Button _loadMoreBtn;
@@ -229,7 +230,7 @@ namespace UIOverhaul.UI.Shell
             while (stack.Count > 0)
             {
                 VisualElement el = stack.Pop();
-                if (el is Label lbl)
+                if (el is Label lbl && (lbl.style.color.keyword != StyleKeyword.Undefined || lbl.style.color.value != Color.white))
                 {
                     lbl.style.color = lbl.name == "product-catalog-count" ? subtle : text;
                 }
@@ -974,7 +975,7 @@ namespace UIOverhaul.UI.Shell
 
         private void Refetch()
         {
-            if (_fetchCo != null) StopCoroutine(_fetchCo);
+            if (_fetchCo != null) { StopCoroutine(_fetchCo); _fetchReq?.Dispose(); }
             _products.Clear();
             _nextPage = 1;
             _hasMorePages = false;
@@ -1004,6 +1005,7 @@ namespace UIOverhaul.UI.Shell
 
             string url = BuildUrl(_nextPage);
             using var req = UnityWebRequest.Get(url);
+            _fetchReq = req;
             req.SetRequestHeader("Accept", "application/json");
             req.SetRequestHeader("Authorization", $"Bearer {token}");
 
