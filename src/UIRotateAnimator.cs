@@ -108,7 +108,7 @@ public class UIRotateAnimator : MonoBehaviour
 
         currentState = AnimationState.Opening;
         animationTimer = 0f;
-        startAngle = GetCurrentRotationAngle();
+        startAngle = closedAngle + Mathf.DeltaAngle(closedAngle, GetCurrentRotationAngle());
         currentTargetAngle = targetAngle;
         onOpenStart?.Invoke();
     }
@@ -123,7 +123,7 @@ public class UIRotateAnimator : MonoBehaviour
 
         currentState = AnimationState.Closing;
         animationTimer = 0f;
-        startAngle = GetCurrentRotationAngle();
+        startAngle = targetAngle + Mathf.DeltaAngle(targetAngle, GetCurrentRotationAngle());
         currentTargetAngle = closedAngle;
         onCloseStart?.Invoke();
     }
