@@ -55,17 +55,19 @@ public class UISelectableMenu : MonoBehaviour
 
     public void PopulateSelectablesFromChildren()
     {
+        UnregisterSelectableListeners();
         selectableElements.Clear();
 
         UISelectableElement[] children = GetComponentsInChildren<UISelectableElement>(true);
         selectableElements.AddRange(children);
+        RegisterSelectableListeners();
     }
 
     private void RegisterSelectableListeners()
     {
         foreach (UISelectableElement selectable in selectableElements)
         {
-            if (selectable != null)
+            if (selectable != null && !selectedHandlers.ContainsKey(selectable))
             {
                 UnityAction onSelected = () => HandleElementSelected(selectable);
                 UnityAction onDeselected = () => HandleElementDeselected(selectable);
