@@ -780,7 +780,7 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         imageProjectLoadingPanel.SetActive(true);
         noUploadedImagePanel.SetActive(false);
 
-        UnityWebRequest request = UnityWebRequest.Get(SingletonMonoBehaviour<ProjectApi>.instance.baseUrl + "/blobs/images/download/" + currentProject.projectID + ".png");
+        using UnityWebRequest request = UnityWebRequest.Get(SingletonMonoBehaviour<ProjectApi>.instance.baseUrl + "/blobs/images/download/" + currentProject.projectID + ".png");
         request.SetRequestHeader("user_id", NewLoginSystem.instance.userID);
         yield return request.SendWebRequest();
 
