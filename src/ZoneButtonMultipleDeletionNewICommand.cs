@@ -24,7 +24,8 @@ public class ZoneButtonMultipleDeletionNewICommand : NewICommand
     {
         foreach (var item in deletedZones)
         {
-            item.zoneButton.Restore();
+            if (item != null)
+                item.zoneButton.Restore();
         }
     }
 
