@@ -149,7 +149,9 @@ public class ZoneEdge : MonoBehaviour, ISelectable , IScaleableKnot
 
         transform.rotation = transform.rotation = Quaternion.Euler(90, quaternion.eulerAngles.y, quaternion.eulerAngles.z);
 
-        if (transform.rotation.eulerAngles.z <= 0 && Mathf.Abs(transform.rotation.eulerAngles.z) > 90)
+        float signedZ = Mathf.DeltaAngle(0, transform.rotation.eulerAngles.z);
+
+        if (signedZ <= 0 && Mathf.Abs(signedZ) > 90)
         {
             transform.rotation = Quaternion.Euler(90, quaternion.eulerAngles.y, quaternion.eulerAngles.z + 180);
         }
