@@ -1,8 +1,8 @@
 /*
  * Records a drag of one outline edge. It replays the drag by shifting the edge and its end knots
  * by the offset between the drag start and the gizmo, then rebuilds the spline, mesh, gizmo and
- * distance text. For knots found in the intersect dictionary, Undo puts them back at their stored
- * positions and remembers which end matched. Redo then shifts only the matching ends.
+ * distance text. A knot found in the intersect dictionary (shared by several moved edges) is set
+ * from its stored start position instead, so it moves once however many of its edges replay.
  */
 using System.Collections.Generic;
 using Unity.Mathematics;
@@ -63,53 +63,13 @@ public class EdgeMovementNewICommand : NewICommand
         }
         ZoneKnot leftknot = movedEdge.leftKnot;
         ZoneKnot rightKnot = movedEdge.rightKnot;
-        int intersectCount = 0;
-        // Only during Undo with stored intersect knots: an end whose knotID matches a key jumps to
-        // the stored position instead of shifting, and an end that doesn't match is not moved.
-        // Matching uses knotID alone.
-        if (initialPositionsOfIntersectKnots.Count > 0 && !redo)
+        // A knot shared by several moved edges is set from its stored start, so it moves once; the others shift.
+        foreach (ZoneKnot knot in new[] { leftknot, rightKnot })
         {
-            foreach (var item in initialPositionsOfIntersectKnots)
-            {
-                if (leftknot.knotID == item.Key)
-                {
-                    leftknot.transform.position = item.Value;
-                    intersectionType = intersectionType.left;
-                    intersectCount++;
-                }
-                else if (rightKnot.knotID == item.Key)
-                {
-                    rightKnot.transform.position = item.Value;
-                    intersectionType = intersectionType.right;
-
-                    intersectCount++;
-                }
-            }
-            if (intersectCount == 2)
-            {
-                intersectionType = intersectionType.both;
-            }
-        }
-        else if (intersectionType == intersectionType.none)
-        {
-            // Reached on Redo or when there are no intersect knots; which ends shift depends on
-            // intersectionType as last set by an Undo.
-            leftknot.transform.position -= diff;
-            rightKnot.transform.position -= diff;
-        }
-        else if (intersectionType == intersectionType.left)
-        {
-            leftknot.transform.position -= diff;
-        }
-        else if (intersectionType == intersectionType.right)
-        {
-            rightKnot.transform.position -= diff;
-
-        }
-        else if (intersectionType == intersectionType.both)
-        {
-            leftknot.transform.position -= diff;
-            rightKnot.transform.position -= diff;
+            if (initialPositionsOfIntersectKnots.TryGetValue(knot.knotID, out Vector3 knotStart))
+                knot.transform.position = redo ? knotStart - diff : knotStart;
+            else
+                knot.transform.position -= diff;
         }
 
         movedEdge.transform.position -= diff;

@@ -203,6 +203,7 @@ public class ZoneEdgeManager : SingletonMonoBehaviour<ZoneEdgeManager>
             return;
         }
         HashSet<int> intersectKnots = new HashSet<int>(GetIntersectKnots());
+        HashSet<ZoneKnot> movedKnots = new HashSet<ZoneKnot>();
 
         foreach (var edge in selectedEdges)
         {
@@ -211,11 +212,11 @@ public class ZoneEdgeManager : SingletonMonoBehaviour<ZoneEdgeManager>
 
             if (selectedEdges.Count > 1)
             {
-                if (intersectKnots.Contains(leftKnot.knotID))
+                if (movedKnots.Add(leftKnot))
                 {
                     leftKnot.transform.position -= moveDelta;
                 }
-                if (rightKnot.knotID != leftKnot.knotID && intersectKnots.Contains(rightKnot.knotID))
+                if (movedKnots.Add(rightKnot))
                 {
                     rightKnot.transform.position -= moveDelta;
                 }
