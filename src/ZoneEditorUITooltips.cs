@@ -62,8 +62,9 @@ public class ZoneEditorUITooltips : MonoBehaviour
 
     IEnumerator SetTooltipWidth()
     {
-        foreach (var tooltip in tooltipsList)
+        for (int i = 0; i < tooltipsList.Count; i++)
         {
+            var tooltip = tooltipsList[i];
             fakeFullNamePanelText.text = tooltip.displayMessage;
             yield return null;
             tooltip.messageWidth = fakeFullNamePanelText.preferredWidth;
