@@ -34,7 +34,12 @@ public class ZoneGroupManager : SingletonMonoBehaviour<ZoneGroupManager>
         newZoneButtonGroup.name = "Group" + zoneButtonGroups.Count.ToString();
 
         ZoneButtonGroup zoneButtonGroup = newZoneButtonGroup.GetComponentInChildren<ZoneButtonGroup>();
-        zoneButtonGroup.groupID = zoneButtonGroups.Count;
+        int newGroupID = zoneButtonGroups.Count;
+        while (zoneButtonGroupDic.ContainsKey(newGroupID))
+        {
+            newGroupID++;
+        }
+        zoneButtonGroup.groupID = newGroupID;
         newZoneButtonGroup.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 1f);
         zoneButtonGroupDic[zoneButtonGroup.groupID] = zoneButtonGroup;
         zoneButtonGroups.Add(zoneButtonGroup);
