@@ -25,10 +25,13 @@ public class KnotGizmoController : SingletonMonoBehaviour<KnotGizmoController>, 
     public bool snapping;
 
     private AngleAnnotationPrefab angleAnnotationPrefab;
-    private void Start()
+    private void OnEnable()
     {
         SubscribeFunctionsToHandleEvents();
+    }
 
+    private void Start()
+    {
         angleAnnotationPrefab = ShowDistanceBetweenPoints.instance.angleAnnotationPrefab;
     }
 

@@ -16,7 +16,7 @@ public class ZoneEdgeGizmoController : SingletonMonoBehaviour<ZoneEdgeGizmoContr
 
     public Vector3 startPosition { get; set; }
 
-    private void Start()
+    private void OnEnable()
     {
         SubscribeFunctionsToHandleEvents();
     }

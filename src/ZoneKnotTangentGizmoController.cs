@@ -17,7 +17,7 @@ public class ZoneKnotTangentGizmoController : SingletonMonoBehaviour<ZoneKnotTan
     private bool changed;
     private Vector3 lastGizmoWorldPosition;
 
-    private void Start()
+    private void OnEnable()
     {
         SubscribeFunctionsToHandleEvents();
     }
