@@ -75,11 +75,9 @@ public class ZoneTangentMovementNewICommand : NewICommand
     public bool isChanged()
     {
         var bezierKnot = assignedZone.zoneSplineContainer.Spline[movedTangentKnot.assignedZoneKnot.knotID];
-        float3 tangentIn = bezierKnot.TangentIn;
-        float3 tangentOut = bezierKnot.TangentOut;
-        // Returns false only when both tangents are exactly zero; for example, TangentIn (0, 0, 0)
-        // with TangentOut (0, 0, 0.1) returns true.
-        if (tangentIn.x == 0 && tangentIn.y == 0 && tangentIn.z == 0 && tangentOut.x == 0 && tangentOut.y == 0 && tangentOut.z == 0)
+        // Only the moved handle's tangent counts: it returns false when that tangent is exactly zero.
+        float3 tangent = movedTangentKnot.tangentType == TangentType.In ? bezierKnot.TangentIn : bezierKnot.TangentOut;
+        if (tangent.x == 0 && tangent.y == 0 && tangent.z == 0)
         {
             return false;
         }

@@ -66,9 +66,11 @@ public class ZoneTangentResetCommand : NewICommand
         assignedZoneKnot.assignedZone.zoneMesh.UpdateMesh();
 
         zoneTangentKnot.UpdateLineRenderer();
-        // Both old tangents are checked, so the flag is true if either was non-zero; for example,
-        // TangentIn (1, 0, 0) with a zero TangentOut gives true.
-        zoneTangentKnot.isChanged = isChanged(oldTangentIn, oldTangentOut);
+        // Only this handle's old tangent is checked, so the flag is true if it was non-zero; for example,
+        // TangentIn (1, 0, 0) gives true for the In handle.
+        zoneTangentKnot.isChanged = zoneTangentKnot.tangentType == TangentType.In
+            ? isChanged(oldTangentIn, oldTangentIn)
+            : isChanged(oldTangentOut, oldTangentOut);
         zoneTangentKnot.closestEdge.CheckActiveness();
     }
 
