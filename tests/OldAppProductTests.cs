@@ -142,6 +142,7 @@ public class OldAppProductTests
     public void OverlappingSafezonesTurnRedAndCanBeHidden()
     {
         OldAppScene.SignedIn();
+        Harness.Run("click safeZonesButton"); // with nothing placed yet: no change
         Place("SW-101");
         Place("SL-201");
         var controller = OldAppScene.Get<SafeZoneController>();
