@@ -423,8 +423,10 @@ public class ZoneTests
         Assert.InRange(Run("Difference", false), 44f, 48f);
         Assert.InRange(Run("Intersection", true), 15f, 16f);
 
-        // The stand-alone tool (SplineBooleanOperations, through its extension methods) works on the knots themselves.
-        Vector3[] union = a.zoneSplineContainer.Union(b.zoneSplineContainer).Spline.Select(k => (Vector3)k.Position).ToArray();
+        // The stand-alone tool (SplineBooleanOperations, through its extension methods) samples the outlines curve by
+        // curve, so the corners are kept; its result container stands between the two, the knots in its local space.
+        var joined = a.zoneSplineContainer.Union(b.zoneSplineContainer);
+        Vector3[] union = joined.Spline.Select(k => joined.transform.TransformPoint(k.Position)).ToArray();
         Assert.Equal(8, union.Length);
         foreach (Vector3 corner in Rect(-6, -4, 2, 4).Where(p => p.x < 0).Concat(Rect(-2, -2, 6, 2).Where(p => p.x > 0)).Concat(new[] { new Vector3(2, 0, -2), new Vector3(2, 0, 2), new Vector3(2, 0, -4), new Vector3(2, 0, 4) }))
             Assert.Contains(union, k => Vector3.Distance(k, corner + new Vector3(0, 0.08f, 0)) < 1e-3f);
