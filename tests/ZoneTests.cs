@@ -180,6 +180,21 @@ public class ZoneTests
         Assert.Equal(80f, zone.zoneMesh.area, 2);
         Harness.Run("key Ctrl+Z");
         Near(new Vector3(12, 0.08f, -5), Knots(zone)[1]);
+
+        // With the top edge added to the selection, the two edges (sharing a corner) are dragged together from
+        // the gizmo at their middle: each of their three knots moves once.
+        scene.Click(new Vector3(7, 0, 5));
+        scene.Drag(new Vector3(11.5f, 0.1f, 2.5f), new Vector3(13.5f, 0.1f, 2.5f));
+        Near(new Vector3(14, 0.08f, -5), Knots(zone)[1]);
+        Near(new Vector3(14, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(4, 0.08f, 5), Knots(zone)[3]);
+        Harness.Run("key Ctrl+Z");
+        Near(new Vector3(12, 0.08f, -5), Knots(zone)[1]);
+        Near(new Vector3(12, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(2, 0.08f, 5), Knots(zone)[3]);
+        Harness.Run("key Ctrl+Y");
+        Near(new Vector3(14, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(4, 0.08f, 5), Knots(zone)[3]);
     }
 
     [Fact]
