@@ -102,6 +102,18 @@ public class OldAppProductTests
         Assert.False(Product("SL-201").activeSelf);
         Assert.Equal("SW-101", Selected());
         Assert.Equal(Price("SW-101") + "$", Cost());
+
+        // A tile picked while another product downloads does not get that product's model: adding it places no SW-102.
+        Harness.Run("click productCatalogButton", "wait 1");
+        PressTile("SW-102");
+        Harness.Run("click downloadProductButton");
+        PressTile("SW-103");
+        Harness.Run("wait 1");
+        int placed = OldAppScene.Get<ProductManager>().loadedModels.Count(m => m.name == "SW-102");
+        Harness.Run("click productCatalogButton", "wait 1");
+        PressTile("SW-103");
+        Harness.Run("click addProductButton", "wait 1");
+        Assert.Equal(placed, OldAppScene.Get<ProductManager>().loadedModels.Count(m => m.name == "SW-102"));
     }
 
     [Fact]
