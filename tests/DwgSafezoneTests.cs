@@ -121,6 +121,9 @@ public class DwgSafezoneTests
         log = Place("PF-802");   // no drawing anywhere: the model's bounds stand in
         Assert.Contains("DWG download failed for 'PF-802' (HTTP 404)", log);
         Assert.Contains("Registered 'PF-802' (4 vertices, bbox)", log);
+        // Turned a quarter, deleted and brought back: registered again, its bounds are turned only once.
+        Harness.Run("click PF-802", "click action-rotate", "type rp-slider 90", "click rp-confirm-btn", "key Delete", "key Ctrl+Z", "frames 1");
+        Assert.Equal("-0.90 -1.00 0.90 1.00", OutlineBox(GameObject.Find("PF-802")));
         Assert.Equal(new[] { "CL-304.json", "SW-106.json" }, Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(f => f));
     }
 
