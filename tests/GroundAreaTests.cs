@@ -107,6 +107,7 @@ public class GroundAreaTests
 
         Assert.Contains("\"110.0 m²\"", Do(Drag(5, -5, 6, -6), "dump"));       // corner dragged out
         Assert.Contains("\"100.0 m²\"", Do("key Ctrl+Z", "wait 0.3", "dump"));
+        Assert.Contains("\"100.0 m²\"", Do(At(5, -5), "down", At(6, -6), "key Escape", "up", "wait 0.3", "dump"));   // Escape mid-drag
         Assert.Contains("\"110.0 m²\"", Do(Drag(0, -5, 0, -6), "dump"));       // bottom edge handle
         Assert.Contains("\"100.0 m²\"", Do("key Ctrl+Z", "wait 0.3", "dump"));
         Do(Drag(-1, -2, 1, -2));                                                // the whole area
