@@ -269,6 +269,8 @@ public class GroundAreaTests
         string ui = Do("hold Shift", Click(-9.81f, -3.22f), "release Shift", "dump");
         Assert.Equal(2, CountOf(ui, ".product-list-row .product-list-row--selected"));
         Assert.Equal(0, CountOf(Do(Click(12, -8), "dump"), ".product-list-row--selected"));
+        // A click on a product lying on the selected area picks the product.
+        Assert.Equal(1, CountOf(Do(Click(2.5f, -2.5f), Click(0, 0), "dump"), ".product-list-row--selected"));
 
         Assert.Contains("Main Camera [Camera, CADCameraController] pos=(-9.81, 50.00, -3.22)",
             Do(Click(-9.81f, -3.22f), "down", "up", "scene"));   // a double click frames it
