@@ -64,6 +64,18 @@ public class ExportTests
         Assert.Contains("VisualElement .air-preview-image [image 1920x1080]", ui);
         Assert.Contains("Button .gallery-thumb .gallery-thumb-selected [image 256x144]\n          Label .gallery-thumb-badge \"SS\"", ui);
         Assert.Contains("Button .air-action-btn .air-action-save \"Save As...\"\n", ui);
+
+        // A shot taken in a second that already has one (a quick second shot) is kept beside it.
+        string thumb = Images("Screenshots", thumbs: true)[0];
+        for (int s = 0; s < 5; s++)
+        {
+            string name = Path.Combine(Path.GetDirectoryName(shot), $"Screenshot_{DateTime.Now.AddSeconds(s):yyyy-MM-dd_HHmmss}");
+            File.WriteAllBytes(name + ".png", File.ReadAllBytes(shot));
+            File.WriteAllBytes(name + "_thumb.png", File.ReadAllBytes(thumb));
+        }
+        int before = Images("Screenshots").Length;
+        Harness.Run("key Escape", "click tool-screenshot");
+        Assert.Equal(before + 1, Images("Screenshots").Length);
     }
 
     [Fact]
