@@ -61,6 +61,7 @@ public class AccountProjectTests
         AccountScene.Start();
         // The form checks its fields as they are left; Tab goes on to the next one.
         Assert.Contains("(focused)", Line(Harness.Run("click openRegisterButton", "type nameInputField Ada", "key Tab", "dump"), "surnameInputField"));
+        Assert.Contains("Field cannot be empty", Line(Harness.Run("click registerButton", "dump"), "miniHintEmailText"));
         string refused = Harness.Run("type surnameInputField Lovelace", "type registerEmailInput ada@example", "type registerPhoneInput +90 212 555 0101",
             "type registerPasswordInput " + Pw, "type registerPasswordConfirmInput " + Pw, "click kvkkToggle", "click registerButton", "wait 1", "dump");
         Assert.Contains("Email format is incorrect", Line(refused, "miniHintEmailText"));
