@@ -99,6 +99,9 @@ public class AccountProjectTests
         Place("SW-101");
         Harness.Run("click saveDataButton", "click saveChangesButton", "wait 2");
         Assert.Contains("SW-101", Blobs("/blobs/download/" + file));
+        // The PDF's save dialog cancelled says so.
+        Harness.Run("click downloadProjectPdfButton", "wait 2");
+        Assert.Equal("PDF download cancelled.", OldAppScene.Get<NewUIController>().notificationText.text);
         string pdf = TempFile("project.pdf"), local = TempFile("project");
         Harness.Run("file " + pdf, "click downloadProjectPdfButton", "wait 2", "click requestOfferButton", "type notesInputFiled Please send an offer.",
             "click sendProjectButton", "wait 2", "file " + local, "click saveLocallyButton");
