@@ -84,6 +84,14 @@ public class ZoneTests
         Harness.Run("click Zone0");
         Assert.True(a.isSelected);
         Assert.Empty(ZoneEdgeManager.instance.selectedEdges);
+
+        // A mouse press on a zone's list button acts on the button alone, not also on the knot drawn behind it
+        // (the list grows downwards, so after d the Zone0 button covers c's first knot).
+        Zone c = scene.Draw(true, new Vector3(-25.5f, 0, 13.5f), new Vector3(-18, 0, 13.5f), new Vector3(-18, 0, 8));
+        Zone d = scene.Draw(true, Rect(2, 8, 6, 12));
+        scene.Click(new Vector3(-25.5f, 0, 13.5f));
+        Assert.False(a.isSelected);
+        Assert.True(b.isSelected && c.isSelected && d.isSelected);
     }
 
     [Fact]
