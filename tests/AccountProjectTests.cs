@@ -61,6 +61,7 @@ public class AccountProjectTests
         AccountScene.Start();
         // The form checks its fields as they are left; Tab goes on to the next one.
         Assert.Contains("(focused)", Line(Harness.Run("click openRegisterButton", "type nameInputField Ada", "key Tab", "dump"), "surnameInputField"));
+        Assert.Contains("Field cannot be empty", Line(Harness.Run("click registerButton", "dump"), "miniHintEmailText"));
         string refused = Harness.Run("type surnameInputField Lovelace", "type registerEmailInput ada@example", "type registerPhoneInput +90 212 555 0101",
             "type registerPasswordInput " + Pw, "type registerPasswordConfirmInput " + Pw, "click kvkkToggle", "click registerButton", "wait 1", "dump");
         Assert.Contains("Email format is incorrect", Line(refused, "miniHintEmailText"));
@@ -98,6 +99,9 @@ public class AccountProjectTests
         Place("SW-101");
         Harness.Run("click saveDataButton", "click saveChangesButton", "wait 2");
         Assert.Contains("SW-101", Blobs("/blobs/download/" + file));
+        // The PDF's save dialog cancelled says so.
+        Harness.Run("click downloadProjectPdfButton", "wait 2");
+        Assert.Equal("PDF download cancelled.", OldAppScene.Get<NewUIController>().notificationText.text);
         string pdf = TempFile("project.pdf"), local = TempFile("project");
         Harness.Run("file " + pdf, "click downloadProjectPdfButton", "wait 2", "click requestOfferButton", "type notesInputFiled Please send an offer.",
             "click sendProjectButton", "wait 2", "file " + local, "click saveLocallyButton");

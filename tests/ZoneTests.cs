@@ -84,6 +84,14 @@ public class ZoneTests
         Harness.Run("click Zone0");
         Assert.True(a.isSelected);
         Assert.Empty(ZoneEdgeManager.instance.selectedEdges);
+
+        // A mouse press on a zone's list button acts on the button alone, not also on the knot drawn behind it
+        // (the list grows downwards, so after d the Zone0 button covers c's first knot).
+        Zone c = scene.Draw(true, new Vector3(-25.5f, 0, 13.5f), new Vector3(-18, 0, 13.5f), new Vector3(-18, 0, 8));
+        Zone d = scene.Draw(true, Rect(2, 8, 6, 12));
+        scene.Click(new Vector3(-25.5f, 0, 13.5f));
+        Assert.False(a.isSelected);
+        Assert.True(b.isSelected && c.isSelected && d.isSelected);
     }
 
     [Fact]
@@ -180,6 +188,21 @@ public class ZoneTests
         Assert.Equal(80f, zone.zoneMesh.area, 2);
         Harness.Run("key Ctrl+Z");
         Near(new Vector3(12, 0.08f, -5), Knots(zone)[1]);
+
+        // With the top edge added to the selection, the two edges (sharing a corner) are dragged together from
+        // the gizmo at their middle: each of their three knots moves once.
+        scene.Click(new Vector3(7, 0, 5));
+        scene.Drag(new Vector3(11.5f, 0.1f, 2.5f), new Vector3(13.5f, 0.1f, 2.5f));
+        Near(new Vector3(14, 0.08f, -5), Knots(zone)[1]);
+        Near(new Vector3(14, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(4, 0.08f, 5), Knots(zone)[3]);
+        Harness.Run("key Ctrl+Z");
+        Near(new Vector3(12, 0.08f, -5), Knots(zone)[1]);
+        Near(new Vector3(12, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(2, 0.08f, 5), Knots(zone)[3]);
+        Harness.Run("key Ctrl+Y");
+        Near(new Vector3(14, 0.08f, 5), Knots(zone)[2]);
+        Near(new Vector3(4, 0.08f, 5), Knots(zone)[3]);
     }
 
     [Fact]
@@ -423,8 +446,10 @@ public class ZoneTests
         Assert.InRange(Run("Difference", false), 44f, 48f);
         Assert.InRange(Run("Intersection", true), 15f, 16f);
 
-        // The stand-alone tool (SplineBooleanOperations, through its extension methods) works on the knots themselves.
-        Vector3[] union = a.zoneSplineContainer.Union(b.zoneSplineContainer).Spline.Select(k => (Vector3)k.Position).ToArray();
+        // The stand-alone tool (SplineBooleanOperations, through its extension methods) samples the outlines curve by
+        // curve, so the corners are kept; its result container stands between the two, the knots in its local space.
+        var joined = a.zoneSplineContainer.Union(b.zoneSplineContainer);
+        Vector3[] union = joined.Spline.Select(k => joined.transform.TransformPoint(k.Position)).ToArray();
         Assert.Equal(8, union.Length);
         foreach (Vector3 corner in Rect(-6, -4, 2, 4).Where(p => p.x < 0).Concat(Rect(-2, -2, 6, 2).Where(p => p.x > 0)).Concat(new[] { new Vector3(2, 0, -2), new Vector3(2, 0, 2), new Vector3(2, 0, -4), new Vector3(2, 0, 4) }))
             Assert.Contains(union, k => Vector3.Distance(k, corner + new Vector3(0, 0.08f, 0)) < 1e-3f);
