@@ -1,4 +1,4 @@
-// Issue 11: screenshots, gallery, AI render, rating, PDF report, 3D export; checked by the files written, read back.
+// Screenshots, gallery, AI render, rating, PDF report, 3D export; checked by the files written, read back.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 8: ground areas, materials, measuring, snapping. The start's camera looks straight down on the
+// Ground areas, materials, measuring, snapping. The start's camera looks straight down on the
 // origin (orthographic size 20 on 1080 px): ground point (x, z) is at screen (960 + 27x, 540 + 27z).
 // Ground clicks stay below the middle of the screen: without a layout engine the Layers rows lie across
 // the top of it.

@@ -1,4 +1,4 @@
-// Issue 7, jobs 4-5: the Layers panel (add, rename, hide, drag, delete, selection both ways) and undo/redo with Ctrl+Z / Ctrl+Y.
+// The Layers panel (add, rename, hide, drag, delete, selection both ways) and undo/redo with Ctrl+Z / Ctrl+Y.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// The older scene-based app's product jobs (issue 14, jobs 1-5), driven in its scene (OldAppScene) as a user would.
+// The older scene-based app's product jobs, driven in its scene (OldAppScene) as a user would.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

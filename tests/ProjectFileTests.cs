@@ -1,4 +1,4 @@
-// Issue 7, jobs 1-3: New project, Save / Save As and Open through the top bar and its file dialogs.
+// New project, Save / Save As and Open through the top bar and its file dialogs.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 7, jobs 6-12: Settings overlay, theme, units, status bar, help panel and shortcut overlay, tooltips, camera.
+// Settings overlay, theme, units, status bar, help panel and shortcut overlay, tooltips, camera.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;

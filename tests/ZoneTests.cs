@@ -1,4 +1,4 @@
-// Issue 13: the scene-based part's zone jobs, driven through ZoneScene (the part's scene as it placed its objects):
+// The scene-based part's zone jobs, driven through ZoneScene (the part's scene as it placed its objects):
 // clicks on the ground and on knots, edges and handles through the editing camera, the zone list's buttons, keys.
 using System.Linq;
 using UnityEngine;
