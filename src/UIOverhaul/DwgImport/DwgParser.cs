@@ -724,8 +724,8 @@ namespace UIOverhaul.DwgImport
             Vector2 midPoint = (p0 + p1) * 0.5f;
 
             double halfTheta = theta / 2.0;
-            double sagitta = (chordLength / 2.0) / Math.Sin(halfTheta);
-            double toCenter = sagitta * Math.Cos(halfTheta);
+            double radius = (chordLength / 2.0) / Math.Sin(halfTheta);
+            double toCenter = radius * Math.Cos(halfTheta);
 
             Vector2 dirNorm = chord.normalized;
             Vector2 perp = new Vector2(-dirNorm.y, dirNorm.x);
@@ -746,8 +746,8 @@ namespace UIOverhaul.DwgImport
                 double t = (double)i / segments;
                 double angle = startAngle + angleStep * t;
 
-                float x = center.x + (float)(sagitta * Math.Cos(angle));
-                float y = center.y + (float)(sagitta * Math.Sin(angle));
+                float x = center.x + (float)(radius * Math.Cos(angle));
+                float y = center.y + (float)(radius * Math.Sin(angle));
                 output.Add(new Vector2(x, y));
             }
         }
