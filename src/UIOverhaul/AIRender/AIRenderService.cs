@@ -140,7 +140,7 @@ namespace UIOverhaul.AIRender
                 }
 
                 string error;
-                if (status == 401)
+                if (status == AIRenderFeedbackService.StatusUnauthenticated)
                     error = "Session expired. Please sign in again.";
                 else if (request.result == UnityWebRequest.Result.Success && (body == null || body.Length == 0))
                     error = "The render service returned no image.";

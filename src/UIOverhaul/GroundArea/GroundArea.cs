@@ -193,7 +193,7 @@ namespace UIOverhaul.GroundArea
 
         // Stacking/rendering state. Layer Manager sets this via SetGroundY so a group
         // can render above another group.
-        private float _groundY = 0.005f;
+        private float _groundY = DefaultGroundY;
         public float GroundY => _groundY;
 
         /// <summary>Used by LayerRenderer to move groups up/down by one increment.</summary>
