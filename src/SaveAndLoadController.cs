@@ -277,8 +277,7 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
     // Callback when the project JSON file is loaded
     private void OnProjectJsonLoaded(string jsonContent)
     {
-        var des = JsonUtility.FromJson<Project>(jsonContent);
-        LoadSelectedProject(des);
+        LoadSelectedProject(JsonUtility.FromJson<Project>(jsonContent));
     }
 
     [ContextMenu("SaveGuestProject")]
@@ -496,20 +495,19 @@ public class SaveAndLoadController : SingletonMonoBehaviour<SaveAndLoadControlle
             {
                 SavedZone savedZone = new SavedZone();
 
-                var _zone = zone;
-                savedZone.zoneId = _zone.zoneId;
-                savedZone.zoneName = _zone.zoneName;
-                savedZone.buttonOrderIndex = _zone.priortyIndex;
-                savedZone.isZoneClosed = _zone.isClosed;
-                savedZone.zonePosition = _zone.transform.position;
-                savedZone.isBoundsActive = _zone.isBoundsActive;
+                savedZone.zoneId = zone.zoneId;
+                savedZone.zoneName = zone.zoneName;
+                savedZone.buttonOrderIndex = zone.priortyIndex;
+                savedZone.isZoneClosed = zone.isClosed;
+                savedZone.zonePosition = zone.transform.position;
+                savedZone.isBoundsActive = zone.isBoundsActive;
 
-                if (_zone.isClosed && _zone.zoneMesh != null)
+                if (zone.isClosed && zone.zoneMesh != null)
                 {
-                    savedZone.terrainType = _zone.zoneMesh.currentTexture.GetTextureIndex();
+                    savedZone.terrainType = zone.zoneMesh.currentTexture.GetTextureIndex();
                 }
 
-                foreach (BezierKnot knot in _zone.BezierKnots)
+                foreach (BezierKnot knot in zone.BezierKnots)
                 {
                     savedZone.BezierKnotsList.Add(knot);
                 }
