@@ -118,10 +118,10 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
 
     private void Start()
     {
-        var allUIInputows = FindObjectsOfType<UIUtilsIButton>(true);
-        foreach (var utilWindow in allUIInputows)
+        var utilButtons = FindObjectsOfType<UIUtilsIButton>(true);
+        foreach (var utilButton in utilButtons)
         {
-            utilWindow.InitializeButton();
+            utilButton.InitializeButton();
         }
 
         AssignButtons();
@@ -196,25 +196,25 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         loadProjectButton.gameObject.SetActive(false);
 
         PopulateInputNavigators();
-        foreach (var newLevelGoers in SingletonMonoBehaviour<UserProfileUIManager>.instance.InputNavigators)
+        foreach (var navigatorEntry in SingletonMonoBehaviour<UserProfileUIManager>.instance.InputNavigators)
         {
-            newLevelGoers.Value.DisableNavigator();
+            navigatorEntry.Value.DisableNavigator();
         }
     }
 
     private void PopulateInputNavigators()
     {
-        foreach (var logNavigator in navigators)
+        foreach (var navigator in navigators)
         {
-            logNavigator.SetNavigatorID();
+            navigator.SetNavigatorID();
 
-            if (logNavigator != null)
+            if (navigator != null)
             {
-                string id = logNavigator.navigatorID;
+                string id = navigator.navigatorID;
 
                 if (!InputNavigators.ContainsKey(id))
                 {
-                    InputNavigators.Add(id, logNavigator);
+                    InputNavigators.Add(id, navigator);
                 }
                 else
                 {
@@ -359,7 +359,7 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         ActivateLocalSaveAndLoadButtons();
 
 
-        var userPrefab = SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.TryGetValue(newProject.projectID, out UserProjectPrefab newPrefab);
+        SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.TryGetValue(newProject.projectID, out UserProjectPrefab newPrefab);
 
         if (newPrefab != null) newPrefab.UpdateProjectData(newProject);
     }
@@ -426,12 +426,12 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         // If there are any user project prefabs, destroy them and clear the dictionary
         if (SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.Count > 0)
         {
-            var allData = new List<UserProjectPrefab>(SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.Values);
+            var projectPrefabs = new List<UserProjectPrefab>(SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.Values);
 
-            foreach (var gameData in allData)
+            foreach (var projectPrefab in projectPrefabs)
             {
                 // Destroy the project prefab game object
-                Destroy(gameData.gameObject);
+                Destroy(projectPrefab.gameObject);
             }
 
             SingletonMonoBehaviour<UserManager>.instance.AllProjectPrefabs.Clear();
@@ -440,11 +440,11 @@ public class UserProfileUIManager : SingletonMonoBehaviour<UserProfileUIManager>
         // If there are any child objects under the project prefab parent, destroy them
         if (SingletonMonoBehaviour<LoginController>.instance.projectPrefabParent.childCount > 0)
         {
-            var fakeProductPrefabParent = SingletonMonoBehaviour<LoginController>.instance.projectPrefabParent;
+            var projectPrefabParent = SingletonMonoBehaviour<LoginController>.instance.projectPrefabParent;
 
-            for (int i = 0; i < fakeProductPrefabParent.childCount; i++)
+            for (int i = 0; i < projectPrefabParent.childCount; i++)
             {
-                Destroy(fakeProductPrefabParent.GetChild(i).gameObject);
+                Destroy(projectPrefabParent.GetChild(i).gameObject);
             }
         }
     }

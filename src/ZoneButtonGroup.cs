@@ -322,24 +322,24 @@ public class ZoneButtonGroup : MonoBehaviour, IZoneListButton, IDuplicatable, ID
         ZoneButtonGroup newGroup = ZoneGroupManager.instance.CreateGroupButtonWithoutAddingSelectedZones();
         newGroup.ChangeName(groupName);
 
-        foreach (Zone asset in zones.ToArray().OrderByDescending(order => order.priortyIndex))
+        foreach (Zone sourceZone in zones.ToArray().OrderByDescending(zone => zone.priortyIndex))
         {
-            asset.DeSelect();
-            Zone newZone = asset.DuplicateWithOutCommand();
+            sourceZone.DeSelect();
+            Zone newZone = sourceZone.DuplicateWithOutCommand();
             newZone.zoneButtonGroup.RemoveZoneFromGroup(newZone);
             newZone.zoneButtonGroup = newGroup;
             newGroup.AddZoneToGroup(newZone);
 
-            if (asset.zoneButtonGroup.zones.Contains(newZone))
+            if (sourceZone.zoneButtonGroup.zones.Contains(newZone))
             {
-                asset.zoneButtonGroup.zones.Remove(newZone);
+                sourceZone.zoneButtonGroup.zones.Remove(newZone);
             }
 
             newZone.UpdateZoneBeziers();
 
             newZone.DeSelect();
-            newZone.priortyIndex = asset.priortyIndex;
-            newZone.zoneButton.ChangeNameText(asset.zoneName);
+            newZone.priortyIndex = sourceZone.priortyIndex;
+            newZone.zoneButton.ChangeNameText(sourceZone.zoneName);
             ZoneManager.instance.UpdateAllZoneMeshRenderPriority();
         }
 

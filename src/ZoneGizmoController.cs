@@ -203,17 +203,17 @@ public class ZoneGizmoController : SingletonMonoBehaviour<ZoneGizmoController>, 
         }
         else if (ZoneManager.instance.selectedZones.Count > 1)
         {
-            var newPositions = new Vector3[ZoneManager.instance.selectedZones.Count];
+            var previousPositions = new Vector3[ZoneManager.instance.selectedZones.Count];
             var counter = 0;
             foreach (var zone in ZoneManager.instance.selectedZones)
             {
                 var cumulativeWorldMovementDelta = commandStartPosition - movementParent.position;
-                newPositions[counter] = zone.transform.position + cumulativeWorldMovementDelta;
+                previousPositions[counter] = zone.transform.position + cumulativeWorldMovementDelta;
                 counter++;
             }
 
             NewCommandManager.instance.AddCommand(new
-                ZoneMultipleMovementNewICommand(newPositions,
+                ZoneMultipleMovementNewICommand(previousPositions,
                     ZoneManager.instance.selectedZones.ToArray()));
         }
 
