@@ -456,7 +456,6 @@ public class Zone : MonoBehaviour,ISelectable, IDeletable
         Zone newZone = ZoneManager.instance.CreateAndReturnZoneForDuplicate(this);
         for (int i = 0; i < zoneKnots.Count; i++)
         {
-            Vector2 knotPosition = new Vector2(zoneKnots[i].transform.position.x, zoneKnots[i].transform.position.z);
             ZoneKnotManager.instance.AddKnotToZoneOnGivenPos(zoneKnots[i].transform.position, newZone);
             
         }
@@ -476,9 +475,8 @@ public class Zone : MonoBehaviour,ISelectable, IDeletable
     public int GetBezierKnotIndex(BezierKnot bezierKnot)
     {
         int counter = 0;
-        foreach (var item in this.zoneSplineContainer.Spline)
+        foreach (BezierKnot knot in this.zoneSplineContainer.Spline)
         {
-            BezierKnot knot = item;
             if (knot.Position.x == bezierKnot.Position.x && knot.Position.z == bezierKnot.Position.z)
             {
                 return counter;

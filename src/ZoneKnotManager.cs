@@ -133,7 +133,6 @@ public class ZoneKnotManager : SingletonMonoBehaviour<ZoneKnotManager>
     public ZoneKnot AddKnotToZoneForPredefinedCreation(Vector3 position, Zone zone, bool createWithPlusButton = false)
     {
         //İstenen positionda bir knot yaratır ve belirtilen zone'a assign eder.
-        Vector3 touchWorldPosition = Camera.main.ScreenToWorldPoint(position);
         GameObject created;
         
         if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit, Mathf.Infinity, zone.zoneMask))
@@ -172,7 +171,6 @@ public class ZoneKnotManager : SingletonMonoBehaviour<ZoneKnotManager>
     }
     public void AddKnotToZone(Vector2 position, Zone zone, bool createBetweenLastAndFist) 
     {
-        Vector3 touchWorldPosition = Camera.main.ScreenToWorldPoint(position);
         GameObject created;
 
         if (Physics.Raycast(Camera.main.ScreenPointToRay(position), out RaycastHit hit, Mathf.Infinity, zone.zoneMask))
