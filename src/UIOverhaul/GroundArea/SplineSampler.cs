@@ -34,8 +34,8 @@ namespace UIOverhaul.GroundArea
             float total = 0f;
             int n = points.Count;
             // Example: a unit square has length 4 when closed and 3 when open.
-            int lastMarching = closed ? n : n - 1;
-            for (int i = 0; i < lastMarching; i++)
+            int segCount = closed ? n : n - 1;
+            for (int i = 0; i < segCount; i++)
             {
                 int j = (i + 1) % n;
                 total += Vector2.Distance(points[i], points[j]);

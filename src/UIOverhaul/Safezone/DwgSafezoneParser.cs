@@ -95,10 +95,10 @@ namespace UIOverhaul.Safezone
 
             if (hasModelBounds)
             {
-                Vector2 modelMinM = (modelMaxMm - modelMinMm) * 0.001f;
+                Vector2 modelSizeM = (modelMaxMm - modelMinMm) * 0.001f;
                 Debug.Log("[DwgSafezoneParser] Model geometry bounds: " +
                           $"({modelMinMm.x:F1}, {modelMinMm.y:F1}) to ({modelMaxMm.x:F1}, {modelMaxMm.y:F1}) mm, " +
-                          $"size: {modelMinM.x:F2} x {modelMinM.y:F2} m");
+                          $"size: {modelSizeM.x:F2} x {modelSizeM.y:F2} m");
             }
             else
             {
@@ -106,10 +106,9 @@ namespace UIOverhaul.Safezone
             }
 
             // Build v2 JSON
-            List<Vector2> polygonMm = mmPts;
             Vector2? boundsMin = hasModelBounds ? modelMinMm : (Vector2?)null;
             Vector2? boundsMax = hasModelBounds ? modelMaxMm : (Vector2?)null;
-            json = BuildJsonV2(polygonMm, boundsMin, boundsMax);
+            json = BuildJsonV2(mmPts, boundsMin, boundsMax);
 
             // Output polygon centered at origin and converted to meters
             Vector2 centerMm = hasModelBounds ? (modelMinMm + modelMaxMm) * 0.5f : ComputeCentroid(mmPts);

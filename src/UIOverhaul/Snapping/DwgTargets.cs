@@ -66,11 +66,11 @@ namespace UIOverhaul.Snapping
                 {
                     Vector2 p = shape.Points[i];
 
-                    Vector3 crunched = new Vector3(
+                    Vector3 localPoint = new Vector3(
                         (p.x - center.x) * u2m,
                         0f,
                         (p.y - center.y) * u2m);
-                    Vector3 world = dt.TransformPoint(crunched);
+                    Vector3 world = dt.TransformPoint(localPoint);
                     // Snap targets live on the ground plane.
                     world.y = 0f;
 
@@ -92,11 +92,11 @@ namespace UIOverhaul.Snapping
                     // The first point goes through the same centering, scaling and transform as in
                     // the loop, so the seam meets the first vertex exactly.
                     Vector2 firstPoint = shape.Points[0];
-                    Vector3 firstCrunched = new Vector3(
+                    Vector3 firstLocalPoint = new Vector3(
                         (firstPoint.x - center.x) * u2m,
                         0f,
                         (firstPoint.y - center.y) * u2m);
-                    Vector3 firstWorld = dt.TransformPoint(firstCrunched);
+                    Vector3 firstWorld = dt.TransformPoint(firstLocalPoint);
                     firstWorld.y = 0f;
                     edges.Add(new SnapEdge(prevWorld, firstWorld, Kind));
                 }

@@ -1508,14 +1508,14 @@ namespace UIOverhaul.Tools
             if (Input.GetMouseButtonUp(0))
             {
                 // Measure the total move from the first vertex's displacement.
-                Vector2 crossDelta = Vector2.zero;
+                Vector2 moveDelta = Vector2.zero;
                 if (area.VertexCount > 0 && _dragAreaOriginalVerts.Count > 0)
                 {
-                    crossDelta = area.Vertices[0] - _dragAreaOriginalVerts[0];
+                    moveDelta = area.Vertices[0] - _dragAreaOriginalVerts[0];
                 }
-                bool isCrossPlatform = crossDelta.sqrMagnitude > 0.0001f;
+                bool hasMoved = moveDelta.sqrMagnitude > 0.0001f;
 
-                if (isCrossPlatform)
+                if (hasMoved)
                 {
                     // Revert manual drag
                     for (int i = 0; i < _dragAreaOriginalVerts.Count; i++)
@@ -1524,7 +1524,7 @@ namespace UIOverhaul.Tools
                     }
 
                     // Execute the move as an undoable command
-                    var cmd = new UIOverhaul.Commands.MoveAreaCommand(area, crossDelta);
+                    var cmd = new UIOverhaul.Commands.MoveAreaCommand(area, moveDelta);
                     UIOverhaul.Commands.CommandManager.Instance.Execute(cmd);
                 }
 

@@ -334,13 +334,13 @@ namespace UIOverhaul.Tools
 
             if (Input.GetMouseButtonUp(0))
             {
-                Vector2 oldHandle = _tangentDragIsOut ? area.BezierAnchorsList[_tangentDragAnchor].OutHandle : area.BezierAnchorsList[_tangentDragAnchor].InHandle;
+                Vector2 newHandle = _tangentDragIsOut ? area.BezierAnchorsList[_tangentDragAnchor].OutHandle : area.BezierAnchorsList[_tangentDragAnchor].InHandle;
                 area.SetDraggingTangent(-1, false);
 
-                if (Vector2.Distance(_tangentDragStart, oldHandle) > 0.001f)
+                if (Vector2.Distance(_tangentDragStart, newHandle) > 0.001f)
                 {
                     area.SetBezierHandle(_tangentDragAnchor, _tangentDragIsOut, _tangentDragStart);
-                    CommandManager.Instance.Execute(new MoveTangentCommand(area, _tangentDragAnchor, _tangentDragIsOut, _tangentDragStart, oldHandle));
+                    CommandManager.Instance.Execute(new MoveTangentCommand(area, _tangentDragAnchor, _tangentDragIsOut, _tangentDragStart, newHandle));
                 }
 
                 _tangentDragAnchor = -1;
@@ -367,13 +367,13 @@ namespace UIOverhaul.Tools
 
             if (Input.GetMouseButtonUp(0))
             {
-                Vector2 oldPos = area.Vertices[_vertexDragIndex];
+                Vector2 newPos = area.Vertices[_vertexDragIndex];
                 area.SetDraggingVertex(-1);
 
-                if (Vector2.Distance(_vertexDragStart, oldPos) > 0.001f)
+                if (Vector2.Distance(_vertexDragStart, newPos) > 0.001f)
                 {
                     area.SetVertex(_vertexDragIndex, _vertexDragStart);
-                    CommandManager.Instance.Execute(new MoveVertexCommand(area, _vertexDragIndex, _vertexDragStart, oldPos));
+                    CommandManager.Instance.Execute(new MoveVertexCommand(area, _vertexDragIndex, _vertexDragStart, newPos));
                 }
 
                 _vertexDragIndex = -1;
