@@ -456,9 +456,8 @@ namespace UIOverhaul.Products
             var theme = AppShell.Instance.CurrentTheme;
             for (int i = 0; i < poolSize; i++)
             {
-                var go   = Instantiate(cardPrefab, content);
-                var card = go.GetComponent<ProductCardController>();
-                PositionCard(go.GetComponent<RectTransform>(), i);
+                var card = Instantiate(cardPrefab, content);
+                PositionCard(card.GetComponent<RectTransform>(), i);
                 card.Reinitialise(products[i], imageBaseUrl, i, loadImageImmediately: true);
                 card.ApplyTheme(theme);
                 pool.Add(card);

@@ -270,7 +270,7 @@ namespace UIOverhaul.Settings
 
             // The initial value comes from the persisted scale; ReadStateIntoUI overwrites it on
             // every Show.
-            _scaleSlider = new Slider(0.4f, 1.5f) { value = SettingsService.Instance.UiScale };
+            _scaleSlider = new Slider(SettingsService.MinUiScale, SettingsService.MaxUiScale) { value = SettingsService.Instance.UiScale };
             _scaleSlider.AddToClassList("settings-slider");
             _scaleSlider.RegisterValueChangedCallback(evt =>
             {
