@@ -273,26 +273,26 @@ public class AlvobexFilterApi : SingletonMonoBehaviour<AlvobexFilterApi>
 
         int page = 1;
         int maxProductOnPage = 1;
-        var products2 = new List<ProductData>();
+        var currentPageProducts = new List<ProductData>();
         int productCount = products.data.Count;
 
         foreach (var product in products.data)
         {
-            products2.Add(product);
+            currentPageProducts.Add(product);
 
             if (products.data.Count >= maxProductVisible && maxProductOnPage == maxProductVisible)
             {
-                productsInPages.Add(page, new List<ProductData>(products2));
-                products2.Clear();
+                productsInPages.Add(page, new List<ProductData>(currentPageProducts));
+                currentPageProducts.Clear();
                 maxProductOnPage = 0;
                 productCount -= maxProductVisible;
                 page++;
             }
-            else if (products2.Count == productCount)
+            else if (currentPageProducts.Count == productCount)
             {
-                productsInPages.Add(page, new List<ProductData>(products2));
-                productCount -= products2.Count;
-                products2.Clear();
+                productsInPages.Add(page, new List<ProductData>(currentPageProducts));
+                productCount -= currentPageProducts.Count;
+                currentPageProducts.Clear();
 
                 maxProductOnPage = 0;
             }

@@ -453,9 +453,9 @@ public class CameraViewController : Singleton<CameraViewController>
         // Handle mouse input for desktop    
         else if (Input.GetMouseButton(0))
         {
-            float rotationSpeed = -Input.GetAxis("Mouse X") * this.panSpeed * 10f * panSpeedRatio;
-            float verticalRotationSpeed = -Input.GetAxis("Mouse Y") * this.panSpeed * 10f * panSpeedRatio;
-            positionDifference = new Vector3(rotationSpeed, verticalRotationSpeed, 0);
+            float panX = -Input.GetAxis("Mouse X") * this.panSpeed * 10f * panSpeedRatio;
+            float panY = -Input.GetAxis("Mouse Y") * this.panSpeed * 10f * panSpeedRatio;
+            positionDifference = new Vector3(panX, panY, 0);
 
         }
 

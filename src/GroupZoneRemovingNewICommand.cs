@@ -7,21 +7,21 @@ using UnityEngine;
 
 public class GroupZoneRemovingNewICommand : NewICommand
 {
-    Zone addedZone;
-    ZoneButtonGroup addedGroup;
-    public GroupZoneRemovingNewICommand(Zone addedZone, ZoneButtonGroup addedGroup)
+    Zone removedZone;
+    ZoneButtonGroup group;
+    public GroupZoneRemovingNewICommand(Zone removedZone, ZoneButtonGroup group)
     {
-        this.addedZone = addedZone;
-        this.addedGroup = addedGroup;
+        this.removedZone = removedZone;
+        this.group = group;
     }
     public void Execute()
     {
-        addedGroup.RemoveZoneFromGroup(addedZone);
+        group.RemoveZoneFromGroup(removedZone);
     }
 
     public void Undo()
     {
-        addedGroup.AddZoneToGroup(addedZone);
+        group.AddZoneToGroup(removedZone);
     }
 
     public void Redo()

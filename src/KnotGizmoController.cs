@@ -75,9 +75,9 @@ public class KnotGizmoController : SingletonMonoBehaviour<KnotGizmoController>, 
             if (tempSelectedKnots.Count > 0)
             {
                 tempSelectedKnots[0].assignedZone.zoneMesh.UpdateMesh();
-                Vector2 pos = new Vector2(commandStartPosition.x - startPosition.x, commandStartPosition.z - startPosition.z);
+                Vector2 dragOffset = new Vector2(commandStartPosition.x - startPosition.x, commandStartPosition.z - startPosition.z);
 
-                if (tempSelectedKnots.Count == 1 && !pos.Equals(Vector2.zero))
+                if (tempSelectedKnots.Count == 1 && !dragOffset.Equals(Vector2.zero))
                 {
                     ZoneKnot tempKnot = tempSelectedKnots[0];
 
@@ -90,7 +90,7 @@ public class KnotGizmoController : SingletonMonoBehaviour<KnotGizmoController>, 
                     NewCommandManager.instance.AddCommand(new KnotMovementNewICommand(commandStartPosition, tempKnot.assignedZone, tempKnot));
                 }
 
-                else if (tempSelectedKnots.Count > 1 && !pos.Equals(Vector2.zero))
+                else if (tempSelectedKnots.Count > 1 && !dragOffset.Equals(Vector2.zero))
                 {
                     List<Vector3> initialKnotPoints = new List<Vector3>();
 

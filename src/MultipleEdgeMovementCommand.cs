@@ -23,11 +23,11 @@ public class MultipleEdgeMovementCommand : NewICommand
     public void Execute()
     {
         int i = 0;
-        foreach (var knot in movedEdges)
+        foreach (var edge in movedEdges)
         {
             // Every per-edge command gets the same start position, the same gizmo position and the
             // same intersect dictionary instance, so all edges shift by the same offset.
-            EdgeMovementNewICommand currentCommand = new EdgeMovementNewICommand(commandStartPosition, gizmoPosition, knot, intersectKnots);
+            EdgeMovementNewICommand currentCommand = new EdgeMovementNewICommand(commandStartPosition, gizmoPosition, edge, intersectKnots);
             movementCommands.Add(currentCommand);
             i++;
         }

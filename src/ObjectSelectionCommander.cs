@@ -177,7 +177,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
 
         if(SingletonMonoBehaviour<ProductManager>.instance.loadedModels.Count > 0)
         {
-            List<GameObject> objectsBelongToCamera = new List<GameObject>();
+            List<GameObject> objectsInBox = new List<GameObject>();
 
             foreach (GameObject gameObject in SingletonMonoBehaviour<ProductManager>.instance.loadedModels)
             {
@@ -185,7 +185,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
 
                 if (selectionBox.Contains(Camera.main.WorldToScreenPoint(productOfGameObject.transform.position)))
                 {
-                    objectsBelongToCamera.Add(productOfGameObject); 
+                    objectsInBox.Add(productOfGameObject); 
                     foundSelectedObject++;
                 }
                 else
@@ -194,7 +194,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
                 }
             }
 
-            SelectMultipleTargetObject(objectsBelongToCamera);
+            SelectMultipleTargetObject(objectsInBox);
 
             if (foundSelectedObject <= 0)
             {
@@ -336,7 +336,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
 
         selectedObjects.Remove(targetObject);
 
-        SetParentNull(targetObject.transform).SetParent(null, true);
+        GetTopAncestorBelowSelectionParent(targetObject.transform).SetParent(null, true);
 
 
         SingletonMonoBehaviour<ProductGizmoController>.instance.UpdateGizmosPosAndAcitveness();
@@ -349,9 +349,9 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
             return Vector3.zero;
         }
 
-        foreach (GameObject productInSameLayer in selectedObjects)
+        foreach (GameObject selectedObject in selectedObjects)
         {
-            SetParentNull(productInSameLayer.transform).SetParent(null);
+            GetTopAncestorBelowSelectionParent(selectedObject.transform).SetParent(null);
         }
 
         Vector3 middlePoint = ConfiguratorMath.CenterOf(selectedObjects);
@@ -359,14 +359,14 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
         return middlePoint;
     }
 
-    public Transform SetParentNull(Transform parent)
+    public Transform GetTopAncestorBelowSelectionParent(Transform node)
     {
-        if (parent.parent == null || parent.parent == ParentOfSelected.transform)
+        if (node.parent == null || node.parent == ParentOfSelected.transform)
         {
-            return parent;
+            return node;
         }
 
-        return SetParentNull(parent.parent);
+        return GetTopAncestorBelowSelectionParent(node.parent);
     }
 
     #region Outline_Method

@@ -176,12 +176,12 @@ public class PredefinedZoneCreator : SingletonMonoBehaviour<PredefinedZoneCreato
         {
             var knotOrganic = knot;
             SingletonMonoBehaviour<ZoneKnotManager>.instance.AddKnotToZoneForPredefinedCreation(new Vector2(knotOrganic.Position.x + zoneCreatePosition.x, knotOrganic.Position.z + zoneCreatePosition.z), zone);
-            var hi = new BezierKnot(
+            var offsetKnot = new BezierKnot(
                 new Unity.Mathematics.float3(knotOrganic.Position.x + zoneCreatePosition.x, createdZoneSplineHeight,
                     knotOrganic.Position.z + zoneCreatePosition.z), knotOrganic.TangentIn, knotOrganic.TangentOut,
                 knotOrganic.Rotation);
-            zone.zoneSplineContainer.Spline[i] = hi;
-            zone.BezierKnots.Add(hi);
+            zone.zoneSplineContainer.Spline[i] = offsetKnot;
+            zone.BezierKnots.Add(offsetKnot);
             i++;
         }
 

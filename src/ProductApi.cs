@@ -189,10 +189,10 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
         }
     }
 
-    private void OnModelLoadingError(IContextualizedError cobj)
+    private void OnModelLoadingError(IContextualizedError error)
     {
         hasError = true;
-        Debug.LogError($"Model load failed: {cobj.GetInnerException().Message}");
+        Debug.LogError($"Model load failed: {error.GetInnerException().Message}");
 
         StopDownloading();
 
@@ -208,9 +208,9 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
             1.25f);
     }
 
-    private void OnModelProgress(AssetLoaderContext arg1, float arg2)
+    private void OnModelProgress(AssetLoaderContext context, float progress)
     {
-        if (arg2 * 100 >= 40)
+        if (progress * 100 >= 40)
         {
             UserProfileUIManager.instance.UIButtonsDictionary["cancelDownloadButton"].buttonIButton.gameObject
                 .SetActive(false);
@@ -314,19 +314,19 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
         context.RootGameObject.transform.localPosition = Vector3.zero;
     }
 
-    private void OnModelDownloadSuccess(AssetLoaderContext context, DownloadProductInfo catalogModel)
+    private void OnModelDownloadSuccess(AssetLoaderContext context, DownloadProductInfo productInfo)
     {
         if (!context.Completed)
         {
             return;
         }
 
-        catalogModel.modelFbx = context.RootGameObject;
-        context.RootGameObject.name = catalogModel.name;
+        productInfo.modelFbx = context.RootGameObject;
+        context.RootGameObject.name = productInfo.name;
 
-        ModelCatalogManager.instance.downloadedModels.TryAdd(catalogModel.name, context.RootGameObject);
+        ModelCatalogManager.instance.downloadedModels.TryAdd(productInfo.name, context.RootGameObject);
 
-        catalogModel.modelFbx = ModelCatalogManager.instance.downloadedModels[catalogModel.name];
+        productInfo.modelFbx = ModelCatalogManager.instance.downloadedModels[productInfo.name];
 
         context.RootGameObject.transform.SetParent(downloadedModelsParent.transform);
         context.RootGameObject.transform.localPosition = Vector3.zero;
@@ -447,7 +447,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
             selectable = target.GetComponentInChildren<SelectableObject>();
         }
 
-        var targetTrsen = new
+        var originalPose = new
         {
             position = target.transform.position,
             rotation = target.transform.rotation,
@@ -458,8 +458,8 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
 
         ObjectSelectionCommander.instance.DeselectTargetObject(selectable.gameObject);
 
-        var placePrefab = CatalogModelImport.instance.LoadAndReturnModel(replacementPrefab, targetTrsen.position,
-            targetTrsen.rotation);
+        var placePrefab = CatalogModelImport.instance.LoadAndReturnModel(replacementPrefab, originalPose.position,
+            originalPose.rotation);
 
         var placePrefabSelectable = placePrefab.GetComponentsInChildren<SelectableObject>()[0];
 

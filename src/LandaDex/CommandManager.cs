@@ -51,15 +51,15 @@ namespace LandaDex
                 return;
             }
 
-            ICommand undoUndoCommand = UserCommands.Pop();
-            undoUndoCommand.Undo();
+            ICommand lastCommand = UserCommands.Pop();
+            lastCommand.Undo();
             if(UserCommands.Count <= 0)
             {
                 NewUIController.instance.SetUndoButtonActiveness();
                 NewUIController.instance.SetActivnessOfFunctionalButtons();
                 NewUIController.instance.CheckDeleteButtonActiveness();
             }
-            Debug.Log($"Command {undoUndoCommand.GetType()} Undo");
+            Debug.Log($"Command {lastCommand.GetType()} Undo");
         }
 
         public void AddCommand(ICommand command)
