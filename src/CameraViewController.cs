@@ -358,7 +358,7 @@ public class CameraViewController : Singleton<CameraViewController>
             if (absX < panMoveTreshold || absY < panMoveTreshold)
             {
                 counter += Time.deltaTime;
-                if (counter > 0.6f)
+                if (counter > holdClickTime)
                 {
                     isPanning = false;
                 }

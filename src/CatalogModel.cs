@@ -162,7 +162,7 @@ public class CatalogModel : MonoBehaviour, IPointerDownHandler
             modelImage.texture = newTex;
             // TryAdd keeps the first texture stored for a name if two tiles with the same name
             // finish downloading.
-            SingletonMonoBehaviour<AlvobexFilterApi>.instance.loadedTextures.TryAdd(modelName, (Texture2D)newTex);
+            SingletonMonoBehaviour<AlvobexFilterApi>.instance.loadedTextures.TryAdd(modelName, newTex);
             loadingPanel.SetActive(false);
             shouldLoadNewImage = false;
             // Loaded thumbnails start at half alpha; CheckHaveSafezoneOrNot sets the final alpha.

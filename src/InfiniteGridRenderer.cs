@@ -112,11 +112,9 @@ public class InfiniteGridRenderer : MonoBehaviour
         Vector3 camPos = cam.transform.position;
 
         // Snap to grid in view space to avoid shimmering
-        float clipSpaceScale = gridScale;
-
         // Follow camera but snap to grid unit
-        float xPos = Mathf.Round(camPos.x / clipSpaceScale) * clipSpaceScale;
-        float zPos = Mathf.Round(camPos.z / clipSpaceScale) * clipSpaceScale;
+        float xPos = Mathf.Round(camPos.x / gridScale) * gridScale;
+        float zPos = Mathf.Round(camPos.z / gridScale) * gridScale;
         _gridObject.transform.position = new Vector3(xPos, 0f, zPos);
 
         // Adjust grid size based on camera orthographic size or far clip plane

@@ -103,7 +103,6 @@ public class MousePositionTracker : MonoBehaviour
     
     public bool IsMouseInside()
     {
-        Vector2 localPos = GetLocalMousePosition();
-        return IsMouseInsideRect(localPos);
+        return IsMouseInsideRect(GetLocalMousePosition());
     }
 }

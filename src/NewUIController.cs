@@ -547,8 +547,7 @@ public class NewUIController : SingletonMonoBehaviour<NewUIController>
             yield return new WaitForSeconds(checkRate);
         }
         
-        string downloadFinishedString = LocalizationManager.instance.GetStringWithCurrentLanguage(" Model Loaded! ", "Model Yüklendi!");
-        alertText.text = downloadFinishedString;
+        alertText.text = LocalizationManager.instance.GetStringWithCurrentLanguage(" Model Loaded! ", "Model Yüklendi!");
         yield return new WaitForSeconds(.5f);
         DisableCatalogs();
         alertText.gameObject.SetActive(false);

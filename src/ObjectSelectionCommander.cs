@@ -354,9 +354,7 @@ public class ObjectSelectionCommander : SingletonMonoBehaviour<ObjectSelectionCo
             GetTopAncestorBelowSelectionParent(selectedObject.transform).SetParent(null);
         }
 
-        Vector3 middlePoint = ConfiguratorMath.CenterOf(selectedObjects);
-
-        return middlePoint;
+        return ConfiguratorMath.CenterOf(selectedObjects);
     }
 
     public Transform GetTopAncestorBelowSelectionParent(Transform node)

@@ -174,12 +174,11 @@ public class PredefinedZoneCreator : SingletonMonoBehaviour<PredefinedZoneCreato
         int i = 0;
         foreach (var knot in circle.ToArray())
         {
-            var knotOrganic = knot;
-            SingletonMonoBehaviour<ZoneKnotManager>.instance.AddKnotToZoneForPredefinedCreation(new Vector2(knotOrganic.Position.x + zoneCreatePosition.x, knotOrganic.Position.z + zoneCreatePosition.z), zone);
+            SingletonMonoBehaviour<ZoneKnotManager>.instance.AddKnotToZoneForPredefinedCreation(new Vector2(knot.Position.x + zoneCreatePosition.x, knot.Position.z + zoneCreatePosition.z), zone);
             var offsetKnot = new BezierKnot(
-                new Unity.Mathematics.float3(knotOrganic.Position.x + zoneCreatePosition.x, createdZoneSplineHeight,
-                    knotOrganic.Position.z + zoneCreatePosition.z), knotOrganic.TangentIn, knotOrganic.TangentOut,
-                knotOrganic.Rotation);
+                new Unity.Mathematics.float3(knot.Position.x + zoneCreatePosition.x, createdZoneSplineHeight,
+                    knot.Position.z + zoneCreatePosition.z), knot.TangentIn, knot.TangentOut,
+                knot.Rotation);
             zone.zoneSplineContainer.Spline[i] = offsetKnot;
             zone.BezierKnots.Add(offsetKnot);
             i++;

@@ -428,8 +428,7 @@ public class ProductApi : SingletonMonoBehaviour<ProductApi>
             }
         }
 
-        var replaceObjectCommand2 = new MultipleReplaceObjectCommand(replaceObjectCommands);
-        NewCommandManager.instance.AddCommand(replaceObjectCommand2);
+        NewCommandManager.instance.AddCommand(new MultipleReplaceObjectCommand(replaceObjectCommands));
 
         NewUIController.instance.UpdateAddProductAndEnvironmentButtonsActiveness();
     }

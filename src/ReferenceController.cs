@@ -574,8 +574,8 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
     Vector2 LocalToUV(Vector2 localPosition, RectTransform rectTransform)
     {
         // Normalisiere die lokale Position zu den Abmessungen des Raw Images der UI
-        float normalizedX = (localPosition.x + rectTransform.rect.width * 0.5f) / (float)rectTransform.rect.width;
-        float normalizedY = (localPosition.y + rectTransform.rect.height * 0.5f) / (float)rectTransform.rect.height;
+        float normalizedX = (localPosition.x + rectTransform.rect.width * 0.5f) / rectTransform.rect.width;
+        float normalizedY = (localPosition.y + rectTransform.rect.height * 0.5f) / rectTransform.rect.height;
 
         // Gib das Ergebnis zurück als 0 - 1 Wert
         return new Vector2(normalizedX, normalizedY);
@@ -661,8 +661,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
         addressInput.text = string.Empty;
         AddReferenceWithGoogleAPIButton.gameObject.SetActive(false);
         SingletonMonoBehaviour<ReferenceUIController>.instance.AddWithGoogleApiPanel.SetActive(false);
-        MapImagePosition newMapImagePosition = new MapImagePosition(0,0);
-        SetMapImagePosition(newMapImagePosition);
+        SetMapImagePosition(new MapImagePosition(0,0));
         UpdateScale(1);
     }
 
@@ -915,8 +914,7 @@ public class ReferenceController : SingletonMonoBehaviour<ReferenceController>
         float x = googleAPIImageRectTransform.anchoredPosition.x;
         float y = googleAPIImageRectTransform.anchoredPosition.y;
 
-        MapImagePosition mapImagePosition = new MapImagePosition(x, y);
-        return mapImagePosition;
+        return new MapImagePosition(x, y);
     }
 
     /// <summary>

@@ -20,8 +20,7 @@ namespace LandaDex
         }
         public void Execute()
         {
-            Vector3 playerPos = targetPos;
-            spawnedObject = GameObject.Instantiate(objectToSpawn, playerPos, Quaternion.identity);
+            spawnedObject = GameObject.Instantiate(objectToSpawn, targetPos, Quaternion.identity);
             LookAtPlayer();
         }
 
