@@ -15,7 +15,6 @@ public class EdgeMovementNewICommand : NewICommand
     Vector3 redoPosition;
     Vector3 diff;
     ZoneEdge movedEdge;
-    intersectionType intersectionType;
     Dictionary<int, Vector3> initialPositionsOfIntersectKnots = new Dictionary<int, Vector3>();
 
     public EdgeMovementNewICommand(Vector3 startPosition, Vector3 gizmoCurrentPosition, ZoneEdge movedEdge)

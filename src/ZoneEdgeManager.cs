@@ -202,7 +202,6 @@ public class ZoneEdgeManager : SingletonMonoBehaviour<ZoneEdgeManager>
         {
             return;
         }
-        HashSet<int> intersectKnots = new HashSet<int>(GetIntersectKnots());
         HashSet<ZoneKnot> movedKnots = new HashSet<ZoneKnot>();
 
         foreach (var edge in selectedEdges)
