@@ -177,7 +177,7 @@ namespace UIOverhaul.Products
             req.timeout         = 300;
 
             var token = SessionManager.Exists ? SessionManager.Instance.Token : null;
-            if (!string.IsNullOrEmpty(token) && IsTrustedHost(url))
+            if (!string.IsNullOrEmpty(token) && IsTrustedHost(url, EnsureAbsoluteUrl(string.Empty)))
                 req.SetRequestHeader("Authorization", "Bearer " + token);
 
             var op = req.SendWebRequest();
@@ -281,11 +281,11 @@ namespace UIOverhaul.Products
             return ImageHost + url.TrimStart('/');
         }
 
-        /// <summary>True when the URL uses https on the same host that serves uploaded files.</summary>
-        private static bool IsTrustedHost(string url)
+        /// <summary>True when the URL uses https on the host of <paramref name="homeUrl"/>, the one that serves the files.</summary>
+        internal static bool IsTrustedHost(string url, string homeUrl)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) ||
-                !Uri.TryCreate(EnsureAbsoluteUrl(string.Empty), UriKind.Absolute, out var home))
+                !Uri.TryCreate(homeUrl, UriKind.Absolute, out var home))
                 return false;
             return uri.Scheme == Uri.UriSchemeHttps &&
                    string.Equals(uri.Host, home.Host, StringComparison.OrdinalIgnoreCase);

@@ -277,7 +277,7 @@ namespace UIOverhaul.Safezone
                 req.timeout = 120;
 
                 string token = SessionManager.Exists ? SessionManager.Instance.Token : null;
-                if (!string.IsNullOrEmpty(token) && IsTrustedHost(url))
+                if (!string.IsNullOrEmpty(token) && ModelFileCache.IsTrustedHost(url, EnsureAbsoluteUrl(string.Empty)))
                     req.SetRequestHeader("Authorization", $"Bearer {token}");
 
                 yield return req.SendWebRequest();
@@ -444,16 +444,6 @@ namespace UIOverhaul.Safezone
                 url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 return url;
             return "https://alvobex.example/" + url.TrimStart('/');
-        }
-
-        // True when the URL uses https on the host that serves the product files.
-        private static bool IsTrustedHost(string url)
-        {
-            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) ||
-                !Uri.TryCreate(EnsureAbsoluteUrl(string.Empty), UriKind.Absolute, out var home))
-                return false;
-            return uri.Scheme == Uri.UriSchemeHttps &&
-                   string.Equals(uri.Host, home.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         private static string Sanitize(string productCode)
