@@ -79,7 +79,9 @@ namespace UIOverhaul.DwgImport
                 AppShell.Instance.OnThemeChanged -= ApplyThemeColors;
         }
 
-        private void OnDestroy()
+        private void OnDestroy() => DestroyLayerMeshes();
+
+        private void DestroyLayerMeshes()
         {
             foreach (var entry in _layerMeshes)
                 if (entry?.Mesh != null) Destroy(entry.Mesh);
@@ -92,8 +94,7 @@ namespace UIOverhaul.DwgImport
             for (int i = transform.childCount - 1; i >= 0; i--)
                 Destroy(transform.GetChild(i).gameObject);
 
-            foreach (var entry in _layerMeshes)
-                if (entry?.Mesh != null) Destroy(entry.Mesh);
+            DestroyLayerMeshes();
 
             // Forgets the old layer entries so later theme changes no longer touch meshes from a
             // previous drawing.

@@ -306,8 +306,7 @@ namespace UIOverhaul.GroundArea
             _overlayRoot.AddToClassList("theme-light");
             if (AppShell.Instance != null)
             {
-                _overlayRoot.EnableInClassList("theme-light", AppShell.Instance.CurrentTheme == ShellTheme.Light);
-                _overlayRoot.EnableInClassList("theme-dark", AppShell.Instance.CurrentTheme == ShellTheme.Dark);
+                HandleThemeChanged(AppShell.Instance.CurrentTheme);
                 AppShell.Instance.OnThemeChanged += HandleThemeChanged;
             }
 
