@@ -56,7 +56,6 @@ namespace UIOverhaul.AIRender
         private byte[] _lastResultBytes;
         private Texture2D _lastResultTexture;
         private bool _isGenerating;
-        private bool _isOffline;
 
         private static readonly ExtensionFilter[] SaveFilter = new[]
         {
@@ -365,7 +364,6 @@ namespace UIOverhaul.AIRender
 
         private void OnNetworkStatusChanged(bool online)
         {
-            _isOffline = !online;
             if (_generateBtn != null)
             {
                 _generateBtn.SetEnabled(online);
@@ -420,7 +418,7 @@ namespace UIOverhaul.AIRender
         {
             // Generate is re-enabled on both success and failure, unless the network is offline.
             _isGenerating = false;
-            _generateBtn.SetEnabled(!_isOffline);
+            _generateBtn.SetEnabled(NetworkStatusManager.Instance.IsOnline);
 
             // Hide loading overlay
             _loadingSpinner.style.display = DisplayStyle.None;
@@ -446,7 +444,7 @@ namespace UIOverhaul.AIRender
                 _previewImage.style.backgroundImage = new StyleBackground(_lastResultTexture);
 
                 _saveBtn.SetEnabled(true);
-                _retryBtn.SetEnabled(!_isOffline);
+                _retryBtn.SetEnabled(NetworkStatusManager.Instance.IsOnline);
                 _feedbackBtn.SetEnabled(true);
             }
             else
@@ -454,7 +452,7 @@ namespace UIOverhaul.AIRender
                 Debug.LogError($"[AIRender] Generation failed: {error}");
                 // After a failure only Retry comes back; Save and Rate stay disabled from the
                 // start of the run, even when an older result exists.
-                _retryBtn.SetEnabled(!_isOffline);
+                _retryBtn.SetEnabled(NetworkStatusManager.Instance.IsOnline);
             }
         }
 
