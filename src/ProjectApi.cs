@@ -61,7 +61,8 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
         foreach (string fileName in projectFileNames)
         {
             // Split the fileName with - "Project Name" from the file name to be able to compare them...(OtherInformation-date.json) 
-            if (fileName.Split('-')[0].Equals(projectName))
+            string[] nameAndDate = fileName.Split('-');
+            if (string.Join("-", nameAndDate, 0, nameAndDate.Length - 2).Equals(projectName))
             {
                 return (true, pos);
             }
@@ -528,8 +529,8 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
             string[] projectNameAndDate = fileName.Replace(".json","").Split('-');
             Project userProjectProfile = new Project
             {
-                projectName = projectNameAndDate[0],
-                date = projectNameAndDate[1] + '-' + projectNameAndDate[2],
+                projectName = string.Join("-", projectNameAndDate, 0, projectNameAndDate.Length - 2),
+                date = projectNameAndDate[projectNameAndDate.Length - 2] + '-' + projectNameAndDate[projectNameAndDate.Length - 1],
             };
             
             LoginController.instance.CreateProjectsListElement(userProjectProfile);
@@ -553,8 +554,8 @@ public class ProjectApi : SingletonMonoBehaviour<ProjectApi>
         string[] parts = input.Split('-');
         if (parts.Length < 3) return null; // Ensure format is correct
 
-        // Extract date assuming it's always in the second section (index 1) in "day.month.year" format
-        if (DateTime.TryParseExact(parts[1], "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+        // Extract date assuming it's always in the second-to-last section in "day.month.year" format
+        if (DateTime.TryParseExact(parts[parts.Length - 2], "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
         {
             return date;
         }

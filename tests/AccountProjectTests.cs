@@ -118,15 +118,16 @@ public class AccountProjectTests
         string placed = Products();
         SpinWait.SpinUntil(() => !file.Contains(DateTime.Now.ToString("HH:mm:ss")));
         Harness.Run("click saveDataButton", "click saveChangesButton", "wait 2", "click profileButton", "click openProjectCreationButton",
-            "type createdProjectNameInputField Other", "click createButton", "wait 2", "click profileButton", "click Moda Park", "wait 1", "click loadProjectButton", "wait 3");
+            "type createdProjectNameInputField Park-East", "click createButton", "wait 2", "click profileButton", "click Moda Park", "wait 1", "click loadProjectButton", "wait 3");
         Assert.Equal(placed, Products());
         string deleted = Harness.Run("click profileButton", "click Moda Park", "wait 1", "click openDeletePanelButton", "click deleteConfirmButton", "wait 1", "dump");
         Assert.DoesNotContain("Moda Park", Blobs("/blobs/list"));
         Assert.DoesNotContain("#UserProjectPrefab(Clone) \"Moda Park\"", deleted);
-        // Signed in again, the list comes from the service and the other project loads; the deleted one's file still opens.
+        // Signed in again, the list comes from the service and the other project, its name hyphenated, loads; the deleted
+        // one's file still opens.
         Harness.Run("click logoutButton", "wait 1", "type emailInputField ada@example.com", "type passwordInputField " + Pw,
-            "click loginButton", "wait 2", "click Other", "wait 1", "click loadProjectButton", "wait 3");
-        Assert.Equal("Other", OldAppScene.Get<UserManager>().loadedProject.projectName);
+            "click loginButton", "wait 2", "click Park-East", "wait 1", "click loadProjectButton", "wait 3");
+        Assert.Equal("Park-East", OldAppScene.Get<UserManager>().loadedProject.projectName);
         Harness.Run("file " + local + ".json", "click loadLocallyButton", "wait 3");
         Assert.Equal("Moda Park", OldAppScene.Get<UserManager>().loadedProject.projectName);
         Assert.Equal(placed, Products());

@@ -218,7 +218,7 @@ namespace UIOverhaul.Products
             switch (fileState)
             {
                 case ModelFileCache.FileState.Downloading:
-                    SetModelButtonState(ModelButtonState.Downloading);
+                    StartDownload();
                     break;
                 case ModelFileCache.FileState.Downloaded:
                     SetModelButtonState(ModelButtonState.Ready);

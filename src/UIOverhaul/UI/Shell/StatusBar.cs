@@ -140,6 +140,7 @@ namespace UIOverhaul.UI.Shell
             container.Add(_offlineBadge);
 
             NetworkStatusManager.Instance.OnNetworkStatusChanged += OnNetworkStatusChanged;
+            OnNetworkStatusChanged(NetworkStatusManager.Instance.IsOnline);
 
             _snapChip = BuildToggleChip("status-snap-chip", "Snap", SnapSettings.SnapEnabled,
                 v => SnapSettings.SetSnapEnabled(v));
