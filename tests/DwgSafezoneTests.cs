@@ -63,6 +63,7 @@ public class DwgSafezoneTests
         var shapes = DwgImportManager.Instance.ActiveDrawing.Data.Shapes;
         Assert.Equal(new Color32(0, 255, 0, 255), shapes.Single(s => s.EntityType == DwgEntityType.LwPolyline && s.LayerName == "PLAY").Color);
         Assert.Equal(new Color32(0, 0, 255, 255), shapes.Single(s => s.EntityType == DwgEntityType.Circle).Color);
+        Assert.Equal("(7000.00, 9000.00)", shapes.Single(s => s.EntityType == DwgEntityType.Spline).Points.Last().ToString());   // its last control point
         // The benches are a block inside a block, inserted turned by 90°: both land beside the site's right edge.
         var benches = GameObject.Find("[Drawing] site.dwg/Layer_0").GetComponent<MeshFilter>().sharedMesh.bounds;
         Assert.Equal("(6.75, 0.00, 4.25)", benches.center.ToString());

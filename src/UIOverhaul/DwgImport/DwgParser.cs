@@ -884,8 +884,8 @@ namespace UIOverhaul.DwgImport
 
             try
             {
-                List<Vector2> pts = new List<Vector2>(numSegments);
-                for (int i = 0; i < numSegments; i++)
+                List<Vector2> pts = new List<Vector2>(numSegments + 1);
+                for (int i = 0; i <= numSegments; i++)
                 {
                     double u = uStart + i * step;
                     var (x, y) = EvaluateBSpline(cpx, cpy, knots, knotCount, degree, controlPointCount, u);
@@ -906,7 +906,7 @@ namespace UIOverhaul.DwgImport
             int degree, int n,
             double t)
         {
-            int span = degree;
+            int span = n - 1;
             for (int i = degree; i < n && i + 1 < knotCount; i++)
             {
                 if (t >= knots[i] && t < knots[i + 1])
