@@ -580,6 +580,14 @@ namespace UIOverhaul.DwgImport
 
             if (entity is Polyline3D poly3d)
             {
+                bool isClosed = poly3d.Flags.HasFlag(PolylineFlags.ClosedPolylineOrClosedPolygonMeshInM)
+                    || (poly3d.Vertices.Count >= 3
+                        && AreVerticesClosed(
+                            poly3d.Vertices[0].Location.X,
+                            poly3d.Vertices[0].Location.Y,
+                            poly3d.Vertices[poly3d.Vertices.Count - 1].Location.X,
+                            poly3d.Vertices[poly3d.Vertices.Count - 1].Location.Y));
+
                 List<Vector2> pts = new List<Vector2>(poly3d.Vertices.Count);
                 foreach (Vertex3D v in poly3d.Vertices)
                 {
@@ -590,7 +598,7 @@ namespace UIOverhaul.DwgImport
                 return new DwgShape
                 {
                     Points = pts,
-                    IsClosed = pts.Count >= 3,
+                    IsClosed = isClosed,
                     EntityType = DwgEntityType.Polyline3D
                 };
             }
