@@ -68,6 +68,11 @@ public class DwgSafezoneTests
         var benches = GameObject.Find("[Drawing] site.dwg/Layer_0").GetComponent<MeshFilter>().sharedMesh.bounds;
         Assert.Equal("(6.75, 0.00, 4.25)", benches.center.ToString());
         Assert.Equal(3.53f, benches.size.z, 2);
+
+        // Drawn in metres: a fence with a 0.8 m gate and an open 3D kerb with a point 0.5 m on keep their points and stay open.
+        Assert.Contains("size: 12.0 x 4.0 m (units: 6, factor: 1)", Import(Path.Combine(Here(), "data", "fence-m.dwg")));
+        Assert.Equal(new[] { "(0.80, 0.00) (6.00, 0.00) (6.00, 4.00) (0.00, 4.00) (0.00, 0.00) open", "(8.00, 0.00) (8.50, 0.00) (12.00, 0.00) (12.00, 3.00) open" },
+            DwgImportManager.Instance.ActiveDrawing.Data.Shapes.Select(s => string.Join(" ", s.Points) + (s.IsClosed ? " closed" : " open")));
     }
 
     [Fact]

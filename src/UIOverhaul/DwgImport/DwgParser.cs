@@ -238,7 +238,7 @@ namespace UIOverhaul.DwgImport
             }
 
             // --- Primary shape(s) ---
-            DwgShape shape = ExtractShape(entity);
+            DwgShape shape = ExtractShape(entity, data.UnitsToMeters);
             if (shape != null && shape.Points.Count > 0)
             {
                 shape.LayerName = layerName;
@@ -408,7 +408,7 @@ namespace UIOverhaul.DwgImport
                     continue;
                 }
 
-                DwgShape childShape = ExtractShape(childEntity);
+                DwgShape childShape = ExtractShape(childEntity, data.UnitsToMeters);
                 if (childShape == null || childShape.Points.Count == 0) continue;
 
                 for (int i = 0; i < childShape.Points.Count; i++)
@@ -511,8 +511,10 @@ namespace UIOverhaul.DwgImport
         // Primitive Tessellation
         // =========================================================================
 
-        private static DwgShape ExtractShape(Entity entity)
+        private static DwgShape ExtractShape(Entity entity, float unitsToMeters)
         {
+            double tolerance = DeduplicateToleranceMm * 0.001 / unitsToMeters;
+
             if (entity is LwPolyline lwp)
             {
                 bool isClosed = lwp.Flags.HasFlag(LwPolylineFlags.Closed)
@@ -521,10 +523,10 @@ namespace UIOverhaul.DwgImport
                             lwp.Vertices[0].Location.X,
                             lwp.Vertices[0].Location.Y,
                             lwp.Vertices[lwp.Vertices.Count - 1].Location.X,
-                            lwp.Vertices[lwp.Vertices.Count - 1].Location.Y));
+                            lwp.Vertices[lwp.Vertices.Count - 1].Location.Y, tolerance));
 
                 List<Vector2> pts = TessellateLwPolyline(lwp, isClosed);
-                pts = DeduplicatePoints(pts, DeduplicateToleranceMm);
+                pts = DeduplicatePoints(pts, tolerance);
                 return new DwgShape
                 {
                     Points = pts,
@@ -541,10 +543,10 @@ namespace UIOverhaul.DwgImport
                             spline.ControlPoints[0].X,
                             spline.ControlPoints[0].Y,
                             spline.ControlPoints[spline.ControlPoints.Count - 1].X,
-                            spline.ControlPoints[spline.ControlPoints.Count - 1].Y));
+                            spline.ControlPoints[spline.ControlPoints.Count - 1].Y, tolerance));
 
                 List<Vector2> pts = TessellateSpline(spline);
-                pts = DeduplicatePoints(pts, DeduplicateToleranceMm);
+                pts = DeduplicatePoints(pts, tolerance);
                 return new DwgShape
                 {
                     Points = pts,
@@ -561,7 +563,7 @@ namespace UIOverhaul.DwgImport
                             poly2d.Vertices[0].Location.X,
                             poly2d.Vertices[0].Location.Y,
                             poly2d.Vertices[poly2d.Vertices.Count - 1].Location.X,
-                            poly2d.Vertices[poly2d.Vertices.Count - 1].Location.Y));
+                            poly2d.Vertices[poly2d.Vertices.Count - 1].Location.Y, tolerance));
 
                 List<Vector2> pts = new List<Vector2>(poly2d.Vertices.Count);
                 foreach (Vertex2D v in poly2d.Vertices)
@@ -569,7 +571,7 @@ namespace UIOverhaul.DwgImport
                     pts.Add(new Vector2((float)v.Location.X, (float)v.Location.Y));
                 }
 
-                pts = DeduplicatePoints(pts, DeduplicateToleranceMm);
+                pts = DeduplicatePoints(pts, tolerance);
                 return new DwgShape
                 {
                     Points = pts,
@@ -586,7 +588,7 @@ namespace UIOverhaul.DwgImport
                             poly3d.Vertices[0].Location.X,
                             poly3d.Vertices[0].Location.Y,
                             poly3d.Vertices[poly3d.Vertices.Count - 1].Location.X,
-                            poly3d.Vertices[poly3d.Vertices.Count - 1].Location.Y));
+                            poly3d.Vertices[poly3d.Vertices.Count - 1].Location.Y, tolerance));
 
                 List<Vector2> pts = new List<Vector2>(poly3d.Vertices.Count);
                 foreach (Vertex3D v in poly3d.Vertices)
@@ -594,7 +596,7 @@ namespace UIOverhaul.DwgImport
                     pts.Add(new Vector2((float)v.Location.X, (float)v.Location.Y));
                 }
 
-                pts = DeduplicatePoints(pts, DeduplicateToleranceMm);
+                pts = DeduplicatePoints(pts, tolerance);
                 return new DwgShape
                 {
                     Points = pts,
@@ -971,11 +973,11 @@ namespace UIOverhaul.DwgImport
         private static bool AreVerticesClosed(
             double x0, double y0,
             double xn, double yn,
-            double toleranceMm = 1.0)
+            double tolerance)
         {
             double dx = xn - x0;
             double dy = yn - y0;
-            return Math.Sqrt(dx * dx + dy * dy) <= toleranceMm;
+            return Math.Sqrt(dx * dx + dy * dy) <= tolerance;
         }
 
         public static List<Vector2> DeduplicatePoints(List<Vector2> points, double tolerance)
