@@ -63,10 +63,16 @@ public class DwgSafezoneTests
         var shapes = DwgImportManager.Instance.ActiveDrawing.Data.Shapes;
         Assert.Equal(new Color32(0, 255, 0, 255), shapes.Single(s => s.EntityType == DwgEntityType.LwPolyline && s.LayerName == "PLAY").Color);
         Assert.Equal(new Color32(0, 0, 255, 255), shapes.Single(s => s.EntityType == DwgEntityType.Circle).Color);
+        Assert.Equal("(7000.00, 9000.00)", shapes.Single(s => s.EntityType == DwgEntityType.Spline).Points.Last().ToString());   // its last control point
         // The benches are a block inside a block, inserted turned by 90°: both land beside the site's right edge.
         var benches = GameObject.Find("[Drawing] site.dwg/Layer_0").GetComponent<MeshFilter>().sharedMesh.bounds;
         Assert.Equal("(6.75, 0.00, 4.25)", benches.center.ToString());
         Assert.Equal(3.53f, benches.size.z, 2);
+
+        // Drawn in metres: a fence with a 0.8 m gate and an open 3D kerb with a point 0.5 m on keep their points and stay open.
+        Assert.Contains("size: 12.0 x 4.0 m (units: 6, factor: 1)", Import(Path.Combine(Here(), "data", "fence-m.dwg")));
+        Assert.Equal(new[] { "(0.80, 0.00) (6.00, 0.00) (6.00, 4.00) (0.00, 4.00) (0.00, 0.00) open", "(8.00, 0.00) (8.50, 0.00) (12.00, 0.00) (12.00, 3.00) open" },
+            DwgImportManager.Instance.ActiveDrawing.Data.Shapes.Select(s => string.Join(" ", s.Points) + (s.IsClosed ? " closed" : " open")));
     }
 
     [Fact]
