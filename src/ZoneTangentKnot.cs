@@ -152,7 +152,7 @@ public class ZoneTangentKnot : MonoBehaviour, ISelectable
                 break;
         }
         
-        container.Spline.SetKnot(assignedZoneKnot.knotID, knot, BezierTangent.Out);
+        container.Spline.SetKnot(assignedZoneKnot.knotID, knot, tangentType == TangentType.In ? BezierTangent.In : BezierTangent.Out);
         assignedZoneKnot.assignedZone.zoneSplineExtrude.Rebuild();
 
         if(closestEdge != null)
