@@ -192,8 +192,12 @@ public sealed class ZoneScene
             creation.gameObject.SetActive(false);
         });
 
-        // PDF as a zone texture: the import button, set up by PDFImportSetup.
-        Set(Add<PDFImportSetup>(m), "pdfImportButton", NewButton("ImportPDF", right, "Import PDF"));
+        // PDF as a zone texture: the import button with its controller and (hidden) progress indicator, set up by PDFImportSetup.
+        Button importPdf = NewButton("ImportPDF", right, "Import PDF");
+        GameObject pdfProgress = Ui("PdfProgress", right, Vector2.zero, new Vector2(20f, 20f)).gameObject;
+        pdfProgress.SetActive(false);
+        Set(Add<PDFImportUIController>(importPdf.gameObject), "progressIndicator", pdfProgress);
+        Set(Add<PDFImportSetup>(m), "pdfImportButton", importPdf);
 
         // Knot angle annotation: an arc line and a world-space label.
         GameObject annotation = Root("AngleAnnotation", typeof(LineRenderer));

@@ -473,6 +473,7 @@ public class ZoneTests
         // Outside WebGL the import takes the code's editor path: a 512x512 test page joins the dropdown.
         Harness.Run("click ImportPDF");
         Assert.Contains("TMP_Dropdown #ZoneTexture = \"Rubber\" [1/3]", ZoneScene.Ui());
+        Assert.DoesNotContain("#PdfProgress", ZoneScene.Ui());
         Harness.Run("type ZoneTexture Test_PDF_Texture");
         Assert.Equal("Test_PDF_Texture", zone.zoneMesh.currentTexture.textureName);
         Assert.Equal(512, BaseMap().width);
