@@ -155,6 +155,8 @@ public class PDFImportManager : SingletonMonoBehaviour<PDFImportManager>
         // Füge zum MeshTextureManager hinzu
         AddPDFToTextureManager(testTexture, "Test_PDF_Texture");
         
+        OnPDFTextureCreated?.Invoke(testTexture, "Test_PDF_Texture");
+        
         ShowNotification("Test PDF texture created (Editor only)", NotificationType.Info);
         
         yield return null;

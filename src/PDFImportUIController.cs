@@ -51,11 +51,6 @@ public class PDFImportUIController : MonoBehaviour
         ShowProgress(true);
 
         PDFImportManager.instance.OpenPDFImportDialog();
-
-        #if !UNITY_WEBGL || UNITY_EDITOR
-        // Outside WebGL the dialog call has already run the editor simulation, which raises no texture-created event
-        ShowProgress(false);
-        #endif
     }
 
     /// <summary>
