@@ -735,7 +735,7 @@ public class CameraViewController : Singleton<CameraViewController>
         if (Input.touchCount > 0)
         {
             Touch touch = Input.GetTouch(0);
-            if (touch.phase == TouchPhase.Ended)
+            if (touch.phase == TouchPhase.Began)
             {
                 isTouched = true;
             }
