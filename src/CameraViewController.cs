@@ -826,6 +826,7 @@ public class CameraViewController : Singleton<CameraViewController>
         {
             threeDCam.LookAt.position = combinedBounds.center;
         }
+        distanceFromCenter = distance;
     }
     public void ZoomToSelectedMesh(BoxCollider selectedCollider)
     {
@@ -852,7 +853,7 @@ public class CameraViewController : Singleton<CameraViewController>
 
             threeDCam.LookAt.position = bounds.center;
         }
-        distanceFromCenter = minZoomValue;
+        distanceFromCenter = Vector3.Distance(camTransform.position, centerOfTheScene.position);
     }
 
     public void AssignOrthographicMovementSpeed()

@@ -205,6 +205,7 @@ public class OldAppProductTests
         Vector3 before = Camera.main.transform.position;
         Harness.Run(RightDrag(900, 500));
         Assert.True(Camera.main.transform.position.z > before.z);
+        Place("SW-101"); // for the 3D view's double click
 
         // 3D: the main camera turns perspective at the 3D camera; a right-button drag orbits; back to 2D.
         Harness.Run("click threeDButton", "frames 2");
@@ -214,6 +215,22 @@ public class OldAppProductTests
         Harness.Run(RightDrag(900, 500));
         Assert.NotEqual(eye, Camera.main.transform.position);
         Assert.Equal((eye - views.centerOfTheScene.position).magnitude, (Camera.main.transform.position - views.centerOfTheScene.position).magnitude, 2);
+
+        // A double click on a product's safety area (before the product) centres the 3D view on it; the zoom-in button
+        // then moves the camera closer. From as close as the buttons go, the reset-zoom button fits the products in
+        // view, and zoom-in works again from there.
+        float Eye() => (views.threeDCam.transform.position - views.centerOfTheScene.position).magnitude;
+        Vector3 swing = Product("SW-101").transform.position;
+        Vector3 onArea = swing + Vector3.ProjectOnPlane(Camera.main.transform.position - swing, Vector3.up).normalized * 2.5f;
+        Harness.Run(At(onArea.x, onArea.z), "down", "up", "down", "up", "frames 2");
+        Assert.Equal(swing.z, views.centerOfTheScene.position.z, 1);
+        float near = Eye();
+        Harness.Run("click zoomInButton", "frames 2");
+        Assert.True(Eye() < near - 0.25f);
+        Harness.Run(Enumerable.Repeat("click zoomInButton", 20).Append("click resetZoomButton").Append("frames 2").ToArray());
+        near = Eye();
+        Harness.Run("click zoomInButton", "frames 2");
+        Assert.True(Eye() < near - 0.25f);
         Harness.Run("click threeDButton", "frames 2");
         Assert.True(Camera.main.orthographic);
 
