@@ -13,6 +13,7 @@ public class ScrollViewVisibilityChecker : SingletonMonoBehaviour <ScrollViewVis
     
     // Scroll-Wheel Pixel Threshold Configurations
     private bool isScrolling = false;
+    private bool isWheelScrolling = false;
     private Vector2 lastPosition;
     private float timeSinceLastMove = 0f;
     public float scrollInputStopDelay = 0.5f;     // Time to consider scrolling input stopped
@@ -28,6 +29,14 @@ public class ScrollViewVisibilityChecker : SingletonMonoBehaviour <ScrollViewVis
     void Start()
     {
         scrollRect.onValueChanged.AddListener(GetVisibleChildren); // Call when Scroll Value Changes
+    }
+
+    void Update()
+    {
+        if (isWheelScrolling)   // Keep checking each frame until the mouse wheel has stopped
+        {
+            CheckScrollViewIsStoppedOrNot();
+        }
     }
     
     private IEnumerator CheckScrollbarDragIsEndOrNot(float checkRate)
@@ -61,6 +70,7 @@ public class ScrollViewVisibilityChecker : SingletonMonoBehaviour <ScrollViewVis
     {
         if (Input.GetAxis("Mouse ScrollWheel") != 0)     // Reset coroutine each time mouse wheel moves by scroll threshold
         {
+            isWheelScrolling = true;
             CheckScrollViewIsStoppedOrNot();
         }
         else if (scrollRect.velocity.magnitude > scrollThreshold)
@@ -78,11 +88,11 @@ public class ScrollViewVisibilityChecker : SingletonMonoBehaviour <ScrollViewVis
     private void CheckScrollViewIsStoppedOrNot()
     {
         // Check if the user has moved the scroll wheel
-        if (Vector2.Distance(scrollRect.normalizedPosition, lastPosition) > scrollStopThreshold)
+        if (Vector2.Distance(scrollRect.content.anchoredPosition, lastPosition) > scrollStopThreshold)
         {
             // Reset the timer if the mouse wheel moved
             timeSinceLastMove = 0f;
-            lastPosition = scrollRect.normalizedPosition;
+            lastPosition = scrollRect.content.anchoredPosition;
         }
         else
         {
@@ -102,6 +112,7 @@ public class ScrollViewVisibilityChecker : SingletonMonoBehaviour <ScrollViewVis
         Debug.Log("MouseWheel movement stopped!");
         LoadProductImages();
         timeSinceLastMove = 0f;
+        isWheelScrolling = false;
     }
     
     public void ResetAndLoadVisibleProducts()

@@ -66,6 +66,10 @@ public class OldAppProductTests
         Harness.Run("type searchInput", "key Return", "wait 1", "type modelTypesDropdown Nest Swings", "wait 1");
         Assert.Equal("SW-104 SW-106", Tiles());
 
+        // The wheel over the tiles reloads their thumbnails once it has stopped, not while it turns.
+        Assert.DoesNotContain("MouseWheel movement stopped!", Harness.Run(Enumerable.Repeat("scroll -5", 40).Prepend("mouse 150 540").ToArray()));
+        Assert.Contains("MouseWheel movement stopped!", Harness.Run("wait 1"));
+
         // The popular models, most popular first; scrolling the sidebar loads the thumbnails of the cards in view.
         Harness.Run("click popularModelsButton", "wait 1", "mouse 1770 540", "scroll -1", "wait 1");
         var cards = Object.FindObjectsByType<ModelCard>(FindObjectsSortMode.InstanceID);
