@@ -387,7 +387,7 @@ public class CameraViewController : Singleton<CameraViewController>
             ZoomOrthographic();
         }
 
-        if (Input.GetMouseButtonUp(1))
+        if (!Input.GetMouseButton(1) && Input.touchCount == 0)
         {
             counter = 0;
             isPanning = false;

@@ -203,12 +203,14 @@ public class OldAppProductTests
         Assert.DoesNotContain("#takeScreenshotButton", Harness.Run("dump"));
 
         // 2D: the wheel zooms (the camera's own zoom by 1; the view controller, which reads the wheel ten times a
-        // second, by 0.5 more when it reads it then), a right-button drag pans.
+        // second, by 0.5 more when it reads it then), a right-button drag pans and the panning ends with it.
         Harness.Run("mouse 900 500", "scroll 0.1", "frames 10");
         Assert.InRange(Camera.main.orthographicSize, 18.5f, 19f);
         Vector3 before = Camera.main.transform.position;
         Harness.Run(RightDrag(900, 500));
         Assert.True(Camera.main.transform.position.z > before.z);
+        Harness.Run("wait 0.2");
+        Assert.False(views.isPanning);
         Place("SW-101"); // for the 3D view's double click
 
         // 3D: the main camera turns perspective at the 3D camera; a right-button drag orbits; back to 2D.
