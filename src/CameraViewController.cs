@@ -387,7 +387,7 @@ public class CameraViewController : Singleton<CameraViewController>
             ZoomOrthographic();
         }
 
-        if (Input.GetMouseButtonUp(1))
+        if (!Input.GetMouseButton(1) && Input.touchCount == 0)
         {
             counter = 0;
             isPanning = false;
@@ -735,7 +735,7 @@ public class CameraViewController : Singleton<CameraViewController>
         if (Input.touchCount > 0)
         {
             Touch touch = Input.GetTouch(0);
-            if (touch.phase == TouchPhase.Ended)
+            if (touch.phase == TouchPhase.Began)
             {
                 isTouched = true;
             }
@@ -826,6 +826,7 @@ public class CameraViewController : Singleton<CameraViewController>
         {
             threeDCam.LookAt.position = combinedBounds.center;
         }
+        distanceFromCenter = distance;
     }
     public void ZoomToSelectedMesh(BoxCollider selectedCollider)
     {
@@ -852,7 +853,7 @@ public class CameraViewController : Singleton<CameraViewController>
 
             threeDCam.LookAt.position = bounds.center;
         }
-        distanceFromCenter = minZoomValue;
+        distanceFromCenter = Vector3.Distance(camTransform.position, centerOfTheScene.position);
     }
 
     public void AssignOrthographicMovementSpeed()

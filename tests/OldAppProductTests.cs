@@ -66,6 +66,10 @@ public class OldAppProductTests
         Harness.Run("type searchInput", "key Return", "wait 1", "type modelTypesDropdown Nest Swings", "wait 1");
         Assert.Equal("SW-104 SW-106", Tiles());
 
+        // The wheel over the tiles reloads their thumbnails once it has stopped, not while it turns.
+        Assert.DoesNotContain("MouseWheel movement stopped!", Harness.Run(Enumerable.Repeat("scroll -5", 40).Prepend("mouse 150 540").ToArray()));
+        Assert.Contains("MouseWheel movement stopped!", Harness.Run("wait 1"));
+
         // The popular models, most popular first; scrolling the sidebar loads the thumbnails of the cards in view.
         Harness.Run("click popularModelsButton", "wait 1", "mouse 1770 540", "scroll -1", "wait 1");
         var cards = Object.FindObjectsByType<ModelCard>(FindObjectsSortMode.InstanceID);
@@ -199,12 +203,15 @@ public class OldAppProductTests
         Assert.DoesNotContain("#takeScreenshotButton", Harness.Run("dump"));
 
         // 2D: the wheel zooms (the camera's own zoom by 1; the view controller, which reads the wheel ten times a
-        // second, by 0.5 more when it reads it then), a right-button drag pans.
+        // second, by 0.5 more when it reads it then), a right-button drag pans and the panning ends with it.
         Harness.Run("mouse 900 500", "scroll 0.1", "frames 10");
         Assert.InRange(Camera.main.orthographicSize, 18.5f, 19f);
         Vector3 before = Camera.main.transform.position;
         Harness.Run(RightDrag(900, 500));
         Assert.True(Camera.main.transform.position.z > before.z);
+        Harness.Run("wait 0.2");
+        Assert.False(views.isPanning);
+        Place("SW-101"); // for the 3D view's double click
 
         // 3D: the main camera turns perspective at the 3D camera; a right-button drag orbits; back to 2D.
         Harness.Run("click threeDButton", "frames 2");
@@ -214,6 +221,22 @@ public class OldAppProductTests
         Harness.Run(RightDrag(900, 500));
         Assert.NotEqual(eye, Camera.main.transform.position);
         Assert.Equal((eye - views.centerOfTheScene.position).magnitude, (Camera.main.transform.position - views.centerOfTheScene.position).magnitude, 2);
+
+        // A double click on a product's safety area (before the product) centres the 3D view on it; the zoom-in button
+        // then moves the camera closer. From as close as the buttons go, the reset-zoom button fits the products in
+        // view, and zoom-in works again from there.
+        float Eye() => (views.threeDCam.transform.position - views.centerOfTheScene.position).magnitude;
+        Vector3 swing = Product("SW-101").transform.position;
+        Vector3 onArea = swing + Vector3.ProjectOnPlane(Camera.main.transform.position - swing, Vector3.up).normalized * 2.5f;
+        Harness.Run(At(onArea.x, onArea.z), "down", "up", "down", "up", "frames 2");
+        Assert.Equal(swing.z, views.centerOfTheScene.position.z, 1);
+        float near = Eye();
+        Harness.Run("click zoomInButton", "frames 2");
+        Assert.True(Eye() < near - 0.25f);
+        Harness.Run(Enumerable.Repeat("click zoomInButton", 20).Append("click resetZoomButton").Append("frames 2").ToArray());
+        near = Eye();
+        Harness.Run("click zoomInButton", "frames 2");
+        Assert.True(Eye() < near - 0.25f);
         Harness.Run("click threeDButton", "frames 2");
         Assert.True(Camera.main.orthographic);
 
